@@ -1,0 +1,44 @@
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Privobex.Web.ClientResources.TalroVelCR;
+
+namespace Privobex.Web.Controls
+{
+    /// <summary>
+    /// Adds a native placeholder attribute plus a client-side script for the same text.
+    /// </summary>
+    [Undisclosed]
+    public static class TextBoxExtensions
+    {
+        public static void SetDefaulterText(this TextBox textBox)
+        {
+            SetDefaulterText(textBox, "default");
+        }
+
+        /// <summary>
+        /// A null or whitespace default text leaves the text box untouched; only a null text box
+        /// throws.
+        /// </summary>
+        public static void SetDefaulterText(this TextBox textBox, string defaultText)
+        {
+            if (textBox == null)
+                throw new ArgumentNullException("textBox");
+            if (string.IsNullOrWhiteSpace(defaultText))
+                return;
+
+            textBox.Attributes["placeholder"] = defaultText;
+            // The client resource is registered at PreRender so it is in place before the page
+            // renders the script.
+            textBox.PreRender += (s, e) => textBox.IncludeClientResourceInPage(inedojq.inedojq_defaulter);
+            // The render delegate writes an inline script after the box, so the plugin runs once
+            // the element exists in the markup.
+            textBox.SetRenderMethodDelegate((w, container) =>
+            {
+                w.Write("<script type=\"text/javascript\">");
+                w.Write("$('#{0}').inedojq_defaulter();", textBox.ClientID);
+                w.Write("</script>");
+            });
+        }
+    }
+}
