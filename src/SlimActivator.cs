@@ -82,12 +82,11 @@ namespace Privobex
         }
 
         /// <summary>
-        /// Throws when the type has no public parameterless constructor, since
-        /// GetConstructor(Type.EmptyTypes) searches only public instance constructors.
+        /// Throws when the type has no parameterless instance constructor, public or not.
         /// </summary>
         private static CachedDelegate CreateFactory(Type type)
         {
-            var constructorInfo = type.GetConstructor(System.Type.EmptyTypes);
+            var constructorInfo = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, System.Type.EmptyTypes);
             if (constructorInfo == null)
                 throw new ArgumentException(type.Name + " does not have a parameterless constructor.");
 
@@ -99,9 +98,8 @@ namespace Privobex
             constructorIL.Emit(OpCodes.Ret);
 
             var delegateType = typeof(Func<>).MakeGenericType(type);
-            // The flag is taken from the dynamic method's own IsPublic, not from the constructor's
-            // accessibility.
-            return new CachedDelegate(constructorDelegate.CreateDelegate(delegateType), !constructorDelegate.IsPublic);
+            // The flag is taken from the constructor's own accessibility.
+            return new CachedDelegate(constructorDelegate.CreateDelegate(delegateType), !constructorInfo.IsPublic);
         }
     }
 }

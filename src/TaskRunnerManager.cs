@@ -28,6 +28,8 @@ public class TaskRunnerManager : IAsyncDisposable
     public TaskRunnerManager(params IEnumerable<TaskRunner> taskRunners)
     {
         ArgumentNullException.ThrowIfNull(taskRunners);
+        // Enumerated once, so a lazy sequence gives the same runner instances to every step below.
+        taskRunners = [.. taskRunners];
 
         // ToFrozenDictionary throws on duplicate keys, so two runners with the same DisplayName
         // cannot be registered together. Lookups are exact and case-sensitive.

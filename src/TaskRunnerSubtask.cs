@@ -21,7 +21,7 @@ public sealed class TaskRunnerSubtask<TTaskId> : ILogSink, ITaskRunnerSubtask wh
     public string Description { get; set; }
     public IMessage LogTemplate { get; }
     public CancellationToken CancellationToken { get; }
-    object ITaskRunnerSubtask.Id => this.Id;
+    string ITaskRunnerSubtask.Id => this.Id.ToString() ?? string.Empty;
 
     /// <summary>
     /// Every message is logged against this subtask's own template, so callers never pass log

@@ -62,7 +62,7 @@ public abstract class TaskRunnerWithSubtasks<TKey> : TaskRunner where TKey : IEq
         finally
         {
             // Removing in finally frees the id for reuse even when the body throws.
-            this.subtasks.Remove(options.Id);
+            this.subtasks.TryRemove(options.Id, out _);
         }
     }
 

@@ -41,7 +41,7 @@ public abstract class WildcardMatcher
             // white space, so "a* b" looks for "b".
             var parts = match.Split('*', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).AsSpan();
             string? sw = null;
-            if (!startsWith)
+            if (!startsWith && !parts.IsEmpty)
             {
                 // Without a leading star the first segment must be a prefix, e.g. "ab*cd*ef" gives
                 // prefix "ab", contains ["cd"], suffix "ef".
@@ -49,7 +49,7 @@ public abstract class WildcardMatcher
                 parts = parts[1..];
             }
             string? ew = null;
-            if (!endsWith)
+            if (!endsWith && !parts.IsEmpty)
             {
                 ew = parts[^1];
                 parts = parts[..^1];

@@ -7,40 +7,40 @@ public static class LoggerExtensions
     /// level.
     /// </summary>
     [System.Diagnostics.DebuggerStepThrough]
-    public static void LogDebug(this ILogger logger, string message)
+    public static void LogDebug(this ILogSink logger, string message)
     {
         ArgumentNullException.ThrowIfNull(logger);
 
-        logger.Log(MessageLevel.Debug, message);
+        logger.Log(new LogMessage(MessageLevel.Debug, message));
     }
     /// <summary>
     /// Shorthand for logging at Information level.
     /// </summary>
     [System.Diagnostics.DebuggerStepThrough]
-    public static void LogInformation(this ILogger logger, string message)
+    public static void LogInformation(this ILogSink logger, string message)
     {
         ArgumentNullException.ThrowIfNull(logger);
 
-        logger.Log(MessageLevel.Information, message);
+        logger.Log(new LogMessage(MessageLevel.Information, message));
     }
     /// <summary>
     /// Shorthand for logging at Warning level.
     /// </summary>
     [System.Diagnostics.DebuggerStepThrough]
-    public static void LogWarning(this ILogger logger, string message)
+    public static void LogWarning(this ILogSink logger, string message)
     {
         ArgumentNullException.ThrowIfNull(logger);
 
-        logger.Log(MessageLevel.Warning, message);
+        logger.Log(new LogMessage(MessageLevel.Warning, message));
     }
     /// <summary>
     /// Shorthand for logging at Error level.
     /// </summary>
     [System.Diagnostics.DebuggerStepThrough]
-    public static void LogError(this ILogger logger, string message)
+    public static void LogError(this ILogSink logger, string message, Exception? exception = null)
     {
         ArgumentNullException.ThrowIfNull(logger);
 
-        logger.Log(MessageLevel.Error, message);
+        logger.Log(new LogMessage(MessageLevel.Error, message, Details: exception?.ToString(), ContextData: exception));
     }
 }

@@ -3,7 +3,7 @@ namespace Privobex.Diagnostics
     /// <summary>
     /// Values are spaced by ten and rise with severity, so levels can be compared by magnitude.
     /// </summary>
-    public enum MessageLevels
+    public enum MessageLevel
     {
         Debug = 0,
         Information = 10,
