@@ -48,6 +48,7 @@ public sealed class PrivobexProductConfigurationFile
     {
         this.ConnectionString = (string?)root.Element("ConnectionString");
         this.PostgresConnectionString = (string?)root.Element("PostgresConnectionString");
+        this.OldConnectionString = (string?)root.Element("OldConnectionString");
         this.SupervisorEnabled = (bool?)root.Element("SupervisorEnabled");
         // When the Enabled attribute is absent, Postgres counts as enabled only if the SQL
         // connection string is empty and a Postgres one is present.
@@ -183,15 +184,15 @@ public sealed class PrivobexProductConfigurationFile
             if (!string.IsNullOrWhiteSpace(this.WebServerCertificate.Thumbprint))
             {
                 web.Add(new XAttribute("Thumbprint", this.WebServerCertificate.Thumbprint));
-                // Store and Location are written only alongside a thumbprint or subject; a
-                // certificate given only by file never records them.
-                web.Add(new XAttribute("Store", this.WebServerCertificate.Store));
+                // Store (when set) and Location are written only alongside a thumbprint or subject;
+                // a certificate given only by file never records them.
+                web.Add(this.WebServerCertificate.Store != null ? new XAttribute("Store", this.WebServerCertificate.Store) : null);
                 web.Add(new XAttribute("Location", this.WebServerCertificate.Location));
             }
             else if (!string.IsNullOrWhiteSpace(this.WebServerCertificate.Subject))
             {
                 web.Add(new XAttribute("Subject", this.WebServerCertificate.Subject));
-                web.Add(new XAttribute("Store", this.WebServerCertificate.Store));
+                web.Add(this.WebServerCertificate.Store != null ? new XAttribute("Store", this.WebServerCertificate.Store) : null);
                 web.Add(new XAttribute("Location", this.WebServerCertificate.Location));
             }
             if (this.WebServerCertificate.AllowInvalid)

@@ -76,3 +76,22 @@ internal sealed class MinimalExtensionInfo(string name, ExtensionVersion version
     public string UnpackedPath => unpackedPath;
     public string AssemblyPath => assemblyPath;
 }
+
+/// <summary>
+/// Manages the extensions of a product, as its configuration describes them.
+/// </summary>
+public sealed class PrivobexExtensionsManager
+{
+    public PrivobexExtensionsManager(ExtensionsManagerConfiguration configuration)
+    {
+        this.Configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
+        this.RedirectedAssemblies = [.. (configuration.RedirectedAssemblyNames ?? []).Select(n => new AssemblyName(n))];
+    }
+
+    public ExtensionsManagerConfiguration Configuration { get; }
+
+    /// <summary>
+    /// Gets the assemblies that extensions share with the host instead of loading their own copies.
+    /// </summary>
+    public IReadOnlyList<AssemblyName> RedirectedAssemblies { get; }
+}

@@ -15,3 +15,22 @@ public sealed class LicenseDetails<TKey> : LicenseDetails
     /// </summary>
     public new TKey? LicenseKey => (TKey?)base.LicenseKey;
 }
+
+/// <summary>
+/// A license key as entered, its decoded form, and its activation code.
+/// </summary>
+public class LicenseDetails
+{
+    internal LicenseDetails(string rawLicenseKey, LicenseKeyBase? licenseKey, string? activationCode, bool isActivationCodeValid)
+    {
+        this.RawLicenseKey = rawLicenseKey;
+        this.LicenseKey = licenseKey;
+        this.ActivationCode = activationCode;
+        this.IsActivationCodeValid = isActivationCodeValid;
+    }
+
+    public string RawLicenseKey { get; }
+    public LicenseKeyBase? LicenseKey { get; }
+    public string? ActivationCode { get; }
+    public bool IsActivationCodeValid { get; }
+}

@@ -1,0 +1,8 @@
+namespace Privobex.Licensing;
+
+/// <summary>
+/// The base class of a product's decoded license key.
+/// </summary>
+public abstract class LicenseKeyBase
+{
+}
