@@ -51,4 +51,9 @@ public static class AH
     /// Compares the text of two <see cref="SecureString"/> instances (ordinal); two nulls are equal.
     /// </summary>
     public static bool Equals(SecureString? a, SecureString? b) => string.Equals(Unprotect(a), Unprotect(b), StringComparison.Ordinal);
+
+    /// <summary>
+    /// Returns null when the value equals <paramref name="nullValue"/>, otherwise the value.
+    /// </summary>
+    public static object? NullIf(object? value, object? nullValue) => object.Equals(value, nullValue) ? null : value;
 }

@@ -296,7 +296,7 @@ namespace Privobex.Data
                             if (property.PropertyType == typeof(string))
                                 equality = string.Equals(db as string, result as string, StringComparison.OrdinalIgnoreCase);
                             else
-                                equality = object.Equals(TalroVel.Util.NullIf(db, DBNull.Value), result);
+                                equality = object.Equals(AH.NullIf(db, DBNull.Value), result);
 
                             if (equality)
                                 return i;

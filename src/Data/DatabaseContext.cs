@@ -130,7 +130,7 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     /// Override it to use a different source.
     /// </summary>
     protected internal virtual string? GetConnectionString() => getConnectionString.Value;
-    protected abstract IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection);
+    protected internal abstract IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection);
 
     protected IDbDataResult Execute(string storedProcName, GenericDbParameter[] parameters, DatabaseCommandReturnType returnType)
         => this.ExecuteInternal(storedProcName, parameters, returnType);
@@ -138,8 +138,11 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         => this.EnumerateTable<TRow>(storedProcName, parameters).FirstOrDefault();
     protected async Task<TRow?> ExecuteRowAsync<TRow>(string storedProcName, GenericDbParameter[] parameters) where TRow : class
     {
-        await using var dbResult = (await this.ExecuteInternalAsync(storedProcName, parameters, DatabaseCommandReturnType.Table).ConfigureAwait(false)).ConfigureAwait(false);
-        return await StrongDataReader.ReadOneAsync<TRow>(dbResult).ConfigureAwait(false);
+        var dbResult = await this.ExecuteInternalAsync(storedProcName, parameters, DatabaseCommandReturnType.Table).ConfigureAwait(false);
+        await using (dbResult.ConfigureAwait(false))
+        {
+            return await StrongDataReader.ReadOneAsync<TRow>(dbResult).ConfigureAwait(false);
+        }
     }
     protected IEnumerable<TRow> EnumerateTable<TRow>(string storedProcName, GenericDbParameter[] parameters) where TRow : class
         => StrongDataReader.Read<TRow>(() => this.ExecuteInternal(storedProcName, parameters, DatabaseCommandReturnType.Table));

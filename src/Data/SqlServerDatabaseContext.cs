@@ -92,7 +92,7 @@ public class SqlServerDatabaseContext : DatabaseContext
         return connection;
     }
 
-    protected override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
+    protected internal override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
     {
         // Timeout is applied only when set; otherwise the SqlCommand default stays in place.
         var cmd = new SqlCommand(storedProcName, (SqlConnection)connection) { CommandType = CommandType.StoredProcedure };
@@ -136,7 +136,7 @@ public class SqlServerDatabaseContext : DatabaseContext
                 // left from a failed attempt.
                 return res = base.ExecuteInternal(storedProcName, parameters, returnType);
             }
-            catch (SqlException ex) when (ex.ErrorCode == 1205)
+            catch (SqlException ex) when (ex.Number == 1205)
             {
                 retryCount++;
                 if (retryCount >= 5)
@@ -160,7 +160,7 @@ public class SqlServerDatabaseContext : DatabaseContext
             {
                 return res = await base.ExecuteInternalAsync(storedProcName, parameters, returnType).ConfigureAwait(false);
             }
-            catch (SqlException ex) when (ex.ErrorCode == 1205)
+            catch (SqlException ex) when (ex.Number == 1205)
             {
                 retryCount++;
                 if (retryCount >= 5)

@@ -21,9 +21,9 @@ namespace Privobex.Data
             this.context = context;
         }
 
-        protected internal override DbCommand CreateCommand(string storedProcName, GenericDbParameter[] parameters)
+        protected internal override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
         {
-            return this.context.CreateCommand(storedProcName, parameters);
+            return this.context.CreateCommand(storedProcName, parameters, returnType, connection);
         }
         protected internal override DbConnection CreateConnection()
         {

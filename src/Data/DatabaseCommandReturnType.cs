@@ -1,0 +1,10 @@
+namespace Privobex.Data;
+
+/// <summary>
+/// What a stored procedure call returns.
+/// </summary>
+public enum DatabaseCommandReturnType
+{
+    Void,
+    Table
+}
