@@ -56,4 +56,58 @@ public static class AH
     /// Returns null when the value equals <paramref name="nullValue"/>, otherwise the value.
     /// </summary>
     public static object? NullIf(object? value, object? nullValue) => object.Equals(value, nullValue) ? null : value;
+
+    /// <summary>
+    /// Writes bytes as hexadecimal text, two digits a byte.
+    /// </summary>
+    public static string FormatHex(this byte[] data, bool upperCase = true)
+    {
+        ArgumentNullException.ThrowIfNull(data);
+        return upperCase ? Convert.ToHexString(data) : Convert.ToHexStringLower(data);
+    }
+
+    /// <summary>
+    /// Reads hexadecimal text written by <see cref="FormatHex"/> (either case).
+    /// </summary>
+    /// <exception cref="FormatException">The text is not hexadecimal.</exception>
+    public static byte[] ParseHex(string hex)
+    {
+        ArgumentNullException.ThrowIfNull(hex);
+        return Convert.FromHexString(hex);
+    }
+
+    /// <summary>
+    /// Starts a switch expression over a value: <c>AH.Switch&lt;T, R&gt;(v).Case(a, x).Default(y).End()</c>.
+    /// </summary>
+    public static SwitchExpression<T, TResult> Switch<T, TResult>(T value) => new(value);
+
+    public sealed class SwitchExpression<T, TResult>
+    {
+        private readonly T value;
+        private bool matched;
+        private TResult result = default!;
+
+        internal SwitchExpression(T value) => this.value = value;
+
+        /// <summary>
+        /// Takes <paramref name="caseResult"/> when the value equals <paramref name="caseValue"/> and no earlier case matched.
+        /// </summary>
+        public SwitchExpression<T, TResult> Case(T caseValue, TResult caseResult)
+        {
+            if (!this.matched && EqualityComparer<T>.Default.Equals(this.value, caseValue))
+                (this.matched, this.result) = (true, caseResult);
+            return this;
+        }
+        /// <summary>
+        /// Takes <paramref name="defaultResult"/> when no case matched.
+        /// </summary>
+        public SwitchExpression<T, TResult> Default(TResult defaultResult)
+        {
+            if (!this.matched)
+                (this.matched, this.result) = (true, defaultResult);
+            return this;
+        }
+        /// <exception cref="InvalidOperationException">No case matched and there is no default.</exception>
+        public TResult End() => this.matched ? this.result : throw new InvalidOperationException($"No case matched {this.value}.");
+    }
 }

@@ -6,23 +6,26 @@ namespace Privobex.IO;
 /// </summary>
 public sealed class SlimmerMemoryStream(int capacity) : MemoryStream(capacity)
 {
-    public override void Write(byte[] buffer, int offset, int count) => this.Write(buffer.AsSpan(offset, count));
+    public override void Write(byte[] buffer, int offset, int count)
+    {
+        this.Grow(count);
+        base.Write(buffer, offset, count);
+    }
     public override void Write(ReadOnlySpan<byte> buffer)
     {
-        long needed = this.Position + buffer.Length;
-        if (needed > this.Capacity)
-            this.Capacity = (int)Math.Min(Array.MaxLength, Math.Max(needed, Math.Max(256, this.Capacity + this.Capacity / 2L)));
+        this.Grow(buffer.Length);
         base.Write(buffer);
     }
-    public override void WriteByte(byte value) => this.Write([value]);
-    public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
+    public override void WriteByte(byte value)
     {
-        this.Write(buffer.AsSpan(offset, count));
-        return Task.CompletedTask;
+        this.Grow(1);
+        base.WriteByte(value);
     }
-    public override ValueTask WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
+
+    private void Grow(int count)
     {
-        this.Write(buffer.Span);
-        return ValueTask.CompletedTask;
+        long needed = this.Position + count;
+        if (needed > this.Capacity)
+            this.Capacity = (int)Math.Min(Array.MaxLength, Math.Max(needed, Math.Max(256, this.Capacity + this.Capacity / 2L)));
     }
 }

@@ -1,3 +1,5 @@
+using System.Web;
+
 namespace Privobex.Web;
 
 public sealed class AhHttpCachePolicy

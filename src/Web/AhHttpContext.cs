@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Caching;
+using System.Web;
 
 namespace Privobex.Web;
 

@@ -1,8 +1,5 @@
 using Privobex.Diagnostics;
-using Privobex.Extensions;
 using Privobex.Web.Handlers;
-using Privobex.Web.Media;
-using Privobex.Web.Plugins;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
