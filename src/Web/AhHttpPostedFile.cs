@@ -17,6 +17,7 @@ public sealed class AhHttpPostedFile
         this.response = response;
     }
 
+    public string Name => this.file.Name;
     public string FileName => this.file.FileName;
     public string ContentType => this.file.ContentType;
     public long ContentLength => this.file.Length;

@@ -6,20 +6,20 @@ namespace Privobex.Web
     /// <summary>
     /// Read-only view over a fixed array, so the count and order never change after construction.
     /// </summary>
-    public sealed class HttpPostedFileCollection : IReadOnlyList<HttpPostedFile>
+    public sealed class HttpPostedFileCollection : IReadOnlyList<AhHttpPostedFile>
     {
-        private readonly HttpPostedFile[] files;
+        private readonly AhHttpPostedFile[] files;
 
-        internal HttpPostedFileCollection() : this(new HttpPostedFile[0])
+        internal HttpPostedFileCollection() : this(new AhHttpPostedFile[0])
         {
         }
-        internal HttpPostedFileCollection(HttpPostedFile[] files)
+        internal HttpPostedFileCollection(AhHttpPostedFile[] files)
         {
             this.files = files;
         }
 
-        public HttpPostedFile this[int index] => this.files[index];
-        public HttpPostedFile this[string name]
+        public AhHttpPostedFile this[int index] => this.files[index];
+        public AhHttpPostedFile this[string name]
         {
             get
             {
@@ -39,7 +39,7 @@ namespace Privobex.Web
 
         public int Count => this.files.Length;
 
-        public IEnumerator<HttpPostedFile> GetEnumerator() => ((IEnumerable<HttpPostedFile>)this.files).GetEnumerator();
+        public IEnumerator<AhHttpPostedFile> GetEnumerator() => ((IEnumerable<AhHttpPostedFile>)this.files).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
     }
 }

@@ -23,7 +23,7 @@ namespace Privobex.Web.Handlers
             this.handler = handler;
         }
 
-        public override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             if (this.canGetHandler(args))
             {

@@ -22,11 +22,11 @@ namespace Privobex.Web.Handlers
         /// Every call builds a new http handler around the same process delegate.
         /// </summary>
         public DelegatingHandler(ProcessRequestDelegate processRequestDelegate, bool isReusable)
-            : this((p) => new DelegatingHttpHandler(processRequestDelegate, isReusable))
+            : this((p) => new DelegatingHttpHandler(c => processRequestDelegate(c)))
         {
         }
 
-        public override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             return this.getHandler(args);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 
 namespace Privobex.Web.Handlers
 {
@@ -18,7 +17,7 @@ namespace Privobex.Web.Handlers
             this.getHandler = getHandler;
         }
 
-        IHttpHandler IHttpHandlerFactory.GetHandler(HttpContext context, string requestType, string url, string pathTranslated)
+        IHttpAsyncHandler IHttpHandlerFactory.GetHandler(AhHttpContext context, string requestType, string url, string pathTranslated)
         {
             // A null result from the delegate is passed straight back to ASP.NET.
             return this.getHandler(new GetHandlerParams(context, requestType, url, pathTranslated));
@@ -27,7 +26,7 @@ namespace Privobex.Web.Handlers
         /// <summary>
         /// Handlers are not pooled, so there is nothing to release.
         /// </summary>
-        void IHttpHandlerFactory.ReleaseHandler(IHttpHandler handler)
+        public void ReleaseHandler(IHttpAsyncHandler handler)
         {
         }
     }

@@ -7,11 +7,11 @@ namespace Privobex.Web.Handlers
     /// </summary>
     /// <param name="args">Arguments of the handler request</param>
     /// <returns>An instances of IHttpHandler</returns>
-    public delegate IHttpHandler GetHandlerDelegate(GetHandlerParams args);
+    public delegate IHttpAsyncHandler GetHandlerDelegate(GetHandlerParams args);
 
     /// <summary>
     /// Processes the request directly against the HTTP context, without creating a handler
     /// instance.
     /// </summary>
-    public delegate void ProcessRequestDelegate(HttpContext context);
+    public delegate void ProcessRequestDelegate(AhHttpContext context);
 }

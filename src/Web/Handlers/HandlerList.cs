@@ -55,7 +55,7 @@ namespace Privobex.Web.Handlers
             }
         }
 
-        public override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             // Takes one snapshot, so a concurrent add is not seen partway through.
             var h = this.handlers;

@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using System.Web;
 namespace Privobex.Web.Handlers
 {
     public static class HttpResponseExtensions
     {
-        public static void TransmitStream(this HttpResponse response, Stream stream, string fileName) => TransmitStream(response, stream, fileName, null);
+        public static void TransmitStream(this AhHttpResponse response, Stream stream, string fileName) => TransmitStream(response, stream, fileName, null);
 
-        public static void TransmitStream(this HttpResponse response, Stream stream, string fileName, string contentType)
+        public static void TransmitStream(this AhHttpResponse response, Stream stream, string fileName, string contentType)
         {
             if (response == null)
                 throw new ArgumentNullException(nameof(response));
@@ -42,9 +41,9 @@ namespace Privobex.Web.Handlers
             }
         }
 
-        public static Task TransmitStreamAsync(this HttpResponse response, Stream stream, string fileName) => TransmitStreamAsync(response, stream, fileName, null);
+        public static Task TransmitStreamAsync(this AhHttpResponse response, Stream stream, string fileName) => TransmitStreamAsync(response, stream, fileName, null);
 
-        public static async Task TransmitStreamAsync(this HttpResponse response, Stream stream, string fileName, string contentType)
+        public static async Task TransmitStreamAsync(this AhHttpResponse response, Stream stream, string fileName, string contentType)
         {
             if (response == null)
                 throw new ArgumentNullException(nameof(response));
@@ -72,6 +71,22 @@ namespace Privobex.Web.Handlers
                 await response.OutputStream.WriteAsync(buffer, 0, length);
                 length = await stream.ReadAsync(buffer, 0, buffer.Length);
             }
+        }
+
+        /// <summary>
+        /// Writes the headers of a cacheable static file: its content type (from the path), public
+        /// cacheability, its last modification time, and gzip encoding when the body is compressed.
+        /// </summary>
+        public static void WriteCacheHeaders(this AhHttpResponse response, string path, DateTime lastModified, bool compressed)
+        {
+            if (response == null)
+                throw new ArgumentNullException(nameof(response));
+
+            response.ContentType = MimeMapping.GetMimeMapping(path);
+            response.Cache.SetCacheability(System.Web.HttpCacheability.Public);
+            response.Cache.SetLastModified(lastModified);
+            if (compressed)
+                response.AppendHeader("Content-Encoding", "gzip");
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Privobex.Web.Handlers
     {
         protected abstract IEnumerator<Handler> GetHandlersEnumerator(GetHandlerParams args);
 
-        public sealed override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public sealed override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             IEnumerator<Handler> e = this.GetHandlersEnumerator(args);
 
@@ -20,7 +20,7 @@ namespace Privobex.Web.Handlers
             // candidates are never asked. Empty list yields null.
             while (e.MoveNext())
             {
-                IHttpHandler h = e.Current.GetHttpHandler(args);
+                IHttpAsyncHandler h = e.Current.GetHttpHandler(args);
                 if (h != null)
                     return h;
             }

@@ -4,6 +4,7 @@ using System.Text;
 using System.Web;
 using Privobex;
 using Privobex.Web.Security;
+using FormsAuthenticationTicket = Privobex.Web.Security.AhAuthenticationTicket;
 namespace System.Web.Security
 {
     public static class FormsAuthentication

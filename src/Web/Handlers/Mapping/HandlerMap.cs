@@ -34,7 +34,7 @@ namespace Privobex.Web.Handlers.Mapping
                 this.mappedHandlers = handlers;
             }
         }
-        public override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             var h = this.mappedHandlers;
             foreach (var handler in h)
