@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
+using System.Security.Principal;
 using Microsoft.Extensions.Logging;
 using Privobex.Web.Handlers;
+using Privobex.Web.Security;
 
 #nullable enable
 
@@ -32,6 +34,9 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
                 await next(nativeContext);
                 return;
             }
+
+            Authenticate(context);
+            context.Items[AntiCsrfContext.TokenName] = new AntiCsrfToken(context.User?.Identity?.Name ?? string.Empty, DateTimeOffset.UtcNow);
 
             try
             {
@@ -73,5 +78,33 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
             context.Response.InnerDispose();
             AhHttpContext.Current = null;
         }
+    }
+
+    /// <summary>
+    /// Signs the request's user in from the forms cookie while its ticket has not expired, and
+    /// renews the cookie when the ticket is old; a cookie that can't be read is ignored.
+    /// </summary>
+    private static void Authenticate(AhHttpContext context)
+    {
+        var cookie = context.Request.Cookies[AhAuthentication.FormsCookieName]?.Value;
+        if (string.IsNullOrEmpty(cookie))
+            return;
+
+        AhAuthenticationTicket? ticket;
+        try
+        {
+            ticket = AhAuthentication.Decrypt(cookie);
+        }
+        catch
+        {
+            return;
+        }
+
+        if (ticket is null || ticket.Expired)
+            return;
+
+        context.User = new GenericPrincipal(new GenericIdentity(ticket.Name, "Forms"), []);
+        if (!ReferenceEquals(AhAuthentication.RenewTicketIfOld(ticket), ticket))
+            AhAuthentication.SetAuthCookie(ticket.Name, ticket.IsPersistent);
     }
 }
