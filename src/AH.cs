@@ -56,6 +56,18 @@ public static class AH
     /// Returns null when the value equals <paramref name="nullValue"/>, otherwise the value.
     /// </summary>
     public static object? NullIf(object? value, object? nullValue) => object.Equals(value, nullValue) ? null : value;
+    public static string? NullIf(string? value, string? nullValue) => value == nullValue ? null : value;
+    public static T? NullIf<T>(T value, T nullValue) where T : struct => EqualityComparer<T>.Default.Equals(value, nullValue) ? null : value;
+
+    /// <summary>
+    /// Returns the first value that is neither null nor empty, or null.
+    /// </summary>
+    public static string? CoalesceString(params string?[] values) => values.FirstOrDefault(v => !string.IsNullOrEmpty(v));
+
+    /// <summary>
+    /// Parses an integer (invariant culture); null or anything else that is not an integer gives null.
+    /// </summary>
+    public static int? ParseInt(string? value) => int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : null;
 
     /// <summary>
     /// Writes bytes as hexadecimal text, two digits a byte.

@@ -1,5 +1,7 @@
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Privobex;
 
@@ -22,4 +24,28 @@ public static class TalroVel
     /// Gets or sets the version of the hosting application; defaults to the entry assembly's version.
     /// </summary>
     public static Version? ApplicationVersion { get; set; } = Assembly.GetEntryAssembly()?.GetName().Version;
+
+    public static class Util
+    {
+        /// <summary>
+        /// Writes values as JSON for pages and scripts.
+        /// </summary>
+        public static class JavaScript
+        {
+            private static readonly JsonSerializerSettings settings = new() { StringEscapeHandling = StringEscapeHandling.EscapeHtml };
+
+            public static string ToJson(object? value) => JsonConvert.SerializeObject(value, settings);
+
+            public static void WriteJson(TextWriter writer, object? value)
+            {
+                ArgumentNullException.ThrowIfNull(writer);
+                JsonSerializer.Create(settings).Serialize(writer, value);
+            }
+
+            /// <summary>
+            /// Returns script text that <see cref="ToJson"/> and <see cref="WriteJson"/> write as it is, not as a string.
+            /// </summary>
+            public static JRaw Literal(string script) => new(script);
+        }
+    }
 }

@@ -94,4 +94,18 @@ public sealed class PrivobexExtensionsManager
     /// Gets the assemblies that extensions share with the host instead of loading their own copies.
     /// </summary>
     public IReadOnlyList<AssemblyName> RedirectedAssemblies { get; }
+
+    /// <summary>
+    /// Finds a type by its assembly-qualified or full name in the host or in any loaded extension
+    /// assembly; null when there is none.
+    /// </summary>
+    public static Type? GetPossiblyExtensibleType(string typeName)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(typeName);
+        if (Type.GetType(typeName, throwOnError: false) is { } type)
+            return type;
+
+        var fullName = typeName.Split(',')[0].Trim();
+        return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, throwOnError: false)).FirstOrDefault(t => t is not null);
+    }
 }

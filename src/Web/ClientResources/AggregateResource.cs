@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web.UI;
 
 namespace Privobex.Web.ClientResources
 {
@@ -16,7 +15,7 @@ namespace Privobex.Web.ClientResources
         /// <param name="aggregateKeyName">Unique key for the aggregate Resource.</param>
         /// <param name="resources">A set of resources to aggregate.</param>
         public AggregateResource(string aggregateKeyName, params ClientResource[] resources)
-            : base(null, aggregateKeyName, resources)
+            : base((string)null, aggregateKeyName, resources)
         {
             // Null checks run only after the base constructor has already received both arguments.
             if (aggregateKeyName == null)
@@ -42,7 +41,7 @@ namespace Privobex.Web.ClientResources
         /// Writes nothing, since an aggregate only groups other resources under one key and has no
         /// markup of its own.
         /// </summary>
-        internal protected override void WriteHtml(HtmlTextWriter writer, ClientResourceManager manager)
+        internal protected override void WriteHtml(SlimHtmlTextWriter writer, ClientResourceManager manager)
         {
         }
     }

@@ -188,7 +188,7 @@ public sealed class AhClientResourceLibrary
             int compressedSize = reader.ReadInt32();
             int size = reader.ReadInt32();
             var flags = (ResourceFlags)reader.ReadByte();
-            yield return KeyValuePair.Create(path, new ResourceInfo(eTag, size, compressedSize, offset, flags));
+            yield return KeyValuePair.Create(path, new ResourceInfo(eTag, compressedSize, size, offset, flags));
         }
     }
 }

@@ -114,7 +114,7 @@ public class JavascriptResource : ClientResource
     /// Not documented.
     /// </summary>
     /// <remarks>Not intended for general usage.</remarks>
-    public JavascriptResource(string relativePath, params ReadOnlySpan<ClientResource> dependencies) : base(null, relativePath, dependencies) { }
+    public JavascriptResource(string relativePath, params ReadOnlySpan<ClientResource> dependencies) : base((string)null, relativePath, dependencies) { }
     /// <summary>
     /// Initializes a new instance of the <see cref="JavascriptResource"/> class.
     /// </summary>
@@ -235,7 +235,7 @@ public class StylesheetResource : ClientResource
     /// Not documented.
     /// </summary>
     /// <remarks>Not intended for general usage.</remarks>
-    public StylesheetResource(string relativePath, params ReadOnlySpan<ClientResource> dependencies) : base(null, relativePath, dependencies) { }
+    public StylesheetResource(string relativePath, params ReadOnlySpan<ClientResource> dependencies) : base((string)null, relativePath, dependencies) { }
     /// <summary>
     /// Initializes a new instance of the <see cref="StylesheetResource"/> class.
     /// </summary>

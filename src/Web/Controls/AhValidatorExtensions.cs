@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
-using TalroVel;
-using TalroVel.Util;
+using static Privobex.TalroVel.Util;
 
 namespace Privobex.Web.Controls;
 
@@ -23,7 +22,7 @@ internal static class AhValidatorExtensions
             config.Add(nameof(validator.Required), true);
         if (validator.MaxLength.GetValueOrDefault() > 0)
             config.Add(nameof(validator.MaxLength), validator.MaxLength);
-        if (validator.Type != ValidationType.String)
+        if (validator.Type != ValidationType.None)
             config.Add(nameof(validator.Type), (int)validator.Type);
         if (!string.IsNullOrEmpty(validator.Pattern))
             config.Add(nameof(validator.Pattern), validator.Pattern);

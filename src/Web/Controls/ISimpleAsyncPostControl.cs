@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.UI;
 using Privobex.Web.ClientResources;
 
 namespace Privobex.Web.Controls

@@ -5,6 +5,6 @@ namespace Privobex.Web.Controls
     /// </summary>
     public interface ISimpleValidator
     {
-        ValidationResults Validate();
+        Task<ValidationResults> ValidateAsync();
     }
 }

@@ -47,7 +47,7 @@ namespace Privobex.Web.Controls
         /// Same delegate as GetAutoCompleteValues, so setting either one replaces the other.
         /// </summary>
         [Obsolete("Use GetAutoCompleteValues", true)]
-        public Func<string, HttpContext, Task<IEnumerable<string>>> GetAutoCompleteValuesWithContext
+        public Func<string, AhHttpContext, IAsyncEnumerable<string>> GetAutoCompleteValuesWithContext
         {
             get => this.GetAutoCompleteValues;
             set => this.GetAutoCompleteValues = value;

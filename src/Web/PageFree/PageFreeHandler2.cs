@@ -129,8 +129,7 @@ public abstract class PageFreeHandler2 : Privobex.Web.Handlers.Handler
                 }
             }
 
-            // A direct cast: the arguments must actually be GetHandlerParams2, or this throws.
-            return ActivatorUtilitiesEx.CreateInstance<THandler>((GetHandlerParams2)a, rootLen);
+            return ActivatorUtilitiesEx.CreateInstance<THandler>(a, rootLen);
         }
     }
 }

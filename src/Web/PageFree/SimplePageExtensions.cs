@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.IO;
-using TalroVel.Util;
+using System.Reflection;
+using static Privobex.TalroVel.Util;
 namespace Privobex.Web.PageFree
 {
     /// <summary>
@@ -16,7 +17,7 @@ namespace Privobex.Web.PageFree
         /// <param name="url">Protocol-relative URL to redirect to.</param>
         public static void RedirectAndCompleteRequest(this SimplePageBase page, string url)
         {
-            page.Context.Response.RedirectAndCompleteRequest(url);
+            page.Context.Response.Redirect(url);
         }
         /// <summary>
         /// Redirects to the new URL with the status code set to MOVED PERMANENT (301) and completes the request.
@@ -25,7 +26,7 @@ namespace Privobex.Web.PageFree
         /// <param name="url">Protocol-relative URL to redirect to.</param>
         public static void RedirectPermanentAndCompleteRequest(this SimplePageBase page, string url)
         {
-            page.Context.Response.RedirectPermanentAndCompleteRequest(url);
+            page.Context.Response.RedirectPermanent(url);
         }
 
         /// <summary>

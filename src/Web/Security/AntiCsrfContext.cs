@@ -1,4 +1,5 @@
 #nullable enable
+using Privobex.Web.Controls;
 
 namespace Privobex.Web.Security;
 
@@ -23,6 +24,18 @@ public static class AntiCsrfContext
     {
         ArgumentNullException.ThrowIfNull(token);
         return AH.FormatHex(EncryptionKey.Protect(TalroVel.UTF8Encoding.GetBytes(token.ToString())));
+    }
+
+    /// <summary>
+    /// Returns a script that sends the request's token with every jQuery Ajax request, as the
+    /// request header <see cref="TokenName"/>; null when validation is off or there is no token.
+    /// </summary>
+    public static ISimpleControl? CreateAjaxPreFilterControl(AhHttpContext? context)
+    {
+        if (!EnableAntiCsrfTokenValidation || context?.Items[TokenName] is not AntiCsrfToken token)
+            return null;
+
+        return new JavascriptBlock($"$.ajaxPrefilter(function(o,oo,xhr){{xhr.setRequestHeader({TalroVel.Util.JavaScript.ToJson(TokenName)},{TalroVel.Util.JavaScript.ToJson(EncryptToken(token))});}});");
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using System.Collections;
-using TalroVel.Util;
+using static Privobex.TalroVel.Util;
 using Privobex.Web.ClientResources;
 
 namespace Privobex.Web.Controls.Layout;

@@ -1,7 +1,6 @@
 using System.Collections;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
-using Privobex.Web.Helpers;
 
 namespace Privobex.Web.Controls.Layout;
 

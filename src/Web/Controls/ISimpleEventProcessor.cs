@@ -5,7 +5,7 @@ namespace Privobex.Web.Controls
     /// <summary>
     /// Combined interface of <see cref="ISimplePostControl"/> and <see cref="ISimpleControl"/>.
     /// </summary>
-    public interface ISimpleEventProcesser : ISimplePostControl, ISimpleControl
+    public interface ISimpleEventProcessor : ISimplePostControl, ISimpleControl
     {
         /// <summary>
         /// Handles a named event together with its argument string, as posted by the client.

@@ -1,0 +1,10 @@
+namespace Privobex.Web.Controls;
+
+public enum CssUnitType
+{
+    Unspecified,
+    Pixels,
+    Percent,
+    Points,
+    Em
+}

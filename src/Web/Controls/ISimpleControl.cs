@@ -1,0 +1,9 @@
+namespace Privobex.Web.Controls;
+
+/// <summary>
+/// A control that writes itself as HTML.
+/// </summary>
+public interface ISimpleControl
+{
+    void WriteHtml(SlimHtmlTextWriter writer);
+}

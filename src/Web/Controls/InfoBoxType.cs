@@ -1,0 +1,10 @@
+namespace Privobex.Web.Controls;
+
+public enum InfoBoxType
+{
+    None,
+    Info,
+    Success,
+    Warning,
+    Error
+}

@@ -1,0 +1,8 @@
+namespace Privobex.Web.PageFree;
+
+public enum RedirectType
+{
+    None,
+    Temporary,
+    Permanent
+}
