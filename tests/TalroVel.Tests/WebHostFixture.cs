@@ -15,7 +15,11 @@ namespace TalroVel.Tests;
 /// </summary>
 public sealed class WebHostFixture : IAsyncLifetime
 {
-    static WebHostFixture() => Privobex.TalroVel.ApplicationName = "TestApp";
+    /// <summary>
+    /// Names the application before any test runs, as a host's start does.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void SetApplicationName() => Privobex.TalroVel.ApplicationName = "TestApp";
 
     public IHost Host { get; private set; } = null!;
     public HttpClient Client { get; private set; } = null!;

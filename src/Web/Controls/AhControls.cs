@@ -80,6 +80,10 @@ namespace Privobex.Web.Controls
                 case ISimpleControl c:
                     controls.Add(c);
                     break;
+                // An attribute in the content is applied to the element that owns the collection.
+                case ElementAttribute a when controls is SimpleControlCollection { Owner: System.Web.UI.IAttributeAccessor owner }:
+                    a.SetOnAccessor(owner);
+                    break;
                 case string s:
                     controls.Add(new LiteralHtml(s));
                     break;

@@ -13,7 +13,7 @@ namespace Privobex.Web.Controls;
 /// The `Element` class is used to create and manage custom HTML elements.
 /// It provides properties and methods to manipulate the attributes, classes, and styles of an element.
 /// </remarks>
-public class Element : SimplePageControl, IMandatoryClientIdPolicyContainer
+public class Element : SimplePageControl, IMandatoryClientIdPolicyContainer, System.Web.UI.IAttributeAccessor
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="Element"/> class with the specified element type.
@@ -281,7 +281,20 @@ public class Element : SimplePageControl, IMandatoryClientIdPolicyContainer
         // Classes are written separately from Attributes, just after the start tag, so they do not
         // go through the Attributes collection.
         writer.WriteClassAttribute(this.Classes);
-        writer.WriteAttributes(this.Attributes);
+        if (this.Styles.Count == 0)
+        {
+            writer.WriteAttributes(this.Attributes);
+        }
+        else
+        {
+            // Styles (such as Width and Height) go into the style attribute, ahead of any raw Style.
+            foreach (var attribute in this.Attributes)
+            {
+                if (!string.Equals(attribute.Key, "style", StringComparison.OrdinalIgnoreCase))
+                    writer.WriteAttribute(attribute.Key, attribute.Value);
+            }
+            writer.WriteAttribute("style", string.Concat(this.Styles.Select(s => s.Key + ":" + s.Value + ";")) + this.Style);
+        }
         this.WriteInnerHtml(writer);
         writer.WriteEndTag();
     }
@@ -302,4 +315,7 @@ public class Element : SimplePageControl, IMandatoryClientIdPolicyContainer
         this.AttributeMunge?.Invoke(this, new AttributeMungeEventArgs(this.Attributes));
         this.WriteHtml(writer);
     }
+
+    string System.Web.UI.IAttributeAccessor.GetAttribute(string key) => this.Attributes[key];
+    void System.Web.UI.IAttributeAccessor.SetAttribute(string key, string value) => this.Attributes[key] = value;
 }

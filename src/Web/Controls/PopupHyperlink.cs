@@ -74,9 +74,8 @@ public sealed class PopupHyperlink : A
             onClickEventAppendum.Append(this.Attributes["onclick"]); //make this function a last call in the onclick (to prevent undesired redirection if an earlier function returns false).
         }
 
-        // The built code already ends with any existing handler, and += writes it after the
-        // original.
-        this.Attributes["onclick"] += onClickEventAppendum.ToString();
+        // The built code already ends with any existing handler, so it replaces the attribute.
+        this.Attributes["onclick"] = onClickEventAppendum.ToString();
         base.WriteHtml(writer);
     }
 }

@@ -14,6 +14,11 @@ public class SimpleControlCollection : IList<ISimpleControl>, IReadOnlyList<ISim
     private ISimpleControl[] items;
     private readonly SimplePageControl? owner;
 
+    /// <summary>
+    /// Gets the control whose children these are, if any.
+    /// </summary>
+    internal SimplePageControl? Owner => this.owner;
+
     private SimpleControlCollection(ISimpleControl[] initialArray) => this.items = initialArray;
 
     public SimpleControlCollection(SimplePageControl owner) : this(new ISimpleControl[8])

@@ -28,6 +28,7 @@ public sealed class NavigationDropdown : Div, IUserNavigationControlsChildContro
     private string CssClass { get => "nav__dropdown"; }
 
     public NavigationDropdownType DropdownType { get; set; }
+    private bool childrenAdded;
     protected override void WriteHtml(SlimHtmlTextWriter writer)
     {
         string getDropdownType()
@@ -46,12 +47,16 @@ public sealed class NavigationDropdown : Div, IUserNavigationControlsChildContro
             }
         }
 
-        // Children and classes are added on every render, so rendering the same instance twice
-        // duplicates them.
-        this.Classes.Insert(0, this.CssClass);
-        this.Attributes.Add("tabindex", "-1");
-        this.Controls.Add(new Span { Classes = { "nav__icon", getDropdownType() } });
-        this.Controls.Add(new Div(new Ul(this.Links) { Classes = { "nav__navigation" } }) { Classes = { "nav__container" } });
+        // Children and classes are added on the first render only, so the same instance can be
+        // rendered again (as a partial render does).
+        if (!this.childrenAdded)
+        {
+            this.childrenAdded = true;
+            this.Classes.Insert(0, this.CssClass);
+            this.Controls.Add(new Span { Classes = { "nav__icon", getDropdownType() } });
+            this.Controls.Add(new Div(new Ul(this.Links) { Classes = { "nav__navigation" } }) { Classes = { "nav__container" } });
+        }
+        this.Attributes["tabindex"] = "-1";
 
         base.WriteHtml(writer);
     }
