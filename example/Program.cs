@@ -2,6 +2,7 @@ using Privobex;
 using Privobex.Diagnostics;
 using Privobex.Web;
 using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
 
 TalroVel.ApplicationName = "Example";
 Logger.AddMessenger(new ConsoleMessenger());
@@ -10,7 +11,9 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddBackgroundTaskQueue();
 var app = builder.Build();
 
-DynamicHttpHandling.AddHandler(a => a.Url == "/", new Handler((AhHttpContext context) => context.Response.Write("Back end example")));
+#pragma warning disable CS0618 // PageFreeHandler is the handler for pages found by their URL attributes
+DynamicHttpHandling.AddHandler(new PageFreeHandler(typeof(Program).Assembly));
+#pragma warning restore CS0618
 
 app.UseAhWeb();
 app.Run();

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Privobex.Diagnostics;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
+using Privobex.Web.HttpArgs;
 using Privobex.Web.Security;
 
 namespace Privobex.Web.PageFree;
@@ -157,6 +158,8 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
     public virtual async Task ProcessRequestAsync(AhHttpContext context)
     {
         this.Context = context ?? throw new ArgumentNullException(nameof(context));
+        // URL and query-string arguments are bound to the page's properties before anything else.
+        HttpArgumentProvider.InitializeArguments(this, context);
 
         await this.ExecutePageLifeCycleAsync().ConfigureAwait(false);
 
@@ -257,9 +260,6 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
             }
 
             IncludeClientResource(TalroVelWebCR.AH);
-            // A second validator script inside the form. It runs InitializeForms once the forms
-            // are present.
-            ctlHeadContent.Controls.Add(new FormValidator());
         }
 
         if (this.ShouldStopProcessingRequest)
@@ -530,15 +530,16 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
             {
                 new
                 {
-                    pageLanguage = this.PageLanguage,
-                    title = this.Title,
-                    head = this.ctlHeadContent,
-                    content = this.ctlMainContent,
-                    copyright = $"{TalroVel.ApplicationName} © {DateTime.UtcNow.Year} Privobex, LLC",
-                    productVersionMessage = this.GetProductVersionText(),
-                    notification = this.GetNotificationBar(),
-                    navigation = this.GetNavigationBar(),
-                    currentUser = this.GetCurrentUserControl()
+                    Language = this.PageLanguage,
+                    Title = this.Title,
+                    HeadContent = this.ctlHeadContent,
+                    MainContent = this.ctlMainContent,
+                    ProductDescription = $"{TalroVel.ApplicationName} © {DateTime.UtcNow.Year} Privobex, LLC",
+                    ProductName = TalroVel.ApplicationName,
+                    ProductVersion = this.GetProductVersionText(),
+                    NotificationBar = this.GetNotificationBar(),
+                    NavigationBar = this.GetNavigationBar(),
+                    CurrentUser = this.GetCurrentUserControl()
                 },
                 this.GetAdditionalFauxMasterPageReplacements()
             }
@@ -572,9 +573,9 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
             writer,
             new
             {
-                redirectParentUrl = new LiteralHtml(!string.IsNullOrEmpty(options.RedirectParentUrl) ? System.Web.HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true) : "null"),
-                triggerRefresh = options.TriggerRefresh ? "true" : "false",
-                args = new LiteralHtml(TalroVel.Util.JavaScript.ToJson(options.CloseModalArgs))
+                RedirectUrl = new LiteralHtml(!string.IsNullOrEmpty(options.RedirectParentUrl) ? System.Web.HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true) : "null"),
+                TriggerRefresh = options.TriggerRefresh ? "true" : "false",
+                CloseArgs = new LiteralHtml(TalroVel.Util.JavaScript.ToJson(options.CloseModalArgs))
             }
         );
     }
@@ -631,7 +632,7 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
 
         protected override IEnumerable<ClientResource> GetClientResources()
         {
-            // Both validator scripts depend on jQuery.
+            // The validator script depends on jQuery.
             return [TalroVelCR.jquery];
         }
 
