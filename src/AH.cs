@@ -65,6 +65,15 @@ public static class AH
     public static string? CoalesceString(params string?[] values) => values.FirstOrDefault(v => !string.IsNullOrEmpty(v));
 
     /// <summary>
+    /// Splits text into its lines, at \r\n, \n or \r.
+    /// </summary>
+    public static string[] SplitNewLines(string text)
+    {
+        ArgumentNullException.ThrowIfNull(text);
+        return text.ReplaceLineEndings("\n").Split('\n');
+    }
+
+    /// <summary>
     /// Parses an integer (invariant culture); null or anything else that is not an integer gives null.
     /// </summary>
     public static int? ParseInt(string? value) => int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : null;

@@ -33,6 +33,7 @@ public sealed class ShopDb(InMemoryDatabase database, bool keepConnection = true
     public int Products_Add(string name, decimal? price) => this.ExecuteScalar<int>("Products_Add",
         [In("@Name", name), In("@Price", price), new("@Id", DbType.Int32, 0, ParameterDirection.Output, null)], 2);
     public IEnumerable<Product> BadRows() => this.EnumerateTable<Product>("Products_Bad", []);
+    public IList<StoredProcInfo> StoredProcs_GetAll() => this.EnumerateTable<StoredProcInfo>("StoredProcs_GetAll", []).ToList();
     public Stream? Products_Image(int id) => this.ReadAsStream("Products_Image", [In("@Id", id)]);
     public Task<Stream?> Products_ImageAsync(int id) => this.ReadAsStreamAsync("Products_Image", [In("@Id", id)]);
 }

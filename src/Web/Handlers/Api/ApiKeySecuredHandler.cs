@@ -116,7 +116,7 @@ public abstract class ApiKeySecuredHandler : StandardApiHandler
             TimeStamp: DateTimeOffset.Now,
             RequestUrl: request.RawUrl,
             RequestMethod: request.HttpMethod,
-            RequestIPAddress: request.UserHostAddress,
+            RequestIPAddress: request.UserIpAddress,
             ResponseCode: responseCode,
             ResponseBody: includeResponseBody ? responseBody : null,
             RequestBody: null
