@@ -41,7 +41,7 @@ public sealed class ShopDb(InMemoryDatabase database, bool keepConnection = true
 [Collection("Database statistics")]
 public class DataTests
 {
-    private static InMemoryDatabase CreateDatabase()
+    internal static InMemoryDatabase CreateDatabase()
     {
         var db = new InMemoryDatabase();
         var products = db.Data.Tables.Add("Products");

@@ -52,15 +52,7 @@ public static class ShopApi
 
     private static InMemoryDatabase CreateDatabase()
     {
-        var db = new InMemoryDatabase();
-        var products = db.Data.Tables.Add("Products");
-        products.Columns.Add("Id", typeof(int));
-        products.Columns.Add("Name", typeof(string));
-        products.Columns.Add("Active", typeof(string));
-        products.Columns.Add("Price", typeof(decimal));
-        products.Columns.Add("Image", typeof(byte[]));
-        products.Rows.Add(1, "Apple", "Y", 1.5m, DBNull.Value);
-
+        var db = DataTests.CreateDatabase();
         var procs = db.Data.Tables.Add("StoredProcs");
         foreach (var column in new[] { "StoredProc_Name", "Internal_Indicator", "Description_Text", "Remarks_Text", "OutputPropertyNames_Csv" })
             procs.Columns.Add(column, typeof(string));
@@ -69,14 +61,6 @@ public static class ShopApi
         procs.Rows.Add("Products_Purge", "Y", "Internal only.", DBNull.Value, DBNull.Value);
 
         db.AddProcedure("StoredProcs_GetAll", (data, p) => [data.Tables["StoredProcs"]!.Copy()]);
-        db.AddProcedure("Products_GetAll", (data, p) => [new DataView(data.Tables["Products"], "", "Id", DataViewRowState.CurrentRows).ToTable(false, "Id", "Name", "Active", "Price")]);
-        db.AddProcedure("Products_Add", (data, p) =>
-        {
-            var table = data.Tables["Products"]!;
-            p["@Id"] = table.Rows.Count + 1;
-            table.Rows.Add(p["@Id"], p["@Name"], "Y", p["@Price"] ?? DBNull.Value, DBNull.Value);
-            return [];
-        });
         return db;
     }
 }
