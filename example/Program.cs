@@ -14,6 +14,14 @@ var app = builder.Build();
 #pragma warning disable CS0618 // PageFreeHandler is the handler for pages found by their URL attributes
 DynamicHttpHandling.AddHandler(new PageFreeHandler(typeof(Program).Assembly));
 #pragma warning restore CS0618
+DynamicHttpHandling.AddHandler(AhStaticResourceHandler.CreateDefault<ExampleModule>());
 
 app.UseAhWeb();
 app.Run();
+
+/// <summary>
+/// Names the example's assembly, whose client resources are served from the site root.
+/// </summary>
+internal sealed class ExampleModule : PrivobexHttpModule
+{
+}

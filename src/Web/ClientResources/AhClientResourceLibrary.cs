@@ -173,7 +173,7 @@ public sealed class AhClientResourceLibrary
     }
 
     /// <summary>
-    /// Each entry is a length-prefixed path, a 20-byte hash written as hex for the ETag, an Int32
+    /// Each entry is a length-prefixed path, a 20-byte hash written as quoted hex for the ETag, an Int32
     /// offset, two Int32 sizes and one flag byte.
     /// </summary>
     private static IEnumerable<KeyValuePair<string, ResourceInfo>> ReadEntries(ReadOnlyMemoryStream stream, int entryCount)
@@ -183,7 +183,8 @@ public sealed class AhClientResourceLibrary
         for (int i = 0; i < entryCount; i++)
         {
             string path = reader.ReadString();
-            string eTag = reader.ReadBytes(20).FormatHex(false);
+            // HTTP entity tags are quoted strings.
+            string eTag = "\"" + reader.ReadBytes(20).FormatHex(false) + "\"";
             int offset = reader.ReadInt32();
             int compressedSize = reader.ReadInt32();
             int size = reader.ReadInt32();

@@ -50,8 +50,8 @@ public sealed class AhStaticResourceHandler : Handler
         where TModule : PrivobexHttpModule
     {
         return new AhStaticResourceHandler(
-            new AhStaticResourceSource(typeof(ClientResources.TalroVelCR).Assembly, "/resources/TalroVel/", doNotThrow404: false),
-            new AhStaticResourceSource(typeof(TModule).Assembly, doNotThrow404: true)
+            new AhStaticResourceSource(typeof(ClientResources.TalroVelCR).Assembly, "/resources/TalroVel/", DoNotThrow404: false),
+            new AhStaticResourceSource(typeof(TModule).Assembly, DoNotThrow404: true)
         );
     }
     /// <summary>

@@ -1,0 +1,48 @@
+using System.IO.Compression;
+using System.Net;
+using Privobex.Web.ClientResources;
+using Privobex.Web.Handlers;
+using Xunit;
+
+namespace TalroVel.Tests;
+
+[Collection("Web")]
+public class ClientResourceTests(WebHostFixture fixture)
+{
+    private static readonly string SiteCss = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../ClientResources/css/site.css"));
+
+    static ClientResourceTests() => DynamicHttpHandling.AddHandler(new AhStaticResourceHandler(new AhStaticResourceSource(typeof(ClientResourceTests).Assembly, "/resources/TalroVel.Tests/")));
+
+    private HttpClient Client => fixture.Client;
+
+    [Fact]
+    public async Task PackedResourceIsServedWithTypeETagAndBrotli()
+    {
+        var plain = await this.Client.GetAsync("/resources/TalroVel.Tests/css/site.css");
+        Assert.Equal(HttpStatusCode.OK, plain.StatusCode);
+        Assert.Equal("text/css", plain.Content.Headers.ContentType?.MediaType);
+        Assert.Equal(SiteCss, await plain.Content.ReadAsStringAsync());
+        var etag = Assert.Single(plain.Headers.GetValues("ETag"));
+        Assert.Matches("^\"[0-9a-f]{40}\"$", etag);
+
+        using var conditional = new HttpRequestMessage(HttpMethod.Get, "/resources/TalroVel.Tests/css/site.css") { Headers = { { "If-None-Match", etag } } };
+        Assert.Equal(HttpStatusCode.NotModified, (await this.Client.SendAsync(conditional)).StatusCode);
+
+        using var br = new HttpRequestMessage(HttpMethod.Get, "/resources/TalroVel.Tests/CSS/Site.css") { Headers = { { "Accept-Encoding", "br" } } };
+        var compressed = await this.Client.SendAsync(br);
+        Assert.Equal(["br"], compressed.Content.Headers.ContentEncoding);
+        using var reader = new StreamReader(new BrotliStream(await compressed.Content.ReadAsStreamAsync(), CompressionMode.Decompress));
+        Assert.Equal(SiteCss, await reader.ReadToEndAsync());
+
+        Assert.Equal("var x=1;\n", await this.Client.GetStringAsync("/resources/TalroVel.Tests/app.js"));
+        Assert.Equal(HttpStatusCode.NotFound, (await this.Client.GetAsync("/resources/TalroVel.Tests/missing.js")).StatusCode);
+    }
+
+    [Fact]
+    public void ClientResourceOpensFromThePack()
+    {
+        _ = new AhStaticResourceHandler(new AhStaticResourceSource(typeof(ClientResourceTests).Assembly));
+        using var stream = new ClientResource(typeof(ClientResourceTests).Assembly, "css/site.css").Open(new ClientResourceManager("/resources", p => p));
+        Assert.Equal(SiteCss, new StreamReader(stream).ReadToEnd());
+    }
+}
