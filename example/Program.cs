@@ -15,6 +15,7 @@ var app = builder.Build();
 DynamicHttpHandling.AddHandler(new PageFreeHandler(typeof(Program).Assembly));
 #pragma warning restore CS0618
 DynamicHttpHandling.AddHandler(AhStaticResourceHandler.CreateDefault<ExampleModule>());
+DynamicHttpHandling.AddHandler(new Privobex.Web.DP.DpEndPointHandler(typeof(Program).Assembly));
 
 app.UseAhWeb();
 app.Run();

@@ -28,28 +28,27 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
         AhHttpContext.Current = context;
         try
         {
-            var handler = handlerFactory.GetHandler(context, context.Request.HttpMethod, nativeContext.Request.Path.Value ?? "/", context.Request.PhysicalPath);
-            if (handler is null)
-            {
-                await next(nativeContext);
-                return;
-            }
-
-            Authenticate(context);
-            context.Items[AntiCsrfContext.TokenName] = new AntiCsrfToken(context.User?.Identity?.Name ?? string.Empty, DateTimeOffset.UtcNow);
-
+            IHttpAsyncHandler? handler = null;
             try
             {
-                context.Handler = handler;
-                await handler.ProcessRequestAsync(context);
-
-                // Server.Transfer only records its target; each target runs here in turn.
-                while (context.TransferTarget is { } target)
+                // A handler may refuse a request (for example with a 400) while it is being found.
+                handler = handlerFactory.GetHandler(context, context.Request.HttpMethod, nativeContext.Request.Path.Value ?? "/", context.Request.PhysicalPath);
+                if (handler is not null)
                 {
-                    context.TransferTarget = null;
-                    context.Response.ClearContent();
-                    context.Handler = target;
-                    await target.ProcessRequestAsync(context);
+                    Authenticate(context);
+                    context.Items[AntiCsrfContext.TokenName] = new AntiCsrfToken(context.User?.Identity?.Name ?? string.Empty, DateTimeOffset.UtcNow);
+
+                    context.Handler = handler;
+                    await handler.ProcessRequestAsync(context);
+
+                    // Server.Transfer only records its target; each target runs here in turn.
+                    while (context.TransferTarget is { } target)
+                    {
+                        context.TransferTarget = null;
+                        context.Response.ClearContent();
+                        context.Handler = target;
+                        await target.ProcessRequestAsync(context);
+                    }
                 }
             }
             catch (Exception ex)
@@ -68,6 +67,12 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
                     context.Response.ContentType = "text/plain";
                     context.Response.Write(ex.Message);
                 }
+            }
+
+            if (handler is null && context.Error is null)
+            {
+                await next(nativeContext);
+                return;
             }
 
             // Sends the buffered body; without it the response would be empty.

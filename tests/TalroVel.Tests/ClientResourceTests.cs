@@ -11,8 +11,6 @@ public class ClientResourceTests(WebHostFixture fixture)
 {
     private static readonly string SiteCss = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../ClientResources/css/site.css"));
 
-    static ClientResourceTests() => DynamicHttpHandling.AddHandler(new AhStaticResourceHandler(new AhStaticResourceSource(typeof(ClientResourceTests).Assembly, "/resources/TalroVel.Tests/")));
-
     private HttpClient Client => fixture.Client;
 
     [Fact]
@@ -41,7 +39,6 @@ public class ClientResourceTests(WebHostFixture fixture)
     [Fact]
     public void ClientResourceOpensFromThePack()
     {
-        _ = new AhStaticResourceHandler(new AhStaticResourceSource(typeof(ClientResourceTests).Assembly));
         using var stream = new ClientResource(typeof(ClientResourceTests).Assembly, "css/site.css").Open(new ClientResourceManager("/resources", p => p));
         Assert.Equal(SiteCss, new StreamReader(stream).ReadToEnd());
     }

@@ -36,8 +36,19 @@ public class CoreIOTests
         Assert.Equal(EncryptionMode.Aes128, legacy.EncryptionMode);
         Assert.Equal(data, both.Decrypt(legacy.Encrypt(data), EncryptionMode.Aes128));
 
+        // Without a MAC a wrong key is caught only by the padding check, so either it throws or
+        // the data comes out wrong.
         var other = new Encrypter(RandomNumberGenerator.GetBytes(32));
-        Assert.ThrowsAny<Exception>(() => other.Decrypt(encrypted));
+        byte[]? wrong = null;
+        try
+        {
+            wrong = other.Decrypt(encrypted);
+        }
+        catch (Exception)
+        {
+        }
+        Assert.NotEqual(data, wrong);
+        Assert.ThrowsAny<Exception>(() => both.Decrypt(new byte[10]));
         Assert.Throws<InvalidOperationException>(() => legacy.Decrypt(encrypted, EncryptionMode.Aes256));
         Assert.Throws<ArgumentException>(() => new Encrypter(new byte[10]));
         Assert.Same(data, new Encrypter(null).Encrypt(data));

@@ -9,13 +9,7 @@ namespace TalroVel.Tests;
 [Collection("Web")]
 public class PageTests(WebHostFixture fixture)
 {
-    static PageTests()
-    {
-#pragma warning disable CS0618
-        DynamicHttpHandling.AddHandler(new PageFreeHandler(typeof(PageTests).Assembly));
-#pragma warning restore CS0618
-        DynamicHttpHandling.AddHandler(a => a.Url.StartsWith("/gen/"), new GeneratedPages());
-    }
+    static PageTests() => DynamicHttpHandling.AddHandler(a => a.Url.StartsWith("/gen/"), new GeneratedPages());
 
     private HttpClient Client => fixture.Client;
 

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Privobex.Web;
+using Privobex.Web.Handlers;
 using Xunit;
 
 namespace TalroVel.Tests;
@@ -41,6 +42,12 @@ public sealed class WebHostFixture : IAsyncLifetime
                 }))
             .StartAsync();
         this.Client = this.Host.GetTestClient();
+
+        // The test assembly's pages and client resources (ClientResources/), as a host registers its own.
+#pragma warning disable CS0618
+        DynamicHttpHandling.AddHandler(new Privobex.Web.PageFree.PageFreeHandler(typeof(WebHostFixture).Assembly));
+#pragma warning restore CS0618
+        DynamicHttpHandling.AddHandler(new AhStaticResourceHandler(new AhStaticResourceSource(typeof(WebHostFixture).Assembly, "/resources/TalroVel.Tests/")));
     }
 
     public async Task DisposeAsync()

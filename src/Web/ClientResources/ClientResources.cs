@@ -97,6 +97,13 @@ public static class TalroVelWebCR
     public static ClientResource ah_koautocomplete { get; } = TalroVelWebJS("AH/ko/ahautocomplete.js", knockout);
     public static ClientResource ah_kodragdrop { get; } = TalroVelWebJS("AH/ko/ahdragdrop.js", knockout);
     public static ClientResource inedojq_AhTabbedContainer { get; } = TalroVelWebJS("inedojq/inedojq_AhTabbedContainer.js", jquery);
+    public static ClientResource DP { get; } = TalroVelWebJS("DP/dp.js", jquery, knockout, knockout_mapping);
+    public static ClientResource dp_filter { get; } = TalroVelWebJS("DP/components/dp-filter.js", DP);
+    public static ClientResource dp_otterscripteditor { get; } = TalroVelWebJS("DP/components/dp-otterscripteditor.js", DP, ace);
+    public static ClientResource dp_statusimg { get; } = TalroVelWebJS("DP/components/dp-statusimg.js", DP);
+    public static ClientResource dp_tagtextbox { get; } = TalroVelWebJS("DP/components/dp-tagtextbox.js", DP);
+    public static ClientResource dp_timepicker { get; } = TalroVelWebJS("DP/components/dp-timepicker.js", DP, TalroVelCR.jquery_timepicker);
+    public static ClientResource dp_validationsummary { get; } = TalroVelWebJS("DP/components/dp-validationsummary.js", DP);
 
     /// <summary>
     /// Paths are resolved against the assembly that holds TalroVelWebCR.

@@ -13,13 +13,12 @@ namespace Privobex.Web.DP
         public DpComponent(string componentName, params object[] content) : base(componentName, content) { }
         public DpComponent(string componentName, object content) : base(componentName, content) { }
 
-        protected override void Initialize()
+        protected override void WriteHtml(SlimHtmlTextWriter writer)
         {
-            base.Initialize();
-
             // Builds the component "params" attribute, for example "ReadOnly: false, Text: 'abc'".
             // The values are inserted verbatim, so each one must already be a valid expression.
             this.Attributes["params"] = string.Join(", ", from k in this.GetParameters() select k.Key + ": " + k.Value);
+            base.WriteHtml(writer);
         }
     }
 }

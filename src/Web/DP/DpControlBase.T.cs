@@ -7,7 +7,7 @@ namespace Privobex.Web.DP
         where TDataIn : class, new()
         where TDataOut : class, new()
     {
-        HttpContext IDpContextHost<TDataIn, TDataOut>.Context => this.Context;
+        AhHttpContext IDpContextHost<TDataIn, TDataOut>.Context => this.Context;
 
         protected DpControlBase(Web.ClientResources.ClientResourceManager resourceManager) : base(resourceManager) { }
 
@@ -21,7 +21,7 @@ namespace Privobex.Web.DP
         {
             this.initialized = true;
         }
-        public sealed override void ProcessRequest(HttpContext context)
+        public sealed override void ProcessRequest(AhHttpContext context)
         {
             if (context == null)
                 throw new ArgumentNullException(nameof(context));
@@ -39,7 +39,7 @@ namespace Privobex.Web.DP
                 throw new InvalidOperationException("DpControlBase was not initialized; when overriding Initialize(), make sure to call base.Initialize()");
 
             // Only POST is handled. Any other verb throws instead of rendering the page.
-            if (string.Equals(context.Request.RequestType, "POST", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
                 IDpContextExtensions.ProcessPostRequest(this);
             else
                 throw new InvalidOperationException("Invalid request type.");
@@ -68,7 +68,7 @@ namespace Privobex.Web.DP
                 Data = this.CreateInitialData(),
                 PostUrl = this.PostUrl,
                 RefreshInterval = RefreshInterval,
-                RootElementId = this.ClientID,
+                RootElementId = this.ID,
                 Validators = info.Validators
             };
         }

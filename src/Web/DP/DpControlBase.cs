@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Web;
-using System.Web.UI;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
@@ -36,9 +35,25 @@ namespace Privobex.Web.DP
         public string RedirectUrl { get; set; }
         public virtual int? RefreshInterval => null;
         public CloseModalOptions CloseModalOptions { get; set; }
+        /// <summary>
+        /// Gets the context of the request that the page holding this control serves.
+        /// </summary>
+        public AhHttpContext Context => this.Page?.Context ?? AhHttpContext.Current;
+
+        /// <summary>
+        /// Called when the page initializes its controls, and before a request is processed.
+        /// </summary>
+        protected virtual void Initialize()
+        {
+        }
+        protected internal override Task InitializeAsync()
+        {
+            this.Initialize();
+            return base.InitializeAsync();
+        }
 
         protected abstract string GetBaseResourcePath();
-        public abstract void ProcessRequest(HttpContext context);
+        public abstract void ProcessRequest(AhHttpContext context);
         public abstract DpContextInvocation GetDpContextInvocation();
 
         protected virtual StylesheetResource GetStylesheetResource()
@@ -64,7 +79,7 @@ namespace Privobex.Web.DP
         /// The element markup is emitted first and the initializer script after it, so on document
         /// ready the root element exists.
         /// </summary>
-        public override void WriteHtml(SlimHtmlTextWriter writer)
+        protected override void WriteHtml(SlimHtmlTextWriter writer)
         {
             base.WriteHtml(writer);
 
@@ -94,7 +109,7 @@ namespace Privobex.Web.DP
         {
             using (var htmlStream = this.GetHtmlStream())
             using (var htmlReader = new StreamReader(htmlStream, TalroVel.UTF8Encoding))
-                htmlReader.CopyTo(writer);
+                writer.Write(htmlReader.ReadToEnd());
         }
 
         public virtual ISimpleControl CreateMainContentControl() => this;

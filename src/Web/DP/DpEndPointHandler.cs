@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Web;
 using Privobex.Web.Handlers;
-using TalroVel.Util;
+using static Privobex.TalroVel.Util;
 
 namespace Privobex.Web.DP
 {
@@ -45,7 +45,7 @@ namespace Privobex.Web.DP
             return "/0x56/" + Uri.EscapeDataString(method.DeclaringType.FullName) + "/" + Uri.EscapeDataString(method.Name);
         }
 
-        public override IHttpHandler GetHttpHandler(GetHandlerParams args)
+        public override IHttpAsyncHandler GetHttpHandler(GetHandlerParams args)
         {
             if (args.Url.StartsWith("/0x56/"))
             {
@@ -57,7 +57,7 @@ namespace Privobex.Web.DP
             }
         }
 
-        private InnerDpEndpointHandler GetInternalHandler(HttpContext context)
+        private InnerDpEndpointHandler GetInternalHandler(AhHttpContext context)
         {
             string[] urlParts = context.Request.Url.AbsolutePath.Substring("/0x56/".Length).Split(new[] { '/' }, 2);
             if (urlParts.Length != 2 || string.IsNullOrEmpty(urlParts[0]) || string.IsNullOrEmpty(urlParts[1]))
@@ -103,7 +103,7 @@ namespace Privobex.Web.DP
             return new InnerDpEndpointHandler(method, args.ToArray());
         }
 
-        private InnerDpEndpointHandler GetPublicHandler(HttpContext context, string url)
+        private InnerDpEndpointHandler GetPublicHandler(AhHttpContext context, string url)
         {
             bool found = false;
             foreach (var t in this.rootPublicEndpoints)
@@ -353,10 +353,10 @@ namespace Privobex.Web.DP
             }
         }
 
-        private sealed class HandlerException : Exception
+        private sealed class HandlerException : HttpException
         {
             public HandlerException(int statusCode, string message)
-                : base(message)
+                : base(statusCode, message)
             {
                 this.StatusCode = statusCode;
             }
@@ -374,11 +374,9 @@ namespace Privobex.Web.DP
                 this.args = args;
             }
 
-            bool IHttpHandler.IsReusable => false;
-
             public MethodInfo Method { get; }
 
-            void IHttpHandler.ProcessRequest(HttpContext context)
+            void IHttpHandler.ProcessRequest(AhHttpContext context)
             {
                 var result = this.Method.Invoke(null, this.args);
 

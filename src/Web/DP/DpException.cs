@@ -15,12 +15,5 @@ namespace Privobex.Web.DP
         /// </summary>
         /// <param name="innerException">Exception that is the cause of the current exception</param>
         public DpException(Exception innerException) : base(innerException.Message, innerException) { }
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DpException"/> class.
-        /// </summary>
-        /// <param name="info">SerializationInfo that holds  the serialized object data about the exception being thrown</param>
-        /// <param name="context">StreamingContext that contains contextual information about the source or destination</param>
-        protected DpException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

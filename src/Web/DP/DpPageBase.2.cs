@@ -1,11 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Web;
-using System.Web.UI;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
-using Privobex.Web.Controls.FauxMasterPages;
 using Privobex.Web.PageFree;
 using Privobex.Web.Security;
 using Newtonsoft.Json;
@@ -109,7 +108,7 @@ namespace Privobex.Web.DP
         /// Called by the ASP.NET runtime when the page is to be rendered.
         /// </summary>
         /// <param name="context">ASP.NET HTTP context.</param>
-        protected sealed override void ProcessRequest(HttpContext context)
+        protected sealed override void ProcessRequest(AhHttpContext context)
         {
             // PostUrl is reset to the requested path and query on every request, so a value set
             // before this point never survives; set it in Initialize() to post elsewhere.
@@ -125,7 +124,7 @@ namespace Privobex.Web.DP
 
             // Request types are compared case-insensitively; anything but GET or POST is rejected
             // with an exception.
-            if (string.Equals(context.Request.RequestType, "GET", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(context.Request.HttpMethod, "GET", StringComparison.OrdinalIgnoreCase))
             {
                 // rendering the page.
                 this.IncludePageClientResources();
@@ -150,7 +149,7 @@ namespace Privobex.Web.DP
                         context.Response.Clear();
                 }
             }
-            else if (string.Equals(context.Request.RequestType, "POST", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
             {
                 this.ProcessPostRequest();
             }
@@ -181,12 +180,14 @@ namespace Privobex.Web.DP
         {
             // The lambda is first assigned null so it can call itself recursively through the
             // variable.
-            Action<ControlCollection, bool?, string> setIds = null;
+            Action<SimpleControlCollection, bool?, string> setIds = null;
             setIds = (col, policy, parentId) =>
             {
                 for (int i = 0; i < col.Count; i++)
                 {
-                    var c = col[i];
+                    // Only elements carry IDs and children here; other controls are skipped.
+                    if (col[i] is not Element c)
+                        continue;
                     // A control that implements IMandatoryClientIdPolicyContainer sets the policy
                     // for itself and its children; other controls inherit the policy of the
                     // nearest ancestor that set one.
@@ -328,9 +329,9 @@ namespace Privobex.Web.DP
                     Title = this.Title, 
                     HeadContent = headContent, 
                     MainContent = content,
-                    ApplicationName = TalroVel.ApplicationName,
-                    ApplicationVersion = TalroVel.ApplicationVersion.ToString(3) + " (Build " + TalroVel.ApplicationVersion.Revision + ")",
-                    YearToday = DateTime.UtcNow.Year,
+                    ProductName = TalroVel.ApplicationName,
+                    ProductVersion = TalroVel.ApplicationVersion.ToString(3) + " (Build " + TalroVel.ApplicationVersion.Revision + ")",
+                    ProductDescription = $"{TalroVel.ApplicationName} © {DateTime.UtcNow.Year} Privobex, LLC",
                     NotificationBar = this.GetNotificationBar(),
                     NavigationBar = this.GetNavigationBar()
                 },
@@ -409,9 +410,9 @@ namespace Privobex.Web.DP
         {
             FauxMasterPages.CloseModalPage.Render(writer, new
             {
-                RedirectParentUrl = new LiteralControl(!string.IsNullOrEmpty(options.RedirectParentUrl) ? HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true) : "null"),
-                TriggerRefreshArg = options.TriggerRefresh ? "true" : "false",
-                CloseModalArgs = new LiteralControl(TalroVel.Util.JavaScript.ToJson(options.CloseModalArgs))
+                RedirectUrl = new LiteralHtml(!string.IsNullOrEmpty(options.RedirectParentUrl) ? HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true) : "null"),
+                TriggerRefresh = options.TriggerRefresh ? "true" : "false",
+                CloseArgs = new LiteralHtml(TalroVel.Util.JavaScript.ToJson(options.CloseModalArgs))
             });
         }
 

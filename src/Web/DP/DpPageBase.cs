@@ -28,7 +28,7 @@ namespace Privobex.Web.DP
         /// <summary>
         /// Gets or sets the context used for this invocation.
         /// </summary>
-        public HttpContext Context { get; internal set; }
+        public AhHttpContext Context { get; internal set; }
         public CloseModalOptions CloseModalOptions { get; set; }
         public virtual ISimpleControl GetNavigationBar() { return null; }
         public virtual ISimpleControl GetNotificationBar() { return null; }
@@ -39,19 +39,23 @@ namespace Privobex.Web.DP
         /// </summary>
         protected sealed override string ResponseContentType => base.ResponseContentType;
         protected sealed override Encoding ResponseContentEncoding => base.ResponseContentEncoding;
-        protected sealed override bool IsReusable => base.IsReusable;
         ClientResourceManager IPrivobexPage.ClientResourceManager => this.ctlClientResourceManager;
 
         private string MapDiskPath(string path)
         {
-            // Falls back to the current context when no context has been assigned yet, for example
-            // during construction.
-            return (this.Context ?? HttpContextThatWorksOnLinux.Current).Server.MapPath(path);
+            // Falls back to the current request's context when no context has been assigned yet, for
+            // example during construction.
+            return (this.Context ?? AhHttpContext.Current).Server.MapPath(path);
         }
 
         internal readonly ClientResourceManager ctlClientResourceManager;
 
         public virtual string GetHelpUrl() { return null; }
+
+        /// <summary>
+        /// Gets a value indicating whether the page is marked as a modal page.
+        /// </summary>
+        public bool IsModal() => this.GetType().IsDefined(typeof(ModalPageAttribute), true);
 
         protected static KeyValuePair<string, object> Arg(string name, object value)
         {
@@ -62,9 +66,9 @@ namespace Privobex.Web.DP
         /// POST requests are treated as AJAX calls and surface as DpException, while other requests
         /// raise an ordinary HttpException. Both wrap the original exception.
         /// </summary>
-        protected override void ProcessError(HttpContext context, Exception ex)
+        protected override void ProcessError(AhHttpContext context, Exception ex)
         {
-            if (string.Equals(context.Request.RequestType, "POST", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
                 throw new DpException(ex);
             else
                 throw new HttpException(ex.Message, ex);

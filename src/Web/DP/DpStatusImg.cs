@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Web.UI.WebControls;
+using Privobex.Web.Controls;
 using Privobex.Web.ClientResources;
 
 namespace Privobex.Web.DP
@@ -11,7 +11,7 @@ namespace Privobex.Web.DP
         /// instead.
         /// </summary>
         public KoBindingExpression<DpStatusType> Status { get; set; } = DpStatusType.Success;
-        public Unit Size { get; set; } = 14;
+        public CssUnit Size { get; set; } = 14;
 
         public DpStatusImg()
             : base("dp-statusimg")

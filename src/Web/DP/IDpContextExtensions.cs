@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Web;
 using Newtonsoft.Json;
 
@@ -45,8 +46,8 @@ namespace Privobex.Web.DP
                 if (string.IsNullOrEmpty(propertyName))
                     throw new InvalidOperationException("x-inedodp-vprop is missing.");
 
-                // The property is looked up on TDataOut but read from the TDataIn instance, so
-                // this fails unless the input object is of a type that has that property.
+                // The property and its validator are declared on TDataOut; the value is read from the
+                // posted TDataIn instance's property of the same name.
                 var property = typeof(TDataOut).GetProperty(propertyName);
                 if (property == null)
                     throw new InvalidOperationException("Unknown x-inedodp-vprop for type: " + propertyName);
@@ -61,7 +62,7 @@ namespace Privobex.Web.DP
                 // A new validator is created on each request, so the validator type needs a public
                 // parameterless constructor.
                 var validator = (IDpServerValidator)Activator.CreateInstance(validateAttribute.ServerValidatorType);
-                var result = validator.Validate(propertyName, property.GetValue(input), input);
+                var result = validator.Validate(propertyName, typeof(TDataIn).GetProperty(propertyName)?.GetValue(input), input);
 
                 context.Response.ContentType = "application/json";
                 serializer.Serialize(context.Response.Output, result);

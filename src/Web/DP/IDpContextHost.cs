@@ -20,7 +20,7 @@ namespace Privobex.Web.DP
         CloseModalOptions CloseModalOptions { get; }
 
         TDataOut ProcessData(TDataIn data);
-        HttpContext Context { get; }
+        AhHttpContext Context { get; }
 
         DpContextInvocation GetDpContextInvocation();
 

@@ -62,9 +62,7 @@ namespace Privobex.Web.DP
             }
             else if (type == typeof(bool) || type == typeof(YNIndicator))
             {
-                // A YNIndicator is unboxed as bool here. If the boxed value is not actually a
-                // bool, this throws InvalidCastException.
-                if ((bool)val == false)
+                if ((val is YNIndicator yn ? (bool)yn : (bool)val) == false)
                     return "false";
                 else
                     return "true";

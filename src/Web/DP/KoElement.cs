@@ -26,7 +26,7 @@ namespace Privobex.Web.DP
         /// ... "&lt;!-- /ko --&gt;". Only data-bind is emitted, so any other attributes are
         /// dropped.
         /// </summary>
-        public override void WriteHtml(SlimHtmlTextWriter writer)
+        protected override void WriteHtml(SlimHtmlTextWriter writer)
         {
             writer.Write("<!-- " + this.ElementType + " " + Attributes["data-bind"] + " -->");
             writer.WriteLine();

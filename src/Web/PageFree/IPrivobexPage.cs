@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Web;
-using System.Web.UI;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 
@@ -12,7 +11,7 @@ namespace Privobex.Web.PageFree
     /// </summary>
     public interface IPrivobexPage : IHttpHandler, IClientResourceHost
     {
-        HttpContext Context { get; }
+        AhHttpContext Context { get; }
         CloseModalOptions CloseModalOptions { get; set; }
 
         string GetHelpUrl();

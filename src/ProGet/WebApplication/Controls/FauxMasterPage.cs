@@ -4,7 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.UI;
+using Privobex.Web;
+using Privobex.Web.Controls;
 
 using IOFile = System.IO.File;
 using IOStream = System.IO.Stream;
@@ -74,7 +75,7 @@ namespace Privobex.ProGet.WebApplication.Controls
             }
         }
 
-        public void Render(HtmlTextWriter writer, object replacements)
+        public void Render(SlimHtmlTextWriter writer, object replacements)
         {
             if (writer == null)
                 throw new ArgumentNullException("writer");
@@ -120,7 +121,7 @@ namespace Privobex.ProGet.WebApplication.Controls
 
         private abstract class PageFragment
         {
-            public abstract void Render(HtmlTextWriter writer, object context);
+            public abstract void Render(SlimHtmlTextWriter writer, object context);
         }
 
         private sealed class LiteralPageFragment : PageFragment
@@ -132,7 +133,7 @@ namespace Privobex.ProGet.WebApplication.Controls
                 this.text = text;
             }
 
-            public override void Render(HtmlTextWriter writer, object context)
+            public override void Render(SlimHtmlTextWriter writer, object context)
             {
                 writer.Write(text);
             }
@@ -147,7 +148,7 @@ namespace Privobex.ProGet.WebApplication.Controls
                 this.name = name;
             }
 
-            public override void Render(HtmlTextWriter writer, object context)
+            public override void Render(SlimHtmlTextWriter writer, object context)
             {
                 // The lookup is public, case-sensitive and repeated on every render; an ambiguous
                 // name makes GetProperty throw.
@@ -166,10 +167,10 @@ namespace Privobex.ProGet.WebApplication.Controls
                 if (value == null)
                     return;
 
-                Control control = value as Control;
+                ISimpleControl control = value as ISimpleControl;
                 if (control != null)
                 {
-                    control.RenderControl(writer);
+                    control.WriteHtml(writer);
                     return;
                 }
 
