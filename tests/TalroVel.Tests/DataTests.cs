@@ -38,7 +38,8 @@ public sealed class ShopDb(InMemoryDatabase database, bool keepConnection = true
     public Task<Stream?> Products_ImageAsync(int id) => this.ReadAsStreamAsync("Products_Image", [In("@Id", id)]);
 }
 
-[Collection("Database statistics")]
+// The statistics callback is process-wide, so these run apart from the other tests that call a database (the JSON API).
+[Collection("Web")]
 public class DataTests
 {
     internal static InMemoryDatabase CreateDatabase()
