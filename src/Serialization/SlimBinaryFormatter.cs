@@ -12,35 +12,28 @@ public static class SlimBinaryFormatter
     /// </summary>
     public static void WriteLength(Stream destination, int length)
     {
-        ArgumentOutOfRangeException.ThrowIfNegative(length);
-        var value = (uint)length;
-        while (value >= 0x80)
-        {
-            destination.WriteByte((byte)(value | 0x80));
-            value >>= 7;
-        }
-        destination.WriteByte((byte)value);
+        using var writer = new BinaryWriter(destination, TalroVel.UTF8Encoding, leaveOpen: true);
+        WriteLength(writer, length);
     }
-    public static void WriteLength(BinaryWriter writer, int length) => writer.Write7BitEncodedInt(length);
+    public static void WriteLength(BinaryWriter writer, int length)
+    {
+        ArgumentOutOfRangeException.ThrowIfNegative(length);
+        writer.Write7BitEncodedInt(length);
+    }
 
     /// <summary>
     /// Reads a length written by <see cref="WriteLength(Stream, int)"/>.
     /// </summary>
     public static int ReadLength(Stream source)
     {
-        int result = 0;
-        for (int shift = 0; shift < 35; shift += 7)
-        {
-            int b = source.ReadByte();
-            if (b < 0)
-                throw new EndOfStreamException();
-            result |= (b & 0x7F) << shift;
-            if ((b & 0x80) == 0)
-                return result >= 0 ? result : throw new InvalidDataException("Invalid length.");
-        }
-        throw new InvalidDataException("Invalid length.");
+        using var reader = new BinaryReader(source, TalroVel.UTF8Encoding, leaveOpen: true);
+        return ReadLength(reader);
     }
-    public static int ReadLength(BinaryReader reader) => reader.Read7BitEncodedInt();
+    public static int ReadLength(BinaryReader reader)
+    {
+        var length = reader.Read7BitEncodedInt();
+        return length >= 0 ? length : throw new InvalidDataException("Invalid length.");
+    }
 
     /// <summary>
     /// Reads an object of type <typeparamref name="T"/> with the static method its
