@@ -57,8 +57,6 @@ public sealed class PrivobexProductConfigurationFile
         if (root.Element("WebServer") is XElement web)
         {
             this.WebServerEnabled = (bool?)web.Attribute("Enabled") ?? false;
-            // Endpoints are read on load but never written by Save, so a load and save round trip
-            // drops every Endpoint element.
             this.WebServerEndpoints = web.Elements("Endpoint").Select(e => new PrivobexProductEndpointConfiguration(e)).ToList().AsReadOnly();
             var urls = (string?)web.Attribute("Urls");
             if (!string.IsNullOrWhiteSpace(urls))
@@ -201,6 +199,7 @@ public sealed class PrivobexProductConfigurationFile
                 web.Add(new XAttribute("AllowInvalid", this.WebServerCertificate.AllowInvalid.ToString()));
             }
         }
+        web.Add(this.WebServerEndpoints?.Select(e => e.ToXElement()));
         if (this.UseHttpsRedirection.HasValue)
         {
             web.Add(new XAttribute("UseHttpsRedirection", this.UseHttpsRedirection.ToString()));
@@ -256,6 +255,21 @@ public sealed class PrivobexProductEndpointConfiguration
             this.Location = StoreLocation.LocalMachine;
         this.AllowInvalid = (bool.TryParse((string?)root.Attribute("AllowInvalid"), out var ai) && ai);
     }
+    /// <summary>
+    /// Writes the attributes the constructor reads; null strings are left out, and AllowInvalid is
+    /// written only when true.
+    /// </summary>
+    internal XElement ToXElement() => new(
+        "Endpoint",
+        this.Url != null ? new XAttribute("Url", this.Url) : null,
+        this.CertFile != null ? new XAttribute("CertFile", this.CertFile) : null,
+        this.KeyFile != null ? new XAttribute("KeyFile", this.KeyFile) : null,
+        this.Password != null ? new XAttribute("Password", this.Password) : null,
+        this.Subject != null ? new XAttribute("Subject", this.Subject) : null,
+        new XAttribute("Store", this.Store),
+        new XAttribute("Location", this.Location),
+        this.AllowInvalid ? new XAttribute("AllowInvalid", this.AllowInvalid.ToString()) : null
+    );
 
     public string? Url { get; set; }
     public string? CertFile { get; set; }

@@ -29,6 +29,9 @@ public ref struct Utf8JsonStreamReader
     private int bufferOffset;
     private int bufferLength;
     private Utf8JsonReader reader;
+    // The reader as it was before its current token, so that ParseValue can go back to the start
+    // of an object or array that is not yet whole in the buffer.
+    private Utf8JsonReader readerBeforeToken;
 
     public Utf8JsonStreamReader(Stream stream)
     {
@@ -107,10 +110,12 @@ public ref struct Utf8JsonStreamReader
     {
         // Utf8JsonReader returns false when the current window ends mid-token; refill and retry
         // until a token completes or the stream is exhausted.
+        this.readerBeforeToken = this.reader;
         while (!this.reader.Read())
         {
             if (!this.ReadMoreData())
                 return false;
+            this.readerBeforeToken = this.reader;
         }
 
         return true;
@@ -146,12 +151,19 @@ public ref struct Utf8JsonStreamReader
     public JsonElement ParseValue()
     {
         JsonElement? value;
-        // TryParseValue fails while the value is still incomplete in the buffer; on end of stream
-        // the loop stops and a default JsonElement comes back.
+        // TryParseValue fails while the value is still incomplete in the buffer; then more is read,
+        // and an object or array is read again from its first token, whose bytes the reader going
+        // back keeps in the buffer. On end of stream the loop stops and a default JsonElement
+        // comes back.
         while (!JsonElement.TryParseValue(ref this.reader, out value))
         {
+            bool fromFirstToken = this.reader.TokenType is JsonTokenType.StartObject or JsonTokenType.StartArray;
+            if (fromFirstToken)
+                this.reader = this.readerBeforeToken;
             if (!this.ReadMoreData())
                 break;
+            if (fromFirstToken)
+                this.Read();
         }
 
         return value.GetValueOrDefault();
@@ -202,8 +214,8 @@ public ref struct Utf8JsonStreamReader
 
         var bufferSpan1 = writer.GetSpan();
         int written = 0;
-        // One UTF-16 code unit encodes to at most 3 UTF-8 bytes, so 4 bytes always suffice.
-        Span<byte> utf8TempBuffer = stackalloc byte[4];
+        // One escape, or two for a surrogate pair, encodes to at most 6 UTF-8 bytes.
+        Span<byte> utf8TempBuffer = stackalloc byte[6];
         while ((c = this.NextByte()) != '"')
         {
             // Flush a full span and ask for a new one before every write, so a long string streams
@@ -242,8 +254,18 @@ public ref struct Utf8JsonStreamReader
                     }
                     else
                     {
-                        char charCodeChar = (char)charCode;
-                        Utf8.FromUtf16(new ReadOnlySpan<char>(in charCodeChar), utf8TempBuffer, out _, out int tempWritten);
+                        Span<char> utf16 = [(char)charCode, default];
+                        int utf16Length = 1;
+                        // A high surrogate is converted together with the low surrogate escape
+                        // that follows it.
+                        if (char.IsHighSurrogate(utf16[0]))
+                        {
+                            throwIfNot('\\', this.NextByte());
+                            throwIfNot('u', this.NextByte());
+                            utf16[utf16Length++] = (char)((hexDigit(this.NextByte()) << 12) | (hexDigit(this.NextByte()) << 8) | (hexDigit(this.NextByte()) << 4) | hexDigit(this.NextByte()));
+                        }
+
+                        Utf8.FromUtf16(utf16[..utf16Length], utf8TempBuffer, out _, out int tempWritten);
                         for (int i = 0; i < tempWritten; i++)
                         {
                             if (written >= bufferSpan1.Length)

@@ -53,14 +53,16 @@ public sealed class AhReaderWriterLock
     }
 
     /// <summary>
-    /// Returns an AcquiredReader whose Acquired is false when a writer holds the lock. This path
-    /// does not take syncLock.
+    /// Returns an AcquiredReader whose Acquired is false when a writer holds the lock.
     /// </summary>
     public AcquiredReader TryAcquireRead()
     {
-        return this.TryAcquireReadInternal()
-            ? new AcquiredReader(this)
-            : default;
+        lock (this.syncLock)
+        {
+            return this.TryAcquireReadInternal()
+                ? new AcquiredReader(this)
+                : default;
+        }
     }
 
     public async Task AcquireWriteAsync(CancellationToken cancellationToken = default)

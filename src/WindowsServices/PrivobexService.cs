@@ -102,6 +102,7 @@ public abstract class PrivobexService
             finally
             {
                 this.IsRunning = false;
+                this.isPaused = false;
             }
 
             this.taskCompletionSource!.TrySetResult(null);

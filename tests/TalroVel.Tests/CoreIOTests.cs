@@ -62,7 +62,10 @@ public class CoreIOTests
               <ConnectionString>Server=a</ConnectionString>
               <OldConnectionString>Server=old</OldConnectionString>
               <EncryptionKey>k1</EncryptionKey>
-              <WebServer Enabled="true" Urls=" http://a; ;http://b " />
+              <WebServer Enabled="true" Urls=" http://a; ;http://b ">
+                <Endpoint Url="https://a:1" CertFile="a.pem" KeyFile="a.key" Password="p" />
+                <Endpoint Url="https://b:2" Subject="CN=b" Store="My" Location="CurrentUser" AllowInvalid="true" />
+              </WebServer>
             </PrivobexAppConfig>
             """;
         var config = PrivobexProductConfigurationFile.Load(new MemoryStream(Encoding.UTF8.GetBytes(xml)))!;
@@ -85,6 +88,8 @@ public class CoreIOTests
             Assert.True(reloaded.WebServerEnabled);
             Assert.Equal("AB12", reloaded.WebServerCertificate!.Thumbprint);
             Assert.Null(reloaded.WebServerCertificate.Store);
+            Assert.Equivalent(config.WebServerEndpoints, reloaded.WebServerEndpoints, strict: true);
+            Assert.Equal(2, reloaded.WebServerEndpoints.Count);
         }
         finally
         {
@@ -113,8 +118,10 @@ public class CoreIOTests
     [Fact]
     public void Utf8JsonStreamReaderReadsInSmallChunks()
     {
-        var text = new string('x', 5000) + "\u00e9\\\"";
-        var json = JsonSerializer.SerializeToUtf8Bytes(new { name = "n", count = 42, big = text, nested = new { a = 1 }, after = true });
+        // The long string is read in pieces, escapes and a surrogate pair among them; the array is
+        // never whole in the buffer when its first token is read.
+        var text = new string('x', 15000) + "\u00e9\\\"\U0001F600";
+        var json = JsonSerializer.SerializeToUtf8Bytes(new { name = "n", count = 42, big = text, nested = new { a = 1 }, list = Enumerable.Range(0, 20), after = true });
         var reader = new Utf8JsonStreamReader(new TrickleStream(json, 7));
         try
         {
@@ -123,14 +130,15 @@ public class CoreIOTests
             while (reader.Read() && reader.TokenType == JsonTokenType.PropertyName)
             {
                 var name = reader.GetString()!;
-                reader.ReadAndEnsure();
                 if (name == "big")
                 {
                     var buffer = new ArrayBufferWriter<byte>();
                     reader.ReadChunkedStringValue(buffer);
                     values[name] = Encoding.UTF8.GetString(buffer.WrittenSpan);
+                    continue;
                 }
-                else if (name == "nested")
+                reader.ReadAndEnsure();
+                if (name == "nested")
                     reader.Skip();
                 else
                     values[name] = reader.ParseValue().ToString();
@@ -139,6 +147,7 @@ public class CoreIOTests
             Assert.Equal("42", values["count"]);
             Assert.Equal(text, values["big"]);
             Assert.Equal("True", values["after"]);
+            Assert.Equal(JsonSerializer.Serialize(Enumerable.Range(0, 20)), values["list"]);
             Assert.False(values.ContainsKey("nested"));
         }
         finally

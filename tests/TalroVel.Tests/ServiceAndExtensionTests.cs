@@ -43,7 +43,14 @@ public class ServiceAndExtensionTests
         await task;
         Assert.False(service.IsRunning);
         Assert.Throws<InvalidOperationException>(service.Stop);
-        Assert.Equal(["start", "pause", "continue", "stop"], service.Calls);
+
+        // A stop clears the paused state, so the service started again can pause.
+        service.Start();
+        service.Pause();
+        service.Stop();
+        service.Start();
+        service.Pause();
+        Assert.Equal(["start", "pause", "continue", "stop", "start", "pause", "stop", "start", "pause"], service.Calls);
     }
 
     [Fact]

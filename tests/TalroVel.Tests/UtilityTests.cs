@@ -83,4 +83,16 @@ public class UtilityTests
         rw.ReleaseWrite();
         Assert.True(rw.TryAcquireRead().Acquired);
     }
+
+    [Fact]
+    public async Task ReaderWriterLockKeepsItsCountUnderConcurrentReaders()
+    {
+        var rw = new AhReaderWriterLock();
+        await Task.WhenAll(Enumerable.Range(0, 4).Select(_ => Task.Factory.StartNew(() =>
+        {
+            for (int i = 0; i < 1_000_000; i++)
+                rw.TryAcquireRead().Dispose();
+        }, TaskCreationOptions.LongRunning)));
+        await rw.AcquireWriteAsync().WaitAsync(TimeSpan.FromSeconds(5));
+    }
 }
