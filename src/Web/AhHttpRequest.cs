@@ -36,7 +36,17 @@ public sealed partial class AhHttpRequest
         NativeRequest = request;
         this.url = new(() => new(this.RawUrl));
         this.queryString = new(() => Convert(this.NativeRequest.Query));
-        this.form = new(() => this.NativeRequest.HasFormContentType ? Convert(this.NativeRequest.Form) : new());
+        this.form = new(() =>
+        {
+            if (!this.NativeRequest.HasFormContentType)
+                return new();
+
+            // The body is buffered before the form is parsed, so that it can be read again.
+            if (this.IsBuffered)
+                this.NativeRequest.EnableBuffering();
+
+            return Convert(this.NativeRequest.Form);
+        });
         this.headers = new(() => Convert(this.NativeRequest.Headers));
         this.files = new(() => this.NativeRequest.HasFormContentType ? new(this.NativeRequest) : AhHttpFileCollection.Empty);
         this.Cookies = new(request.Cookies);

@@ -43,6 +43,11 @@ public sealed class AhHttpResponse
     }
 
     public HttpResponse NativeResponse { get; }
+    /// <summary>
+    /// Set when the request is handed on to the next middleware, whose response the header
+    /// callback then leaves as it is.
+    /// </summary>
+    internal bool HandedOn { get; set; }
     public bool BufferOutput
     {
         get => this.bufferOutput;
@@ -224,6 +229,9 @@ public sealed class AhHttpResponse
     /// </summary>
     private Task BeforeSendHeadersAsync()
     {
+        if (this.HandedOn)
+            return Task.CompletedTask;
+
         if (this.Cache.Cacheability != null)
         {
             this.NativeResponse.GetTypedHeaders().CacheControl = CacheControlHeaderValue.Parse(this.Cache.BuildCacheControl());

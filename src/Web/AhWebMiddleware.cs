@@ -37,6 +37,8 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
                 {
                     Authenticate(context);
                     context.Items[AntiCsrfContext.TokenName] = new AntiCsrfToken(context.User?.Identity?.Name ?? string.Empty, DateTimeOffset.UtcNow);
+                    // The System.Web shim's view of the same request, for handlers written against it.
+                    System.Web.PrivobexHttpContext.Current = new System.Web.HttpContext(nativeContext) { User = context.User };
 
                     context.Handler = handler;
                     await handler.ProcessRequestAsync(context);
@@ -71,6 +73,7 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
 
             if (handler is null && context.Error is null)
             {
+                context.Response.HandedOn = true;
                 await next(nativeContext);
                 return;
             }
@@ -82,6 +85,7 @@ internal sealed class AhWebMiddleware(RequestDelegate next, ILogger<AhWebMiddlew
         {
             context.Response.InnerDispose();
             AhHttpContext.Current = null;
+            System.Web.PrivobexHttpContext.Current = null;
         }
     }
 

@@ -33,7 +33,11 @@ public class ClientResourceTests(WebHostFixture fixture)
         Assert.Equal(SiteCss, await reader.ReadToEndAsync());
 
         Assert.Equal("var x=1;\n", await this.Client.GetStringAsync("/resources/TalroVel.Tests/app.js"));
-        Assert.Equal(HttpStatusCode.NotFound, (await this.Client.GetAsync("/resources/TalroVel.Tests/missing.js")).StatusCode);
+        // A missing file is the handler's own 404; a missing source map is handed on.
+        var missing = await this.Client.GetAsync("/resources/TalroVel.Tests/missing.js");
+        Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        Assert.Equal("Resource missing.js does not exist.", await missing.Content.ReadAsStringAsync());
+        Assert.Equal("fallthrough", await (await this.Client.GetAsync("/resources/TalroVel.Tests/app.js.map")).Content.ReadAsStringAsync());
     }
 
     [Fact]

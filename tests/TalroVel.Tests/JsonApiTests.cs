@@ -158,5 +158,9 @@ public class JsonApiTests(WebHostFixture fixture)
         Assert.Equal("127.0.0.1", logged.RequestIPAddress);
         Assert.Equal("{\"API_Key\":\"good\",\"ignored\":1}", Encoding.UTF8.GetString(logged.RequestBody!));
         Assert.StartsWith("[{\"Id\":1", Encoding.UTF8.GetString(logged.ResponseBody!));
+
+        const string form = "key=good&customer=cy&qty=6";
+        await this.Client.PostAsync("/api/json/Products_GetAll", new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded"));
+        Assert.Contains(ShopJsonApi.Requests, r => r.KeyText == "good" && Encoding.UTF8.GetString(r.RequestBody ?? []) == form);
     }
 }

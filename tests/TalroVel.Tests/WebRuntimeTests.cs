@@ -19,6 +19,7 @@ public static class RuntimeAjax
 public class WebRuntimeTests(WebHostFixture fixture)
 {
     private static readonly TaskCompletionSource<string> backgroundRan = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private static readonly TaskCompletionSource shimBackgroundRan = new(TaskCreationOptions.RunContinuationsAsynchronously);
     private static readonly string uploadPath = Path.Combine(Path.GetTempPath(), "ahweb-upload-" + Guid.NewGuid());
 
     private sealed class Transferred : IHttpHandler
@@ -77,6 +78,12 @@ public class WebRuntimeTests(WebHostFixture fixture)
             c.Response.Cookies.Add(new AhHttpCookie("answer", "42"));
             c.Response.Write($"{r.HttpMethod} q={r.QueryString["q"]} f={r.Form["f"]} c={r.Cookies["c"]?.Value} h={r.Headers["X-Test"]} file={r.Files["upload"]?.FileName}");
         }));
+        DynamicHttpHandling.AddHandler(a => a.Url == "/rt/shim", new Handler((AhHttpContext c) =>
+        {
+            System.Web.Security.FormsAuthentication.SetAuthCookie("shim-user", false);
+            System.Web.Hosting.HostingEnvironment.QueueBackgroundWorkItem(_ => shimBackgroundRan.TrySetResult());
+            c.Response.Write((System.Web.HttpContext.Current.NativeContext == c.NativeContext).ToString());
+        }));
         DynamicHttpHandling.AddHandler(a => a.Url == "/rt/redirect", new Handler((AhHttpContext c) => c.Response.Redirect("/rt/hello")));
     }
 
@@ -94,6 +101,7 @@ public class WebRuntimeTests(WebHostFixture fixture)
         var none = await this.Client.GetAsync("/rt/none");
         Assert.Equal(HttpStatusCode.NotFound, none.StatusCode);
         Assert.Equal("fallthrough", await none.Content.ReadAsStringAsync());
+        Assert.Null(none.Headers.CacheControl);
     }
 
     [Fact]
@@ -131,6 +139,16 @@ public class WebRuntimeTests(WebHostFixture fixture)
     {
         Assert.Equal("queued", await this.Client.GetStringAsync("/rt/background"));
         Assert.Equal("/rt/background", await backgroundRan.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public async Task SystemWebShimSeesTheCurrentRequest()
+    {
+        var response = await this.Client.GetAsync("/rt/shim");
+        Assert.Equal("True", await response.Content.ReadAsStringAsync());
+        Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AHWEBAUTH="));
+        await shimBackgroundRan.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Null(System.Web.HttpContext.Current);
     }
 
     [Fact]

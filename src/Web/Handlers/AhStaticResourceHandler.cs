@@ -75,6 +75,11 @@ public sealed class AhStaticResourceHandler : Handler
 
                 if (info.Library.TryGetResource(relativePath, out var resource))
                     return new ResourceItemHandler(resource);
+
+                // Missing source maps never throw, since browsers request them on their own when
+                // developer tools are open.
+                if (info.Throw404 && !relativePath.EndsWith(".js.map", StringComparison.OrdinalIgnoreCase))
+                    throw new HttpException(404, "Resource " + relativePath + " does not exist.");
             }
         }
 
