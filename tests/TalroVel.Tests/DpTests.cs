@@ -51,19 +51,7 @@ public sealed class CounterWidget() : DpControlBase<Order, Order>(new ClientReso
 [CanonicalUrl("/dp/widget")]
 public sealed class WidgetPage : SimplePageBase
 {
-    private readonly CounterWidget widget = new() { PostUrl = "/dp/widget" };
-
-    public WidgetPage() => this.MainContent.Add(this.widget);
-
-    /// <summary>The widget's DP posts carry the DP post-type header; every other request is the page.</summary>
-    public override Task ProcessRequestAsync(AhHttpContext context)
-    {
-        if (context.Request.Headers["x-inedodp-ptype"] is null)
-            return base.ProcessRequestAsync(context);
-
-        this.widget.ProcessRequest(context);
-        return Task.CompletedTask;
-    }
+    public WidgetPage() => this.MainContent.Add(new CounterWidget());
 }
 
 [DpEndPoint]
@@ -119,6 +107,9 @@ public class DpTests(WebHostFixture fixture)
         var id = Regex.Match(html, "<div id=\"([^\"]+)\"><span data-bind=\"text: Quantity\"></span>").Groups[1].Value;
         Assert.NotEmpty(id);
         Assert.Contains($"\"RootElementId\":\"{id}\"", html);
+        Assert.Contains("/resources/TalroVel/DP/dp.js", html);
+        Assert.Contains("dp/counter.js", html);
+        Assert.Contains("dp/counter.css", html);
 
         var post = await this.PostAsync("/dp/widget", "default", "{\"Quantity\":4}");
         Assert.Equal("{\"Name\":\"widget\",\"Quantity\":5,\"Twice\":0}", await post.Content.ReadAsStringAsync());
@@ -130,6 +121,10 @@ public class DpTests(WebHostFixture fixture)
         Assert.Equal("<button data-bind=\"DP: Post\" class=\"button\">Save</button>", new DpPostButton("Save").ToString());
         Assert.Equal("<!-- ko if: x -->\n<span>in</span><!-- /ko -->\n", new KoElement(KoBind.@if("x"), new Privobex.Web.Controls.SimpleHtml.Span("in")).ToString()!.ReplaceLineEndings("\n"));
         Assert.Equal("<dp-statusimg params=\"Status: 0, Size: &quot;14px&quot;\"></dp-statusimg>", new DpStatusImg().ToString());
+
+        var picker = new DpTimePicker { TimeFormat = "HH:mm", TimeFromMidnight = new TimeSpan(14, 5, 0) };
+        Assert.Equal(new TimeSpan(14, 5, 0), picker.TimeFromMidnight);
+        Assert.Contains("Text: &quot;14:05&quot;", picker.ToString());
     }
 
     [Fact]
@@ -143,6 +138,7 @@ public class DpTests(WebHostFixture fixture)
         Assert.Equal(HttpStatusCode.BadRequest, (await this.Client.GetAsync(url + "?a=1")).StatusCode);
 
         Assert.Equal("42", await this.Client.GetStringAsync("/dpapi/double/21"));
+        Assert.Equal("fallthrough", await (await this.Client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/dpapi/double/21"))).Content.ReadAsStringAsync());
     }
 
     [Fact]

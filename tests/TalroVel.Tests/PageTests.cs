@@ -86,9 +86,10 @@ public class PageTests(WebHostFixture fixture)
     [Fact]
     public async Task PartialRenderAndCallbacksAnswerJson()
     {
-        var partial = await this.PostAsync("/pages/hello", new() { ["part"] = "" }, "ah-partialrender:thousand");
+        var partial = await this.PostAsync("/pages/hello", new() { ["part"] = "", ["mlink"] = "" }, "ah-partialrender:thousand");
         var parts = System.Text.Json.JsonDocument.Parse(await partial.Content.ReadAsStringAsync()).RootElement;
         Assert.Equal("<div id=\"part\">partial content</div>", parts.GetProperty("part").GetString());
+        Assert.Contains("onclick=\"return AhModal.Create(this, {});\"", parts.GetProperty("mlink").GetString());
 
         var rows = await this.PostAsync("/pages/hello", new() { ["__AhTrigger"] = "ah0~ah4", ["__AhEvent"] = "ahTable", ["__AhEventArgument"] = "{\"skip\":4,\"take\":2}" }, "ah-callback:1");
         Assert.Equal("application/json", rows.Content.Headers.ContentType?.MediaType);

@@ -67,6 +67,22 @@ namespace Privobex.Web.DP
         }
 
         /// <summary>
+        /// The DP runtime and the control's own script and style sheet, as a DP page includes them.
+        /// </summary>
+        protected override IEnumerable<ClientResource> GetClientResources()
+        {
+            yield return TalroVelWebCR.DP;
+
+            var javaScriptResource = this.GetJavascriptResource();
+            if (javaScriptResource != null)
+                yield return javaScriptResource;
+
+            var cssResource = this.GetStylesheetResource();
+            if (cssResource != null)
+                yield return cssResource;
+        }
+
+        /// <summary>
         /// The HTML resource keeps the base path's case, while the CSS and JS resource names are
         /// lower-cased.
         /// </summary>

@@ -132,7 +132,9 @@ namespace Privobex.Web.DP
                 }
             }
 
-            var requestMethod = (ApiHttpMethod)Enum.Parse(typeof(ApiHttpMethod), context.Request.HttpMethod, true);
+            // A method the enum does not name is no DP end point call, so the request is handed on.
+            if (!Enum.TryParse(context.Request.HttpMethod, true, out ApiHttpMethod requestMethod))
+                return null;
 
             while (deepestMatch != null && parsedUrl.Length > 0)
             {

@@ -42,12 +42,12 @@ namespace Privobex.Web.DP
 
         public KoBindingExpression Text { get; set; }
         /// <summary>
-        /// Round-trips through Text. When Text holds a client binding expression instead of a time,
-        /// the getter returns null.
+        /// Round-trips through Text, which holds the time as a quoted script literal. When Text holds
+        /// a client binding expression instead of a time, the getter returns null.
         /// </summary>
         public TimeSpan? TimeFromMidnight
         {
-            get { return GetTimeFromMidnight(Text, this.TimeFormat); }
+            get { return GetTimeFromMidnight(((string)Text)?.Trim('"'), this.TimeFormat); }
             set { Text = FormatTime(value, this.TimeFormat); }
         }
 

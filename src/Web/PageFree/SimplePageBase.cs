@@ -37,6 +37,7 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
 
     private List<ValidationResults>? validationResults;
     private ISimplePostControl? postbackTrigger;
+    private DP.DpControlBase? dpControl;
     private AhHttpContext? httpContext;
     private string? eventName;
     private string? eventArgument;
@@ -230,6 +231,15 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
         // that flag.
         this.ProcessControlTree();
 
+        // A DP post (the x-inedodp-ptype header) goes to the page's DP control, which writes the
+        // response itself, as a callback handler does.
+        if (this.dpControl != null && !string.IsNullOrEmpty(this.httpContext?.Request.Headers["x-inedodp-ptype"]))
+        {
+            this.dpControl.ProcessRequest(this.httpContext!);
+            this.endProcessing = true;
+            return;
+        }
+
         if (this.ctlMainContent.FormRequired)
         {
             // A callback returns right after its handler runs. It skips validation and rendering,
@@ -384,6 +394,9 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
                         );
                     }
                 }
+
+                if (control is DP.DpControlBase dp)
+                    this.dpControl ??= dp;
 
                 if (control is SimplePageControl childComposite)
                     queue.Push(new TraversalState(childComposite.Controls, i, arg));
@@ -555,7 +568,18 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
             foreach (string key in this.Context!.Request.Form.AllKeys)
             {
                 var control = FindControlById(this.MainContent, key);
-                json.Add(key, control?.ToString());
+                string? html = null;
+                if (control != null)
+                {
+                    // Written through ISimpleControl, as the full page writes it, so that
+                    // attribute handlers run.
+                    using var sw = new StringWriter();
+                    using (var controlWriter = new SlimHtmlTextWriter(sw))
+                        control.WriteHtml(controlWriter);
+                    html = sw.ToString();
+                }
+
+                json.Add(key, html);
             }
 
             writer.Write(json.ToJsonString());
