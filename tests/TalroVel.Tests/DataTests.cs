@@ -127,7 +127,7 @@ public class DataTests
             Assert.IsType<InvalidCastException>(last!.Error);
             Assert.Equal(0, db.OpenConnections);
 
-            Assert.Throws<InvalidOperationException>(() => shop.Products_Get(-1) ?? throw new InvalidOperationException());
+            Assert.Null(shop.Products_Get(-1));
             Assert.Equal(0, db.OpenConnections);
             db.AddProcedure("Products_Get", (data, p) => throw new InvalidDataException("no such table"));
             Assert.Throws<InvalidDataException>(() => shop.Products_Get(1));

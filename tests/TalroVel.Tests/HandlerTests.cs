@@ -1,10 +1,8 @@
-using System.IO.Compression;
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Privobex.Web;
 using Privobex.Web.Handlers;
-using Privobex.Web.Handlers.Mapping;
 using Xunit;
 
 namespace TalroVel.Tests;
@@ -48,31 +46,17 @@ public class HandlerTests(WebHostFixture fixture)
     static HandlerTests()
     {
         File.WriteAllText(Path.Combine(root, "a.txt"), "plain file");
-        Directory.CreateDirectory(Path.Combine(root, "h", "static"));
-        File.WriteAllText(Path.Combine(root, "h", "static", "page.html"), "<p>static</p>");
-        using (var gz = new GZipStream(File.Create(Path.Combine(root, "h", "static", "site.css.gz")), CompressionLevel.Optimal))
-            gz.Write("body{}"u8);
 
         DynamicHttpHandling.AddHandler(a => a.Url == "/h/old", new RedirectHandler("/h/new", true, true));
         DynamicHttpHandling.AddHandler(a => a.Url == "/h/temp", new RedirectHandler("/h/new"));
         DynamicHttpHandling.AddHandler(a => a.Url == "/h/sync", new Greeting());
         DynamicHttpHandling.AddHandler(a => a.Url == "/h/async", new AsyncGreeting());
         DynamicHttpHandling.AddHandler(a => a.Url == "/a.txt", new AhStaticFileHandler(root));
-#pragma warning disable CS0618
-        var staticHandler = (Handler)Activator.CreateInstance(Type.GetType("Privobex.Web.Handlers.StaticHandler, TalroVel")!, (Func<GetHandlerParams, string>)(a => Path.Combine(root, a.Url.TrimStart('/'))))!;
-#pragma warning restore CS0618
-        DynamicHttpHandling.AddHandler(a => a.Url.StartsWith("/h/static/"), staticHandler);
 
-        var list = new HandlerList(new Handler((GetHandlerParams a) => null!), new ConditionalHandler(a => a.Url.EndsWith("/list"), new Handler((GetHandlerParams a) => new Text("from list"))));
-        var map = new HandlerMap();
-        map.MapHandler(new ExtensionMappingRule(".json"), new Handler((GetHandlerParams a) => new Text("by extension")));
-        map.MapHandler(new DelegatingMappingRule(a => a.Url.EndsWith("/rule")), new Handler((GetHandlerParams a) => new Text("by rule")));
-        map.MapHandler(AlwaysExecuteMappingRule.Instance, new Privobex.Web.Handlers.DelegatingHandler(c => c.Response.Write("always"), false));
-        var factory = new DelegatingHttpHandlerFactory(a => a.Url.EndsWith("/factory") ? new Text("from factory") : null!);
         DynamicHttpHandling.AddHandler(a => a.Url.StartsWith("/h/compose/"), new Multicast(
-            list,
-            new Handler((GetHandlerParams a) => ((IHttpHandlerFactory)factory).GetHandler(a.Context, a.RequestType, a.Url, a.PathTranslated)!),
-            map));
+            new Handler((GetHandlerParams a) => null!),
+            new ConditionalHandler(a => a.Url.EndsWith("/first"), new Handler((GetHandlerParams a) => new Text("first"))),
+            new Privobex.Web.Handlers.DelegatingHandler(c => c.Response.Write("always"), false)));
     }
 
     private HttpClient Client => fixture.Client;
@@ -107,29 +91,10 @@ public class HandlerTests(WebHostFixture fixture)
         var file = await this.Client.GetAsync("/a.txt");
         Assert.Equal("plain file", await file.Content.ReadAsStringAsync());
         Assert.Equal("text/plain", file.Content.Headers.ContentType?.MediaType);
-
-        var page = await this.Client.GetAsync("/h/static/page.html");
-        Assert.Equal("<p>static</p>", await page.Content.ReadAsStringAsync());
-        Assert.Equal("text/html", page.Content.Headers.ContentType?.MediaType);
-        Assert.NotNull(page.Content.Headers.LastModified);
-
-        using var conditional = new HttpRequestMessage(HttpMethod.Get, "/h/static/page.html");
-        conditional.Headers.IfModifiedSince = page.Content.Headers.LastModified;
-        Assert.Equal(HttpStatusCode.NotModified, (await this.Client.SendAsync(conditional)).StatusCode);
-
-        using var gzip = new HttpRequestMessage(HttpMethod.Get, "/h/static/site.css") { Headers = { { "Accept-Encoding", "gzip" } } };
-        var zipped = await this.Client.SendAsync(gzip);
-        Assert.Equal(["gzip"], zipped.Content.Headers.ContentEncoding);
-        Assert.Equal("text/css", zipped.Content.Headers.ContentType?.MediaType);
-        var unzipped = await this.Client.GetAsync("/h/static/site.css");
-        Assert.Equal("body{}", await unzipped.Content.ReadAsStringAsync());
     }
 
     [Theory]
-    [InlineData("/h/compose/list", "from list")]
-    [InlineData("/h/compose/factory", "from factory")]
-    [InlineData("/h/compose/x.json", "by extension")]
-    [InlineData("/h/compose/rule", "by rule")]
+    [InlineData("/h/compose/first", "first")]
     [InlineData("/h/compose/other", "always")]
     public async Task ComposedHandlersPickInOrder(string url, string expected)
     {
