@@ -224,14 +224,14 @@ public class DataTests
         try
         {
             var since = new DateTime(2026, 5, 6, 7, 8, 9, DateTimeKind.Utc);
-            Persisted<Settings> persisted = new ServerSettings { Name = "a", Secret = "s3", Port = 8080, Since = since, NotPersisted = "x", Child = new Inner { Enabled = true } };
+            Persisted<Settings> persisted = new ServerSettings { Name = "a", Secret = "top secret", Port = 8080, Since = since, NotPersisted = "x", Child = new Inner { Enabled = true } };
             var xml = persisted.WriteToXml();
-            Assert.DoesNotContain("s3", xml);
+            Assert.DoesNotContain("top secret", xml);
             Assert.DoesNotContain("NotPersisted", xml);
 
             var read = Persisted<Settings>.Read(XmlReader.Create(new StringReader(xml)));
             var settings = Assert.IsType<ServerSettings>(read.Value);
-            Assert.Equal(("a", "s3", 8080, since, null), (settings.Name, settings.Secret, settings.Port, settings.Since, settings.NotPersisted));
+            Assert.Equal(("a", "top secret", 8080, since, null), (settings.Name, settings.Secret, settings.Port, settings.Since, settings.NotPersisted));
             Assert.True(settings.Child!.Enabled);
 
             var wrongType = Persisted<Inner>.Read(XmlReader.Create(new StringReader(xml)));
