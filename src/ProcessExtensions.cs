@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using Privobex.Diagnostics;
 
 namespace Privobex;
@@ -49,19 +50,30 @@ public static class ProcessExtensions
 
         static async Task ReadAsync(TextReader input, Action<string> handler, CancellationToken cancellationToken)
         {
-            // Every exception is swallowed, including the grace-period cancellation, so the
-            // WhenAll above completes normally.
+            // A handler's first exception is kept and thrown once the stream is read to its end,
+            // so the pipe goes on draining and the child can exit.
+            ExceptionDispatchInfo? handlerFailure = null;
+            // Every exception of the reading itself is swallowed, including the grace-period
+            // cancellation, so the WhenAll above completes normally.
             try
             {
                 // A null line means end of stream, which ends the loop.
                 while (await input.ReadLineAsync(cancellationToken).ConfigureAwait(false) is { } line)
                 {
-                    handler(line);
+                    try
+                    {
+                        handler(line);
+                    }
+                    catch (Exception ex)
+                    {
+                        handlerFailure ??= ExceptionDispatchInfo.Capture(ex);
+                    }
                 }
             }
             catch
             {
             }
+            handlerFailure?.Throw();
         }
     }
 

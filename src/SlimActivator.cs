@@ -82,24 +82,35 @@ namespace Privobex
         }
 
         /// <summary>
-        /// Throws when the type has no parameterless instance constructor, public or not.
+        /// Throws when a class has no parameterless instance constructor, public or not; a struct
+        /// without one is created as its default value.
         /// </summary>
         private static CachedDelegate CreateFactory(Type type)
         {
             var constructorInfo = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, System.Type.EmptyTypes);
-            if (constructorInfo == null)
+            if (constructorInfo == null && !type.IsValueType)
                 throw new ArgumentException(type.Name + " does not have a parameterless constructor.");
 
             // Giving the type as owner lets the dynamic method reach that type's non-public
             // members.
             var constructorDelegate = new DynamicMethod(string.Empty, type, null, type);
             var constructorIL = constructorDelegate.GetILGenerator(16);
-            constructorIL.Emit(OpCodes.Newobj, constructorInfo);
+            if (constructorInfo != null)
+            {
+                constructorIL.Emit(OpCodes.Newobj, constructorInfo);
+            }
+            else
+            {
+                var value = constructorIL.DeclareLocal(type);
+                constructorIL.Emit(OpCodes.Ldloca_S, value);
+                constructorIL.Emit(OpCodes.Initobj, type);
+                constructorIL.Emit(OpCodes.Ldloc, value);
+            }
             constructorIL.Emit(OpCodes.Ret);
 
             var delegateType = typeof(Func<>).MakeGenericType(type);
             // The flag is taken from the constructor's own accessibility.
-            return new CachedDelegate(constructorDelegate.CreateDelegate(delegateType), !constructorInfo.IsPublic);
+            return new CachedDelegate(constructorDelegate.CreateDelegate(delegateType), constructorInfo is { IsPublic: false });
         }
     }
 }

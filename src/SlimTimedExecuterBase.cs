@@ -148,10 +148,13 @@ namespace Privobex
         {
             if (disposing)
             {
-                this.continueRunning = false;
-                var timer = this.taskTimer;
-                if (timer != null)
-                    timer.Dispose();
+                lock (this.lockObject)
+                {
+                    this.continueRunning = false;
+                    var timer = this.taskTimer;
+                    if (timer != null)
+                        timer.Dispose();
+                }
             }
         }
 
@@ -189,19 +192,23 @@ namespace Privobex
                     throw;
             }
 
-            // Checked again because Stop may have run during Execute and disposed the timer.
-            if (this.continueRunning)
+            // Checked again under the lock because Stop may have run during Execute and disposed
+            // the timer, and must not do so between the check and the rearm.
+            lock (this.lockObject)
             {
-                if (this.Throttle < 0)
+                if (this.continueRunning)
                 {
-                    // -1 means execute once and quit
-                    this.continueRunning = false;
-                    return;
-                }
+                    if (this.Throttle < 0)
+                    {
+                        // -1 means execute once and quit
+                        this.continueRunning = false;
+                        return;
+                    }
 
-                // Throttle is widened to long before multiplying, so 5 becomes 5000 ms without int
-                // overflow.
-                this.taskTimer.Change(this.Throttle * 1000L, Timeout.Infinite);
+                    // Throttle is widened to long before multiplying, so 5 becomes 5000 ms without
+                    // int overflow.
+                    this.taskTimer.Change(this.Throttle * 1000L, Timeout.Infinite);
+                }
             }
         }
     }

@@ -136,11 +136,11 @@ public class TaskRunnerManager : IAsyncDisposable
         ArgumentNullException.ThrowIfNull(canStartAsync);
         ObjectDisposedException.ThrowIf(this.disposed, this);
 
-        // The delay between attempts does not observe the token. A timeout or cancellation is seen
-        // only through canStartAsync, if that delegate honours the token.
+        // The delay between attempts observes the token, so a timeout or cancellation ends the
+        // loop with an OperationCanceledException even if canStartAsync ignores it.
         while (!await canStartAsync(cancellationToken).ConfigureAwait(false))
         {
-            await Task.Delay(TimeSpan.FromSeconds(5)).ConfigureAwait(false);
+            await Task.Delay(TimeSpan.FromSeconds(5), cancellationToken).ConfigureAwait(false);
         }
 
         this.Start();

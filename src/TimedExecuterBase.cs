@@ -28,6 +28,9 @@ namespace Privobex
         private Lazy<int> getRandomStartupTime;
 
         internal bool continueRunning = true;
+        // Set under the lock while Execute runs; a RunOnce meanwhile is kept for when it ends.
+        private bool executing;
+        private bool runOnceRequested;
         private ConcurrentDictionary<object, TimedExecuterTask> runningTasks = new ConcurrentDictionary<object, TimedExecuterTask>();
         private Random random = new Random();
 
@@ -207,9 +210,15 @@ namespace Privobex
                 }));
             lock (this.lockObject)
             {
-                // A trigger on a stopped executer is ignored silently.
+                // A trigger on a stopped executer is ignored silently; one during a run fires
+                // when that run ends, so Execute never overlaps itself.
                 if (!this.continueRunning || this.taskTimer == null)
                     return;
+                if (this.executing)
+                {
+                    this.runOnceRequested = true;
+                    return;
+                }
                 // Fires the callback now. This replaces the pending due time, and the next one is
                 // set again after the run.
                 this.taskTimer.Change(0, -1);
@@ -308,6 +317,7 @@ namespace Privobex
                     this.NextRunTime = new DateTime?();
                     return;
                 }
+                this.executing = true;
             }
             finally
             {
@@ -338,6 +348,7 @@ namespace Privobex
             try
             {
                 Monitor.Enter(lockObject2, ref lockTaken);
+                this.executing = false;
                 // A Stop during Execute wins: no further run is scheduled.
                 if (!this.continueRunning)
                     return;
@@ -351,7 +362,8 @@ namespace Privobex
                     int throttle = this.Throttle;
                     // Multiplied as long so that large second counts cannot overflow: 30 gives
                     // 30000 ms.
-                    this.taskTimer.Change(throttle * 1000L, -1L);
+                    this.taskTimer.Change(this.runOnceRequested ? 0L : throttle * 1000L, -1L);
+                    this.runOnceRequested = false;
                     this.NextRunTime = new DateTime?(DateTime.UtcNow.AddSeconds((double)throttle));
                 }
             }

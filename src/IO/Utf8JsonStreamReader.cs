@@ -323,9 +323,9 @@ public ref struct Utf8JsonStreamReader
         else if (this.TokenType == JsonTokenType.StartArray)
         {
             var depth = this.CurrentDepth;
-            // Arrays stop at the first EndArray or when depth drops, leaving the reader on that
-            // token.
-            while (this.Read() && this.CurrentDepth > depth && this.TokenType != JsonTokenType.EndArray) { }
+            // Arrays stop when depth returns to where the StartArray sat, leaving the reader on the
+            // matching EndArray.
+            while (this.Read() && this.CurrentDepth > depth) { }
         }
     }
 
@@ -352,9 +352,9 @@ public ref struct Utf8JsonStreamReader
     // returns true if additional data is available in the stream
     private bool ReadMoreData()
     {
-        // BytesConsumed is relative to the reader's current span, which always starts at buffer
-        // index 0 here.
-        var bytesConsumed = this.reader.BytesConsumed;
+        // BytesConsumed is relative to the reader's current span, which starts at bufferOffset
+        // after a chunked string read and at buffer index 0 otherwise.
+        var bytesConsumed = this.bufferOffset + this.reader.BytesConsumed;
         if (bytesConsumed > 0)
         {
             // shift unconsumed data to the start of the buffer; we're about to append new data

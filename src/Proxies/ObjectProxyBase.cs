@@ -151,9 +151,9 @@ namespace Privobex.Proxies
             }
             catch (Exception invokeException)
             {
-                // A TargetInvocationException is passed back in the return message and not thrown
-                // here.
-                return new ReturnMessage(invokeException, methodCallMessage);
+                // The exception is passed back in the return message and not thrown here; one the
+                // method itself threw is unwrapped from its TargetInvocationException.
+                return new ReturnMessage(invokeException is TargetInvocationException { InnerException: { } inner } ? inner : invokeException, methodCallMessage);
             }
 
             return new ReturnMessage(retObj, args, args.Length, null, methodCallMessage);

@@ -121,7 +121,7 @@ public class CoreIOTests
         // The long string is read in pieces, escapes and a surrogate pair among them; the array is
         // never whole in the buffer when its first token is read.
         var text = new string('x', 15000) + "\u00e9\\\"\U0001F600";
-        var json = JsonSerializer.SerializeToUtf8Bytes(new { name = "n", count = 42, big = text, nested = new { a = 1 }, list = Enumerable.Range(0, 20), after = true });
+        var json = JsonSerializer.SerializeToUtf8Bytes(new { name = "n", count = 42, big = text, nested = new { a = 1 }, matrix = new[] { new[] { 1 }, new[] { 2 } }, list = Enumerable.Range(0, 20), after = true });
         var reader = new Utf8JsonStreamReader(new TrickleStream(json, 7));
         try
         {
@@ -138,7 +138,7 @@ public class CoreIOTests
                     continue;
                 }
                 reader.ReadAndEnsure();
-                if (name == "nested")
+                if (name is "nested" or "matrix")
                     reader.Skip();
                 else
                     values[name] = reader.ParseValue().ToString();
@@ -148,7 +148,7 @@ public class CoreIOTests
             Assert.Equal(text, values["big"]);
             Assert.Equal("True", values["after"]);
             Assert.Equal(JsonSerializer.Serialize(Enumerable.Range(0, 20)), values["list"]);
-            Assert.False(values.ContainsKey("nested"));
+            Assert.False(values.ContainsKey("nested") || values.ContainsKey("matrix"));
         }
         finally
         {

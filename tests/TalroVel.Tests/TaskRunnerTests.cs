@@ -80,6 +80,15 @@ public class TaskRunnerTests
     }
 
     [Fact]
+    public async Task StartWhenReadyGivesUpAtItsTimeout()
+    {
+        await using var manager = new TaskRunnerManager(new CountingRunner());
+        var start = manager.StartWhenReadyAsync(_ => Task.FromResult(false), TimeSpan.FromMilliseconds(100));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => start.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.False(manager.IsDispatcherRunning);
+    }
+
+    [Fact]
     public async Task SubtaskShowsInStatusWhileItRuns()
     {
         var runner = new SubtaskRunner();

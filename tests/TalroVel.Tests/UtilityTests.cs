@@ -50,6 +50,7 @@ public class UtilityTests
         Assert.IsType<Hidden>(SlimActivator.CreateInstance(typeof(Hidden), true));
         Assert.Throws<ArgumentException>(() => SlimActivator.CreateInstance(typeof(Hidden)));
         Assert.IsType<List<int>>(SlimActivator.CreateInstance(typeof(List<int>)));
+        Assert.Equal(default, SlimActivator.CreateInstance<DateTime>());
     }
 
     [Fact]
@@ -64,6 +65,16 @@ public class UtilityTests
         await process.SafeWaitForExitAsync(output.Add, error.Add);
         Assert.Equal(["out"], output);
         Assert.Equal(["err"], error);
+
+        // A handler that throws still lets more output than a pipe holds drain, and its exception
+        // comes back.
+        using var talker = Process.Start(new ProcessStartInfo("/bin/sh", ["-c", "seq 1 50000"])
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        })!;
+        var wait = talker.SafeWaitForExitAsync(line => throw new FormatException(line), error.Add);
+        Assert.Equal("1", (await Assert.ThrowsAsync<FormatException>(() => wait.WaitAsync(TimeSpan.FromSeconds(20)))).Message);
     }
 
     [Fact]
