@@ -129,7 +129,7 @@ namespace Privobex.Data
         {
             /// <summary>
             /// If the adapter cannot be built, for example a property without a setter or a type
-            /// mismatch, Adapter stays null and every row access throws a NullReferenceException.
+            /// mismatch, every row access throws an InvalidOperationException holding the cause.
             /// </summary>
             static AdapterFactory()
             {
@@ -137,9 +137,10 @@ namespace Privobex.Data
                 {
                     DataTableExtensions.AdapterFactory<T>.Adapter = DataTableExtensions.AdapterFactory<T>.BuildAdapter();
                 }
-                catch
+                catch (Exception ex)
                 {
                     // optimistically attempt to build an optimized adapter for the table
+                    DataTableExtensions.AdapterFactory<T>.Adapter = (row, strings) => throw new InvalidOperationException("The rows of a table cannot be read as " + typeof(T).Name + ".", ex);
                 }
             }
 
@@ -274,8 +275,8 @@ namespace Privobex.Data
 
                 public int IndexOf(T item)
                 {
-                    // Returns the first row where any single property matches, not all of them;
-                    // string comparison ignores case and DBNull is treated as null.
+                    // Returns the first row where every property matches, each read from the row as
+                    // the adapter reads it; string comparison ignores case and DBNull is null.
                     if (item == null)
                         return -1;
 
@@ -283,14 +284,13 @@ namespace Privobex.Data
 
                     for (int i = 0; i < this.table.Rows.Count; i++)
                     {
-                        DataRow row = this.table.Rows[i];
+                        T row = this[i];
+                        bool equality = true;
 
                         foreach (PropertyInfo property in properties)
                         {
-                            var db = row[property.Name];
+                            var db = property.GetValue(row, null);
                             var result = property.GetValue(item, null);
-
-                            bool equality;
 
                             // if the property is a string, we'll do a case insensitive comparison
                             if (property.PropertyType == typeof(string))
@@ -298,9 +298,12 @@ namespace Privobex.Data
                             else
                                 equality = object.Equals(AH.NullIf(db, DBNull.Value), result);
 
-                            if (equality)
-                                return i;
+                            if (!equality)
+                                break;
                         }
+
+                        if (equality)
+                            return i;
                     }
 
                     return -1;

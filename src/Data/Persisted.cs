@@ -82,7 +82,7 @@ public readonly struct Persisted<TObj>
 
         return Persistence.SerializeToPersistedObjectXml(this.value);
     }
-    public override string ToString() => this.IsValid ? this.Value.ToString()! : "<invalid>";
+    public override string ToString() => this.IsValid ? this.Value?.ToString() ?? string.Empty : "<invalid>";
 
     [DoesNotReturn]
     private void ThrowInvalidDataException() => throw new InvalidDataException(this.ErrorMessage ?? "Unable to read persisted object.");

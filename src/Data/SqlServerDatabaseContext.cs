@@ -264,8 +264,9 @@ public class SqlServerDatabaseContext : DatabaseContext
             return NullIfEmpty(ti.Select(i => i.ToSqlDataRecord()))!;
         if (p.Value is IEnumerable<SqlDataRecord> d)
             return NullIfEmpty(d)!;
-        // Precedence groups this as (Structured and null) or DBNull, so both cases yield null.
-        if (p.Structured && p.Value == null || p.Value == DBNull.Value)
+        // A structured parameter that is null or DBNull is sent as no rows; any other DBNull is
+        // sent as is.
+        if (p.Structured && (p.Value == null || p.Value == DBNull.Value))
             return null!;
         return p.Value ?? DBNull.Value;
     }

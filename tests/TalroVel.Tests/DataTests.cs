@@ -21,6 +21,11 @@ public sealed class ProductRow
     public decimal? Price { get; set; }
 }
 
+public sealed class ReadOnlyRow
+{
+    public int Id => 0;
+}
+
 /// <summary>A database layer over the in-memory stand-in, as a generated one would be written.</summary>
 public sealed class ShopDb(InMemoryDatabase database, bool keepConnection = true) : InMemoryDatabaseContext(database, keepConnection)
 {
@@ -175,6 +180,10 @@ public class DataTests
         Assert.Equal(["Apple", "Pear"], rows.Select(r => r.Title));
         Assert.True(rows[0].Active);
         Assert.Null(rows[1].Price);
+        var list = (IList<ProductRow>)table.AsStrongTyped<ProductRow>();
+        Assert.Equal(1, list.IndexOf(new ProductRow { Id = 2, Title = "PEAR", Active = false }));
+        Assert.False(list.Contains(new ProductRow { Id = 2, Title = "Apple", Active = false }));
+        Assert.Throws<InvalidOperationException>(() => table.AsStrongTyped<ReadOnlyRow>().First());
 
         Assert.Equal(["O", "C", "H"], DataDomain<Status>.GetValues());
         Assert.Equal("On Hold", DataDomain<Status>.GetName("H"));
@@ -234,6 +243,7 @@ public class DataTests
             Assert.Equal(("a", "top secret", 8080, since, null), (settings.Name, settings.Secret, settings.Port, settings.Since, settings.NotPersisted));
             Assert.True(settings.Child!.Enabled);
 
+            Assert.Equal("", ((Persisted<Settings>)(Settings)null!).ToString());
             var wrongType = Persisted<Inner>.Read(XmlReader.Create(new StringReader(xml)));
             Assert.False(wrongType.IsValid);
             Assert.Throws<InvalidDataException>(() => wrongType.Value);
@@ -259,6 +269,7 @@ public class DataTests
         command.CopyOutputValues(parameters);
         Assert.Equal(5, parameters[0].Value);
         Assert.Equal(DBNull.Value, parameters[1].Value);
+        Assert.Equal(DBNull.Value, SqlServerDatabaseContext.GetValue(new("@C", DbType.Int32, 0, ParameterDirection.Input, DBNull.Value)));
     }
 
     private static byte[] ReadAll(Stream stream)

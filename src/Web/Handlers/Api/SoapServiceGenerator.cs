@@ -35,18 +35,32 @@ namespace Privobex.Web.Handlers.Api
     }
 
     /// <summary>
-    /// One table per public property of the result, with the DataSet named after the result's type.
+    /// One table per public property of the result, with the DataSet named after the result's type;
+    /// a null result gives an empty DataSet.
     /// </summary>
     public static DataSet BuildDataSet(object data)
     {
+      if (data == null)
+        return new DataSet();
       DataSet dataSet = new DataSet(data.GetType().Name);
       foreach (PropertyInfo property in data.GetType().GetProperties())
-        dataSet.Tables.Add(SoapServiceGenerator.BuildDataTable(property.GetValue(data)));
+      {
+        DataTable dataTable = SoapServiceGenerator.BuildDataTable(property.GetValue(data));
+        // Two results of one row type would share its name, so a later one takes the property's.
+        if (dataSet.Tables.Contains(dataTable.TableName))
+          dataTable.TableName = property.Name;
+        dataSet.Tables.Add(dataTable);
+      }
       return dataSet;
     }
 
+    /// <summary>
+    /// A null result, such as a row that was not found, gives an empty table.
+    /// </summary>
     public static DataTable BuildDataTable(object data)
     {
+      if (data == null)
+        return new DataTable();
       if (data is IEnumerable items)
       {
         // Takes the row type from the first IEnumerable<T> interface; a non-generic IEnumerable

@@ -29,15 +29,8 @@ namespace Privobex.Web.Handlers.Api
     void IHttpHandler.ProcessRequest(HttpContext context)
     {
       IHttpHandler httpHandler = SoapServiceHandlerBase.CoreGetHandler(this.serviceType, context, context.Request, context.Response);
-      try
-      {
-        // Any exception raised while handling the request is swallowed here, so it never reaches
-        // ASP.NET error handling.
-        httpHandler.ProcessRequest(context);
-      }
-      catch
-      {
-      }
+      // An exception raised while handling the request goes on to ASP.NET error handling.
+      httpHandler.ProcessRequest(context);
     }
 
     private static IHttpHandler CoreGetHandler(
