@@ -7,15 +7,15 @@ namespace Privobex
     internal static class ExtensionShims
     {
         /// <summary>
-        /// The status is set after Redirect, so the response is sent as 301 rather than the default
-        /// 302.
+        /// Redirect is told not to end the response, so the status set after it is sent as 301
+        /// rather than the default 302.
         /// </summary>
         public static void RedirectPermanent(this HttpResponse response, string url)
         {
             if (response == null) throw new ArgumentNullException("response");
             if (url == null) throw new ArgumentNullException("url");
 
-            response.Redirect(url);
+            response.Redirect(url, false);
             response.StatusCode = 301;
         }
 

@@ -97,9 +97,10 @@ public sealed class AhHttpContext
 
         var ifModifiedSinceValue = this.Request.Headers["If-Modified-Since"];
 
-        // One minute of slack absorbs the header's whole-second precision; e.g. If-Modified-Since
-        // 10:00:00 still matches a modification at 10:00:40.
-        if (ifModifiedSinceValue != null && DateTime.TryParseExact(ifModifiedSinceValue, "R", null, System.Globalization.DateTimeStyles.AssumeUniversal, out var ifModifiedSinceDate) && ifModifiedSinceDate.Add(new TimeSpan(0, 1, 0)) >= lastModified)
+        // The header's date is read as UTC, like lastModified. One minute of slack absorbs the
+        // header's whole-second precision; e.g. If-Modified-Since 10:00:00 still matches a
+        // modification at 10:00:40.
+        if (ifModifiedSinceValue != null && DateTime.TryParseExact(ifModifiedSinceValue, "R", null, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var ifModifiedSinceDate) && ifModifiedSinceDate.Add(new TimeSpan(0, 1, 0)) >= lastModified)
         {
             this.Response.StatusCode = 304;
             return true;

@@ -173,9 +173,10 @@ public sealed class AhHttpResponse
         ArgumentNullException.ThrowIfNull(stream);
 
         // Clearing first stops earlier buffered output from being added before the file, and
-        // streaming skips the buffer.
+        // streaming skips the buffer; the buffer is empty then, so it is left even after earlier
+        // output.
         this.ClearContent();
-        this.BufferOutput = false;
+        this.bufferOutput = false;
 
         // Length is set only when it is known; otherwise the response is sent without
         // Content-Length.

@@ -40,14 +40,15 @@ internal sealed class BackgroundTaskQueue : IBackgroundTaskQueue
 
     /// <summary>
     /// Clears started first so no new items are accepted, then cancels the shared token and waits
-    /// only for tasks still in activeTasks.
+    /// only for tasks still in activeTasks, until they end or the host's token fires. Items that
+    /// end by cancellation or failure are handled where they run, so the wait ends quietly.
     /// </summary>
-    public Task StopAsync(CancellationToken cancellationToken)
+    public async Task StopAsync(CancellationToken cancellationToken)
     {
         this.started = false;
         this.stopToken.Cancel();
 
-        return Task.WhenAll(this.activeTasks.Values);
+        await Task.WhenAll(this.activeTasks.Values).WaitAsync(cancellationToken).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
     }
 
     public void Dispose()

@@ -41,6 +41,18 @@ public class ClientResourceTests(WebHostFixture fixture)
     }
 
     [Fact]
+    public void ResourcesThatNeedEachOtherAreWrittenOnce()
+    {
+        var manager = new ClientResourceManager("/r", p => p);
+        manager.IncludeClientResource(new JavascriptResource("a.js", new JavascriptResource("b.js", new JavascriptResource("a.js"))));
+        var html = new StringWriter();
+        using (var writer = new Privobex.Web.SlimHtmlTextWriter(html))
+            ((Privobex.Web.Controls.ISimpleControl)manager).WriteHtml(writer);
+        Assert.Equal(1, html.ToString().Split("a.js").Length - 1);
+        Assert.True(html.ToString().IndexOf("b.js") < html.ToString().IndexOf("a.js"));
+    }
+
+    [Fact]
     public void ClientResourceOpensFromThePack()
     {
         using var stream = new ClientResource(typeof(ClientResourceTests).Assembly, "css/site.css").Open(new ClientResourceManager("/resources", p => p));

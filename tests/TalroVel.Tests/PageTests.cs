@@ -104,6 +104,7 @@ public class PageTests(WebHostFixture fixture)
     {
         Assert.Contains("<p>id=5</p>", await this.Client.GetStringAsync("/pages/hello?id=5"));
         Assert.Equal("/pages/hello?id=7", Privobex.Web.HttpArgs.HttpArgumentProvider.BuildUrl<HelloPage>(new KeyValuePair<string, object?>("Id", 7)));
+        Assert.Equal("/pages/hello?id=8", Privobex.Web.HttpArgs.HttpArgumentProvider.BuildUrl<HelloPage>(new KeyValuePair<string, object?>("id", 8)));
     }
 
     [Fact]

@@ -2,6 +2,9 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Privobex.Web;
 using Privobex.Web.Handlers;
 using Privobex.Web.Security;
@@ -13,6 +16,13 @@ public static class RuntimeAjax
 {
     [AjaxMethod(false)]
     public static int Add(int a, int b) => a + b;
+
+    [AjaxMethod(false)]
+    public static async Task<int> AddAsync(int a, int b)
+    {
+        await Task.Yield();
+        return a + b;
+    }
 }
 
 [Collection("Web")]
@@ -82,9 +92,14 @@ public class WebRuntimeTests(WebHostFixture fixture)
         {
             System.Web.Security.FormsAuthentication.SetAuthCookie("shim-user", false);
             System.Web.Hosting.HostingEnvironment.QueueBackgroundWorkItem(_ => shimBackgroundRan.TrySetResult());
-            c.Response.Write((System.Web.HttpContext.Current.NativeContext == c.NativeContext).ToString());
+            c.Response.Write((System.Web.HttpContext.Current.NativeContext == c.NativeContext) + " " + System.Web.HttpContext.Current.Request.UserHostAddress);
         }));
         DynamicHttpHandling.AddHandler(a => a.Url == "/rt/redirect", new Handler((AhHttpContext c) => c.Response.Redirect("/rt/hello")));
+        DynamicHttpHandling.AddHandler(a => a.Url == "/rt/file", new Handler(async (AhHttpContext c) =>
+        {
+            c.Response.Write("lost");
+            await c.Response.TransmitStreamAsync(new MemoryStream("file body"u8.ToArray()), "a.txt", "text/plain");
+        }));
     }
 
     private HttpClient Client => fixture.Client;
@@ -132,6 +147,9 @@ public class WebRuntimeTests(WebHostFixture fixture)
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("application/json", response.Content.Headers.ContentType?.MediaType);
         Assert.Equal("5", await response.Content.ReadAsStringAsync());
+
+        var asyncUrl = Ajax.GetUrl(typeof(RuntimeAjax).GetMethod(nameof(RuntimeAjax.AddAsync))!);
+        Assert.Equal("7", await this.Client.GetStringAsync(asyncUrl + "?a=3&b=4"));
     }
 
     [Fact]
@@ -144,9 +162,14 @@ public class WebRuntimeTests(WebHostFixture fixture)
     [Fact]
     public async Task SystemWebShimSeesTheCurrentRequest()
     {
-        var response = await this.Client.GetAsync("/rt/shim");
-        Assert.Equal("True", await response.Content.ReadAsStringAsync());
-        Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AHWEBAUTH="));
+        var response = await fixture.Host.GetTestServer().SendAsync(c =>
+        {
+            c.Request.Path = "/rt/shim";
+            c.Request.Headers.Host = "shim.test";
+            c.Connection.RemoteIpAddress = IPAddress.Loopback;
+        });
+        Assert.Equal("True 127.0.0.1", await new StreamReader(response.Response.Body).ReadToEndAsync());
+        Assert.Contains(response.Response.Headers.SetCookie, c => c!.StartsWith(".AHWEBAUTH="));
         await shimBackgroundRan.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Null(System.Web.HttpContext.Current);
     }
@@ -160,8 +183,20 @@ public class WebRuntimeTests(WebHostFixture fixture)
 
         using var byTag = new HttpRequestMessage(HttpMethod.Get, "/rt/cached") { Headers = { { "If-None-Match", "\"v1\"" } } };
         Assert.Equal(HttpStatusCode.NotModified, (await this.Client.SendAsync(byTag)).StatusCode);
-        using var byDate = new HttpRequestMessage(HttpMethod.Get, "/rt/cached") { Headers = { { "If-Modified-Since", "Thu, 01 Jan 2026 00:00:30 GMT" } } };
-        Assert.Equal(HttpStatusCode.NotModified, (await this.Client.SendAsync(byDate)).StatusCode);
+        // The header's date is UTC whatever the server's own time zone, here one behind UTC.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Etc/GMT+5");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            using var byDate = new HttpRequestMessage(HttpMethod.Get, "/rt/cached") { Headers = { { "If-Modified-Since", "Thu, 01 Jan 2026 00:00:30 GMT" } } };
+            Assert.Equal(HttpStatusCode.NotModified, (await this.Client.SendAsync(byDate)).StatusCode);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
 
         using var gzip = new HttpRequestMessage(HttpMethod.Get, "/rt/compressed") { Headers = { { "Accept-Encoding", "gzip" } } };
         var compressed = await this.Client.SendAsync(gzip);
@@ -192,9 +227,24 @@ public class WebRuntimeTests(WebHostFixture fixture)
         Assert.Equal("file body", await File.ReadAllTextAsync(uploadPath));
         File.Delete(uploadPath);
 
+        var file = await this.Client.GetAsync("/rt/file");
+        Assert.Equal("file body", await file.Content.ReadAsStringAsync());
+        Assert.Equal("a.txt", file.Content.Headers.ContentDisposition?.FileName?.Trim('"'));
+
         var redirect = await this.Client.GetAsync("/rt/redirect");
         Assert.Equal(HttpStatusCode.Redirect, redirect.StatusCode);
         Assert.Equal("/rt/hello", redirect.Headers.Location?.OriginalString);
+    }
+
+    [Fact]
+    public async Task HostStopsWhileBackgroundWorkIsCancelledOrStuck()
+    {
+        using var host = await new HostBuilder().ConfigureServices(s => s.AddBackgroundTaskQueue()).StartAsync();
+        var queue = host.Services.GetRequiredService<IBackgroundTaskQueue>();
+        queue.QueueWorkItem(ct => Task.Delay(Timeout.Infinite, ct));
+        queue.QueueWorkItem(_ => Task.Delay(Timeout.Infinite));
+        using var shutdownTimeout = new CancellationTokenSource(TimeSpan.FromMilliseconds(500));
+        await host.StopAsync(shutdownTimeout.Token).WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     [Fact]

@@ -58,9 +58,9 @@ namespace System.Web
         public string HttpMethod => this.NativeRequest.Method;
         public string ContentType => this.NativeRequest.ContentType;
         /// <summary>
-        /// This is the Host header value, not the client IP address.
+        /// The client's IP address; null when the server does not know it.
         /// </summary>
-        public string UserHostAddress => this.NativeRequest.Host.ToString();
+        public string UserHostAddress => this.NativeRequest.HttpContext.Connection.RemoteIpAddress?.ToString();
         public string Path => this.NativeRequest.Path;
         public Uri UrlReferrer => Uri.TryCreate(this.NativeRequest.Headers["Referer"], UriKind.Absolute, out var uri) ? uri : null;
 

@@ -171,6 +171,9 @@ namespace System.Web
 
                 if (this.buffer != null)
                 {
+                    // Text still held by the Output writer is flushed first, so it is cleared too.
+                    if (this.outputWriter.IsValueCreated)
+                        this.outputWriter.Value.Flush();
                     this.buffer.Position = 0;
                     this.buffer.SetLength(0);
                 }

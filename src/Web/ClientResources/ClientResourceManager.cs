@@ -60,13 +60,14 @@ public sealed class ClientResourceManager : ISimpleControl, IClientResourceHost
 
     private void WriteHtmlInternal(ClientResource resource, SlimHtmlTextWriter writer, HashSet<string> rendered)
     {
-        if (!rendered.Contains(resource.ResourcePath))
+        // Marked before its dependencies are visited, so a dependency cycle ends here; the
+        // resource is still written after them.
+        if (rendered.Add(resource.ResourcePath))
         {
             foreach (var d in resource.Dependencies)
                 this.WriteHtmlInternal(d, writer, rendered);
 
             resource.WriteHtml(writer, this);
-            rendered.Add(resource.ResourcePath);
         }
     }
 

@@ -48,8 +48,11 @@ public sealed class AhStaticFileHandler : Handler
             .TrimStart('/')
             .Replace('/', Path.DirectorySeparatorChar);
 
-        var file = new FileInfo(Path.Combine(this.rootPath, normalized));
-        if (file.Exists)
+        // A path that resolves outside the root, such as a rooted one that Path.Combine would take
+        // in place of the root, is not served.
+        var root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(this.rootPath)) + Path.DirectorySeparatorChar;
+        var file = new FileInfo(Path.GetFullPath(Path.Combine(root, normalized)));
+        if (file.Exists && file.FullName.StartsWith(root, StringComparison.Ordinal))
             return new FileHandler(file);
 
         return null;

@@ -24,9 +24,9 @@ internal static class JsonDataHttpHandler
 {
     public static IHttpAsyncHandler GetHandler(MethodInfo method, bool validateAntiCsrfToken)
     {
-        // Only Task and Task<object> are treated as async; a method returning Task<int> or another
-        // Task<T> goes to SyncHandler, whose response is the serialized Task object.
-        if (method.ReturnType == typeof(Task) || method.ReturnType == typeof(Task<object>))
+        // Task and every Task<T> are treated as async, so the task is awaited and its result
+        // written.
+        if (typeof(Task).IsAssignableFrom(method.ReturnType))
             return new AsyncHandler(method, validateAntiCsrfToken);
         else
             return new SyncHandler(method, validateAntiCsrfToken);
@@ -189,10 +189,14 @@ internal static class JsonDataHttpHandler
 
                 object? result = null;
 
-                // Anything other than plain Task is cast to Task<object>; the factory sends only
-                // these two return types here.
+                // Anything other than plain Task is a Task<T>, whose Result is read once it is
+                // awaited.
                 if (method.ReturnType != typeof(Task))
-                    result = await ((Task<object>)this.method.Invoke(instance, arguments)!);
+                {
+                    var task = (Task)this.method.Invoke(instance, arguments)!;
+                    await task;
+                    result = method.ReturnType.GetProperty(nameof(Task<object>.Result))!.GetValue(task);
+                }
                 else
                     await (Task)this.method.Invoke(instance, arguments)!;
 

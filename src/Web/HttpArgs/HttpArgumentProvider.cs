@@ -129,7 +129,7 @@ public static class HttpArgumentProvider
 
             this.argBuilders = HttpArgumentProvider.GetArguments(handlerType)
                 .GroupBy(a => a.Name, StringComparer.OrdinalIgnoreCase)
-                .ToDictionary(g => string.Intern(g.Key), g => new Argument(g.First()));
+                .ToDictionary(g => string.Intern(g.Key), g => new Argument(g.First()), StringComparer.OrdinalIgnoreCase);
         }
 
         public string CanonicalUrl { get; private set; }

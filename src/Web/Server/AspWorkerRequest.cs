@@ -66,7 +66,7 @@ namespace Privobex.Web.Server
 
         public override string GetLocalAddress()
         {
-            return context.Request.Url.Host;
+            return context.Request.LocalEndPoint.Address.ToString();
         }
 
         public override int GetLocalPort()
@@ -310,16 +310,17 @@ namespace Privobex.Web.Server
             // Assumes the file path starts with virtualDir; a shorter path throws here.
             filePath = filePath.Substring(this.virtualDir.Length);
             filePath = filePath.Replace('/', '\\');
-            return Path.Combine(this.physicalDir, filePath);
+            // The leading separator is trimmed so Path.Combine does not take the part as rooted.
+            return Path.Combine(this.physicalDir, filePath.TrimStart('\\'));
         }
 
         public override string GetPathInfo()
         {
             var filePath = GetFilePath();
             var localPath = context.Request.Url.LocalPath;
-            // The lengths differ only when a default page was appended, and then the appended part
-            // is longer than the local path, so its Substring would throw.
-            if (filePath.Length == localPath.Length)
+            // A default page appended to the file path makes it longer than the local path, and
+            // then there is no path info either.
+            if (filePath.Length >= localPath.Length)
             {
                 return "";
             }
@@ -359,6 +360,10 @@ namespace Privobex.Web.Server
             if (string.IsNullOrEmpty(virtualPath))
                 return this.physicalDir;
 
+            // A full virtual path has the application's virtual directory taken off first.
+            var appDir = this.virtualDir.TrimEnd('/');
+            if (virtualPath.StartsWith(appDir + "/", StringComparison.OrdinalIgnoreCase))
+                virtualPath = virtualPath.Substring(appDir.Length);
             var localPath = virtualPath.Replace('/', Path.DirectorySeparatorChar);
 
             // The trim stops Path.Combine from treating a leading separator as rooted and dropping
