@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -46,6 +47,17 @@ public sealed class CounterWidget() : DpControlBase<Order, Order>(new ClientReso
 {
     protected override string GetBaseResourcePath() => "dp/Counter";
     public override Order ProcessData(Order data) => new() { Name = "widget", Quantity = data.Quantity + 1 };
+}
+
+[CanonicalUrl("/dp/ids")]
+public sealed class IdsPage : DpPageBase<Order, Order>
+{
+    protected override string GetBaseResourcePath() => "dp/Orders";
+    public override Order CreateInitialData() => new();
+    public override Order ProcessData(Order data) => data;
+    protected override ISimpleControl CreateMainContentControl() => new Privobex.Web.Controls.SimpleHtml.Div(
+        new Privobex.Web.Controls.SimpleHtml.Div(new Privobex.Web.Controls.SimpleHtml.Span("in")) { IsIdRequired = true },
+        new Privobex.Web.Controls.SimpleHtml.Span("beside"));
 }
 
 [CanonicalUrl("/dp/widget")]
@@ -98,6 +110,11 @@ public class DpTests(WebHostFixture fixture)
 
         Assert.Contains("\"IsValid\":false", await (await this.PostAsync("/dp/orders", "validate", "{\"Quantity\":0}", "Quantity")).Content.ReadAsStringAsync());
         Assert.Contains("\"IsValid\":true", await (await this.PostAsync("/dp/orders", "validate", "{\"Quantity\":5}", "Quantity")).Content.ReadAsStringAsync());
+
+        // Only a container that asks for IDs gives them, to itself and its children.
+        var ids = await this.Client.GetStringAsync("/dp/ids");
+        Assert.Contains("<div id=\"dp0\"><span id=\"dp0_dp0\">in</span></div>", ids);
+        Assert.Contains("<span>beside</span>", ids);
     }
 
     [Fact]
@@ -125,6 +142,17 @@ public class DpTests(WebHostFixture fixture)
         var picker = new DpTimePicker { TimeFormat = "HH:mm", TimeFromMidnight = new TimeSpan(14, 5, 0) };
         Assert.Equal(new TimeSpan(14, 5, 0), picker.TimeFromMidnight);
         Assert.Contains("Text: &quot;14:05&quot;", picker.ToString());
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(["1.5", "2.5", "3"], new object[] { 1.5m, 2.5d, (short)3 }.Select(KoBindingExpression.Format));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -136,6 +164,7 @@ public class DpTests(WebHostFixture fixture)
         Assert.Equal(HttpStatusCode.BadRequest, bad.StatusCode);
         Assert.Contains("\"a\" is invalid", await bad.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.BadRequest, (await this.Client.GetAsync(url + "?a=1")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await this.Client.GetAsync(url.Replace("/Add", "/ToString"))).StatusCode);
 
         Assert.Equal("42", await this.Client.GetStringAsync("/dpapi/double/21"));
         Assert.Equal("fallthrough", await (await this.Client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/dpapi/double/21"))).Content.ReadAsStringAsync());

@@ -90,6 +90,9 @@ public class PageTests(WebHostFixture fixture)
         var parts = System.Text.Json.JsonDocument.Parse(await partial.Content.ReadAsStringAsync()).RootElement;
         Assert.Equal("<div id=\"part\">partial content</div>", parts.GetProperty("part").GetString());
         Assert.Contains("onclick=\"return AhModal.Create(this, {});\"", parts.GetProperty("mlink").GetString());
+        var unexpected = await this.PostAsync("/pages/hello", new(), "ah-partialrender:a<b");
+        Assert.Equal(HttpStatusCode.InternalServerError, unexpected.StatusCode);
+        Assert.Contains("(\"a&lt;b\")", await unexpected.Content.ReadAsStringAsync());
 
         var rows = await this.PostAsync("/pages/hello", new() { ["__AhTrigger"] = "ah0~ah4", ["__AhEvent"] = "ahTable", ["__AhEventArgument"] = "{\"skip\":4,\"take\":2}" }, "ah-callback:1");
         Assert.Equal("application/json", rows.Content.Headers.ContentType?.MediaType);
@@ -111,6 +114,7 @@ public class PageTests(WebHostFixture fixture)
     public async Task PageFreeHandler2RoutesExactAndRegexUrls()
     {
         Assert.Contains("<title>Item</title>", await this.Client.GetStringAsync("/gen/item"));
+        Assert.Contains("<title>Item</title>", await this.Client.GetStringAsync("/gen/ITEM"));
         Assert.Contains("<title>Item</title>", await this.Client.GetStringAsync("/gen/items/12"));
         Assert.Equal(HttpStatusCode.Redirect, (await this.Client.GetAsync("/gen/old")).StatusCode);
         Assert.Equal("docs /gen/docs/abc/x 3", await this.Client.GetStringAsync("/gen/docs/abc/x"));

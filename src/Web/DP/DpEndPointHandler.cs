@@ -63,11 +63,14 @@ namespace Privobex.Web.DP
             if (urlParts.Length != 2 || string.IsNullOrEmpty(urlParts[0]) || string.IsNullOrEmpty(urlParts[1]))
                 return null;
 
-            var endpointType = this.internalEndpoints.Value.GetValueOrDefault(urlParts[0]);
+            var endpointType = this.internalEndpoints.Value.GetValueOrDefault(Uri.UnescapeDataString(urlParts[0]));
             if (endpointType == null)
                 return null;
 
-            var method = endpointType.GetMethod(Uri.UnescapeDataString(urlParts[1]));
+            // Only a single public static method of that name is an end point; an inherited instance
+            // method or an overloaded name is not found.
+            var methods = endpointType.GetMember(Uri.UnescapeDataString(urlParts[1]), MemberTypes.Method, BindingFlags.Public | BindingFlags.Static);
+            var method = methods.Length == 1 ? (MethodInfo)methods[0] : null;
             if (method == null)
                 return null;
 

@@ -191,8 +191,8 @@ namespace Privobex.Web.DP
                     // A control that implements IMandatoryClientIdPolicyContainer sets the policy
                     // for itself and its children; other controls inherit the policy of the
                     // nearest ancestor that set one.
-                    policy = (c as IMandatoryClientIdPolicyContainer)?.IsIdRequired ?? policy;
-                    if (policy == true && string.IsNullOrEmpty(c.ID))
+                    var controlPolicy = (c as IMandatoryClientIdPolicyContainer)?.IsIdRequired ?? policy;
+                    if (controlPolicy == true && string.IsNullOrEmpty(c.ID))
                     {
                         if (!string.IsNullOrEmpty(parentId))
                             c.ID = parentId + "_";
@@ -204,7 +204,7 @@ namespace Privobex.Web.DP
                         c.ID = c.ID + "dp" + i;
                     }
 
-                    setIds(c.Controls, policy, c.ID);
+                    setIds(c.Controls, controlPolicy, c.ID);
                 }
             };
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web;
 using Privobex.Data;
 using Privobex.Web.Controls;
@@ -54,11 +55,12 @@ namespace Privobex.Web.DP
             if (underlyingType != null)
                 type = underlyingType;
 
-            // Numbers go through ToString in the current culture. A culture that uses a comma as
-            // the decimal separator can produce invalid script for decimal or Single values.
-            if (type == typeof(int) || type == typeof(long) || type == typeof(Single) || type == typeof(decimal))
+            // Numbers are written in the invariant culture, so the decimal separator is always a
+            // point.
+            if (type == typeof(int) || type == typeof(long) || type == typeof(Single) || type == typeof(decimal) || type == typeof(double)
+                || type == typeof(short) || type == typeof(byte) || type == typeof(sbyte) || type == typeof(ushort) || type == typeof(uint) || type == typeof(ulong))
             {
-                return val.ToString();
+                return ((IFormattable)val).ToString(null, CultureInfo.InvariantCulture);
             }
             else if (type == typeof(bool) || type == typeof(YNIndicator))
             {

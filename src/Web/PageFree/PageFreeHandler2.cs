@@ -19,7 +19,8 @@ public abstract class PageFreeHandler2 : Privobex.Web.Handlers.Handler
     {
         // Both tables are built once from the abstract methods called inside the constructor, so
         // overrides must not depend on fields of the derived class, which aren't yet initialized.
-        this.simpleHandlers = GetSimpleHandlers().ToFrozenDictionary();
+        var simpleHandlers = GetSimpleHandlers();
+        this.simpleHandlers = simpleHandlers.ToFrozenDictionary(simpleHandlers.Comparer);
         this.conditionalHandlers = GetConditionalUrls();
     }
 

@@ -586,9 +586,9 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
         }
         else
         {
-            // Any other header value echoes the raw value back with status 500.
+            // Any other header value is echoed back HTML-encoded with status 500.
             this.Context!.Response.StatusCode = 500;
-            writer.Write("Unexpected value of (\"" + data + "\") in \"ah-partialrender\" header.");
+            writer.Write("Unexpected value of (\"" + System.Web.HttpUtility.HtmlEncode(data) + "\") in \"ah-partialrender\" header.");
         }
     }
     protected virtual void RenderCloseWindow(SlimHtmlTextWriter writer, CloseModalOptions options)
