@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Privobex.Web;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
@@ -31,6 +33,7 @@ public class ControlsTests
             Style = "color:red"
         };
         tree.Controls.Add(new P { InnerText = "<b>" });
+        Assert.Equal("12pt", CssUnit.Parse("12PT").ToString());
 
         Assert.Equal("""
             <div class="box" data-x="1" style="width:100px;color:red"><span>a</span><a href="/x?a=1&amp;b=2">link</a><img alt="alt&quot;q" src="/i.png" />
@@ -71,7 +74,16 @@ public class ControlsTests
     }
 
     [Fact]
-    public void InputsCarryTheirValuesAndValidationSettings()
+    public void ClassCollectionKeepsDistinctNamesInOrder()
+    {
+        var classes = new ClassCollection("a  b c");
+        Assert.Equal(["a", "b", "c"], classes.ToList());
+        ((IList<string>)classes).Insert(3, "a");
+        Assert.Equal("b c a", classes.ToString());
+    }
+
+    [Fact]
+    public async Task InputsCarryTheirValuesAndValidationSettings()
     {
         Assert.Equal("""<input type="text" maxLength="5" value="v" data-ahvalidator="{&quot;FieldName&quot;:&quot;Name&quot;,&quot;Required&quot;:true,&quot;MaxLength&quot;:5}" />""",
             Html(new AhTextInput { Required = true, MaxLength = 5, FieldName = "Name", Value = "v" }));
@@ -80,6 +92,8 @@ public class ControlsTests
         Assert.Contains("""<input type="checkbox" value="checked" checked="checked" />Label""", Html(new AhCheckboxInput("Label") { Checked = true }));
         Assert.Contains("datepicker(", Html(new AhDateInput()));
         Assert.StartsWith("""<input type="text" style="width:100px;" />""", Html(new AhTimePicker()));
+        Assert.Contains("timeFormat:\"g:i a\"", Html(new AhTimePicker { TimeFormat = "h:mm tt" }));
+        Assert.False((await new AhTextInput { Pattern = "a|b", Value = "ax" }.DoValidateAsync()).IsValid);
 
         Assert.Equal("""
             <select data-ahvalidator="{&quot;Required&quot;:true}">
@@ -90,6 +104,7 @@ public class ControlsTests
         Assert.Contains("""<optgroup label="G">""", Html(new SelectList(new SelectListItem("A", "a"), new SelectListItem("B", "b", true, "G"))));
         Assert.EndsWith(".select25({});</script>", Html(new Select2([new Option("A", "a")])));
         Assert.Contains("""<option value="y" selected="selected">y</option>""", Html(new TagTextBox2(["x", "y"], ["y"])));
+        Assert.Contains(".select25({placeholder: \"Pick\",})", Html(new TagTextBox2(["x"]) { Placeholder = "Pick" }));
     }
 
     [Fact]
@@ -117,11 +132,25 @@ public class ControlsTests
     {
         Assert.Equal("""<div class="warning info-box">careful</div>""", Html(new InfoBox(InfoBoxType.Warning, "careful")));
         Assert.Equal("""<span class="success info-block solid">ok</span>""", Html(new InfoBlock(InfoBlockType.Success, "ok")));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+        try
+        {
+            Assert.Equal("""<span class="info-block solid info">i</span>""", Html(InfoBlock.Info("i")));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.Contains("<h2>Head</h2>content", Html(new TitledBox("Head", "content")));
 
         Assert.Equal("""<a class="button red" href="/go">Go</a>""", Html(new ButtonLink("/go", "Go") { Color = ButtonColor.Red }));
         Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{resizable: true,refreshOnClose: false,width:300,height:480});return false;\"",
             Html(new OpenModalButtonLink("/m", "Modal") { ModalWidth = 300 }));
+        Assert.Contains("redirectToOnClose: &quot;/a\\u0027b&quot;", Html(new OpenModalButtonLink("/m", "Modal") { RedirectToOnClose = "/a'b" }));
+        var modal = new ModalHyperLink("/m", "M");
+        Html(modal);
+        Assert.Single(Regex.Matches(Html(modal), "inedojq_frameddialog"));
         Assert.Contains("window.open(&#39;/p&#39;", Html(new PopupButtonLink { Href = "/p" }));
         Assert.Contains("TriggerBlockedPostBack(this, true, &#39;click&#39;)", Html(new PostBackButtonLink("Save", () => { })));
         Assert.Contains("data-url=\"/act\"", Html(new ActionButtonLink(new ActionHandlerDirective("/act", new { id = 1 }), "Act")));

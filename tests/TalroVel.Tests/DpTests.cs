@@ -171,8 +171,13 @@ public class DpTests(WebHostFixture fixture)
     }
 
     [Fact]
-    public void LegacyFauxMasterPageReplacesNames()
+    public void FauxMasterPagesReplaceNames()
     {
+        var current = new StringWriter();
+        using (var html = new SlimHtmlTextWriter(current))
+            Privobex.Web.Controls.FauxMasterPage.Parse("$[Count] items").Render(html, new List<int> { 1, 2 });
+        Assert.Equal("2 items", current.ToString());
+
         var page = Legacy.Load(new StringReader("<title>$[Title]</title>$[Body]$[Unknown]"));
         var writer = new StringWriter();
         using (var html = new SlimHtmlTextWriter(writer))

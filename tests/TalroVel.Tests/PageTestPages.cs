@@ -31,7 +31,7 @@ public sealed class HelloPage : SimplePageBase
             GetRowsAsync = (filter, ct) => Enumerable.Range(filter.Skip ?? 0, filter.Take ?? 1).Select(i => new AhTableRow(new AhTableCell("row " + i))).ToAsyncEnumerable()
         });
         this.MainContent.Add(new AjaxDelegateRenderer(Fragment));
-        this.MainContent.Add(new A("/modal", "open") { ID = "mlink" }.ToModalLink());
+        this.MainContent.Add(new A("/modal", "open") { ID = "mlink", Attributes = { ["onclick"] = "f()" } }.ToModalLink());
     }
 
     protected override Task InitializeAsync()

@@ -89,7 +89,7 @@ public class PageTests(WebHostFixture fixture)
         var partial = await this.PostAsync("/pages/hello", new() { ["part"] = "", ["mlink"] = "" }, "ah-partialrender:thousand");
         var parts = System.Text.Json.JsonDocument.Parse(await partial.Content.ReadAsStringAsync()).RootElement;
         Assert.Equal("<div id=\"part\">partial content</div>", parts.GetProperty("part").GetString());
-        Assert.Contains("onclick=\"return AhModal.Create(this, {});\"", parts.GetProperty("mlink").GetString());
+        Assert.Contains("onclick=\"f();return AhModal.Create(this, {});\"", parts.GetProperty("mlink").GetString());
         var unexpected = await this.PostAsync("/pages/hello", new(), "ah-partialrender:a<b");
         Assert.Equal(HttpStatusCode.InternalServerError, unexpected.StatusCode);
         Assert.Contains("(\"a&lt;b\")", await unexpected.Content.ReadAsStringAsync());

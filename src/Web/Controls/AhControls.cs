@@ -167,9 +167,13 @@ namespace Privobex.Web.Controls
                 }
 
                 var attributes = e.Attributes;
-                // The modal call is appended after any existing onclick script. Because it
-                // returns, the link's default navigation depends on AhModal.Create's result.
-                attributes["onclick"] = attributes["onclick"] + "return AhModal.Create(this, " + options.ToJsonString() + ");";
+                // The modal call is appended after any existing onclick script, ended with a
+                // semicolon, and only once however often the element renders. Because it returns,
+                // the link's default navigation depends on AhModal.Create's result.
+                var modal = "return AhModal.Create(this, " + options.ToJsonString() + ");";
+                var onclick = attributes["onclick"];
+                if (onclick?.EndsWith(modal) != true)
+                    attributes["onclick"] = (string.IsNullOrEmpty(onclick) ? onclick : onclick.TrimEnd(';') + ";") + modal;
             };
 
             return element;

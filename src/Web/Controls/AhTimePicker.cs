@@ -87,9 +87,8 @@ public sealed class AhTimePicker : AhTextInput, IMandatoryClientIdPolicyContaine
 
         writer.WriteStartTag("script");
         writer.WriteAttribute("type", "text/JavaScript");
-        // The client format comes from the current culture, not TimeFormat, so the two stay
-        // aligned only while TimeFormat keeps its default.
-        writer.Write("$('#{0}').timepicker({{timeFormat:{1}}}).bind('showTimepicker',function(e){{$('#{0}').data('timepicker-list').width('{2}');}});", this.ID, HttpUtility.JavaScriptStringEncode(ConvertTimePattern(CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern), true), this.Width);
+        // The client format comes from TimeFormat, the pattern the server parses the value with.
+        writer.Write("$('#{0}').timepicker({{timeFormat:{1}}}).bind('showTimepicker',function(e){{$('#{0}').data('timepicker-list').width('{2}');}});", this.ID, HttpUtility.JavaScriptStringEncode(ConvertTimePattern(this.TimeFormat), true), this.Width);
         writer.WriteEndTag();
     }
 

@@ -96,10 +96,9 @@ internal static class AhValidatorExtensions
                 if (validator.Type == ValidationType.Double && !double.TryParse(value, out _))
                     return new ValidationResults(false, AH.CoalesceString(validator.ValueValidationMessage, fieldName + " must be a number."));
 
-                // The pattern is anchored at both ends, so it must match the whole value. A
-                // pattern containing top-level alternation is anchored only on its outer branches,
-                // so "a|b" becomes "^a|b$".
-                if (!string.IsNullOrEmpty(validator.Pattern) && !Regex.IsMatch(value, "^" + validator.Pattern + "$"))
+                // The pattern is grouped and anchored at both ends, so it must match the whole
+                // value; "a|b" becomes "^(?:a|b)$".
+                if (!string.IsNullOrEmpty(validator.Pattern) && !Regex.IsMatch(value, "^(?:" + validator.Pattern + ")$"))
                     return new ValidationResults(false, AH.CoalesceString(validator.ValueValidationMessage, fieldName + " has an invalid format."));
             }
 

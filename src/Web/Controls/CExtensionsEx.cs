@@ -40,8 +40,9 @@ internal static class CExtensionsEx
         // Booleans are lowered because C# writes True/False while JavaScript needs true/false.
         sb.AppendFormat("resizable: {0}", link.Resizable.ToString().ToLower());
         sb.AppendFormat(",refreshOnClose: {0}", link.RefreshOnClose.ToString().ToLower());
+        // The URL is written as an escaped JavaScript string, like the JSON options above.
         if (!string.IsNullOrEmpty(link.RedirectToOnClose))
-            sb.AppendFormat(",redirectToOnClose: '{0}'", link.RedirectToOnClose.ToString());
+            sb.AppendFormat(",redirectToOnClose: {0}", System.Web.HttpUtility.JavaScriptStringEncode(link.RedirectToOnClose, true));
         if (link.UpdateOnClose.HasTargets)
             sb.AppendFormat(",partialrender:{{targetIds:{0}}}", JsonSerializer.Serialize(link.UpdateOnClose.GetTargetIds()));
         // Zero or negative sizes are left out so the dialog uses its own defaults.

@@ -182,9 +182,9 @@ public sealed class ClassCollection : IReadOnlyList<string>, IList<string>
             return this.AddSingle(item);
 
         var modified = false;
-        // Only the space character is a separator, and TrimEntries does not drop empties. For "a
-        // b" the empty entry between the two spaces reaches AddSingle and is stored.
-        string[] classes = item.Split(' ', StringSplitOptions.TrimEntries);
+        // Only the space character is a separator; the empty entries between repeated spaces are
+        // dropped.
+        string[] classes = item.Split(' ', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
         foreach (string c in classes)
         {
             // Uses |= rather than ||, so every part is still added after the first success. The
@@ -320,10 +320,14 @@ public sealed class ClassCollection : IReadOnlyList<string>, IList<string>
             if (existing == index)
                 return;
 
-            // Moving an existing name: once it is removed, Count drops by one, and the shift below
-            // runs against that smaller count.
+            // Moving an existing name: once it is removed, Count drops by one, and a later index
+            // drops with it, so the name lands before the one that was at that index.
             if (existing >= 0)
+            {
                 this.RemoveAt(existing);
+                if (existing < index)
+                    index--;
+            }
 
             // Doubles the capacity when full. The local copy is refreshed because Array.Resize
             // replaces the array.
@@ -389,10 +393,13 @@ public sealed class ClassCollection : IReadOnlyList<string>, IList<string>
 
     void ICollection<string>.Add(string? item) => this.Add(item);
     /// <summary>
-    /// Copies the whole backing array, including the null slots past Count, and copies nothing
-    /// while the collection is empty.
+    /// Copies the first Count names, and nothing while the collection is empty.
     /// </summary>
-    void ICollection<string>.CopyTo(string[] array, int arrayIndex) => this.classes?.CopyTo(array, arrayIndex);
+    void ICollection<string>.CopyTo(string[] array, int arrayIndex)
+    {
+        if (this.classes != null)
+            Array.Copy(this.classes, 0, array, arrayIndex, this.Count);
+    }
     IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 
     private bool AddSingle(string? item)

@@ -41,7 +41,10 @@ namespace Privobex.Web.Controls
 
     public bool Contains(TControl item) => this.ParentControls.Contains((Control) item);
 
-    public void CopyTo(TControl[] array, int arrayIndex) => this.ParentControls.CopyTo((Array) array, arrayIndex);
+    /// <summary>
+    /// Copies only the TControl children, as many as Count gives.
+    /// </summary>
+    public void CopyTo(TControl[] array, int arrayIndex) => Enumerable.ToArray<TControl>(Enumerable.OfType<TControl>((IEnumerable) this.ParentControls)).CopyTo(array, arrayIndex);
 
     public IEnumerator<TControl> GetEnumerator()
     {

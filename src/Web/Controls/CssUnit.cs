@@ -195,9 +195,9 @@ public readonly partial struct CssUnit : IEquatable<CssUnit>, IComparable<CssUni
         // Cannot throw a format error, because the regex allows digits only. A long enough run of
         // digits can still overflow int and throw.
         int value = int.Parse(m.Groups[1].ValueSpan, NumberStyles.Integer);
-        // The suffix is matched case-insensitively, but this switch is case-sensitive. "10PX"
-        // parses with type Unspecified, which still renders as "px".
-        var type = m.Groups[2].ValueSpan switch
+        // The suffix is matched case-insensitively, and lowered for this switch, so "10PT" parses
+        // as points.
+        var type = m.Groups[2].Value.ToLowerInvariant() switch
         {
             "%" => CssUnitType.Percent,
             "px" => CssUnitType.Pixels,

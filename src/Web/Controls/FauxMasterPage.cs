@@ -137,7 +137,8 @@ public sealed partial class FauxMasterPage
     {
         if (!lookup.TryGetValue(objectType, out var accessors))
         {
-            var properties = objectType.GetProperties();
+            // Only readable instance properties without index parameters can be replacements.
+            var properties = objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
             var lookupSoFar = new Dictionary<string, Action<object, SlimHtmlTextWriter>>(properties.Length);
             foreach (var prop in properties)
                 lookupSoFar[prop.Name] = GetPropertyWriter(prop);

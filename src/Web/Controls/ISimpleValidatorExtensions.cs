@@ -82,8 +82,9 @@ namespace Privobex.Web.Controls
         if (validator.Type == ValidationType.Double && !double.TryParse(value, out result2))
           return new ValidationResults(false, validator.Message ?? str1 + " must be a number.");
         string pattern = validator.Pattern;
-        // The pattern is anchored so it must match the whole value, not just a part of it.
-        if (!string.IsNullOrEmpty(pattern) && !Regex.IsMatch(value, "^" + pattern + "$"))
+        // The pattern is grouped and anchored so it must match the whole value, not just a part of
+        // it, whatever alternation it holds.
+        if (!string.IsNullOrEmpty(pattern) && !Regex.IsMatch(value, "^(?:" + pattern + ")$"))
           return new ValidationResults(false, validator.Message ?? str1 + " has an invalid format.");
         // Custom validation runs only after every built-in check has passed, and its result is
         // returned as is.

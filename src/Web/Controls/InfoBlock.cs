@@ -67,10 +67,10 @@ public class InfoBlock : Span
         // present; the default enum value's class is removed on the first set.
         set
         {
-            // Culture-sensitive lowering here, unlike InfoBox, which lowers invariantly.
-            this.Classes.Remove(this.blocktype.ToString().ToLower());
+            // Lowered invariantly, as InfoBox does, so the class is the same in every culture.
+            this.Classes.Remove(this.blocktype.ToString().ToLowerInvariant());
             this.blocktype = value;
-            this.Classes.Add(this.blocktype.ToString().ToLower());
+            this.Classes.Add(this.blocktype.ToString().ToLowerInvariant());
         }
     }
 

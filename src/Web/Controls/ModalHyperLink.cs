@@ -33,8 +33,11 @@ public class ModalHyperLink : A, IModalOpener
 
     protected override void WriteHtml(SlimHtmlTextWriter writer)
     {
-        // Appends to any existing onclick rather than replacing it, so earlier handlers run first.
-        this.Attributes["onclick"] += this.BuildOnClickAttribute();
+        // Appends to any existing onclick rather than replacing it, so earlier handlers run first;
+        // a later render finds it there and does not append it again.
+        var onClick = this.BuildOnClickAttribute();
+        if (this.Attributes["onclick"]?.EndsWith(onClick) != true)
+            this.Attributes["onclick"] += onClick;
         base.WriteHtml(writer);
     }
 }

@@ -29,8 +29,8 @@ namespace Privobex.Web.Controls
             {
                 return this.controls[index];
             }
-            // Unlike Add and Insert, this setter neither checks the new control's parent, nor sets
-            // it, nor clears the Parent of the control it replaces.
+            // Like Add and Insert, this setter checks and sets the new control's parent, and it
+            // clears the Parent of the control it replaces.
             set
             {
                 if (value == null)
@@ -38,7 +38,22 @@ namespace Privobex.Web.Controls
 
                 this.ValidateNotReadOnly();
 
-                this.controls[index] = value;
+                var existing = this.controls[index];
+                if ((object)existing != (object)value)
+                {
+                    if (value is SimplePageControl spc)
+                    {
+                        if (spc.Parent != null)
+                            throw new InvalidOperationException($"Control <{value.GetType().Name}> already has a parent control <{spc.Parent.GetType().Name}>.");
+
+                        spc.Parent = this.owner;
+                    }
+
+                    if (existing is SimplePageControl replaced)
+                        replaced.Parent = null;
+
+                    this.controls[index] = value;
+                }
             }
         }
 

@@ -99,6 +99,9 @@ public sealed class TagTextBox2 : Element, ISimplePostControl, IMandatoryClientI
         // list still parses.
         if (this.AllowTagCreation)
             writer.Write("tags: true,");
+        // The widget ignores the select's own placeholder attribute, so it is passed here.
+        if (!string.IsNullOrEmpty(this.Placeholder))
+            writer.Write("placeholder: " + System.Web.HttpUtility.JavaScriptStringEncode(this.Placeholder, true) + ",");
 
         writer.Write("})");
         writer.Write(";");

@@ -28,17 +28,14 @@ namespace Privobex.Web.Controls
                 return;
 
             textBox.Attributes["placeholder"] = defaultText;
-            // The client resource is registered at PreRender so it is in place before the page
-            // renders the script.
-            textBox.PreRender += (s, e) => textBox.IncludeClientResourceInPage(inedojq.inedojq_defaulter);
-            // The render delegate writes an inline script after the box, so the plugin runs once
-            // the element exists in the markup.
-            textBox.SetRenderMethodDelegate((w, container) =>
+            // The client resource and a startup script are registered at PreRender, so the plugin
+            // runs once the element exists in the markup. A render delegate would never run,
+            // since a single-line text box renders no children.
+            textBox.PreRender += (s, e) =>
             {
-                w.Write("<script type=\"text/javascript\">");
-                w.Write("$('#{0}').inedojq_defaulter();", textBox.ClientID);
-                w.Write("</script>");
-            });
+                textBox.IncludeClientResourceInPage(inedojq.inedojq_defaulter);
+                textBox.Page.ClientScript.RegisterStartupScript(typeof(TextBoxExtensions), textBox.ClientID, "$('#" + textBox.ClientID + "').inedojq_defaulter();", true);
+            };
         }
     }
 }

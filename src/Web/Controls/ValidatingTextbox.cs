@@ -297,10 +297,13 @@ namespace Privobex.Web.Controls
         {
             if (Type == ValidationDataType.Integer || Type == ValidationDataType.Double)
             {
-                // Appended to any existing onkeypress script. Codes up to 31 (control keys) and
-                // the digits 48–57 are allowed. Double also allows 46, the period.
-                var onkeypress = this.Attributes["onkeypress"] + "var c = event.which || event.keyCode; return " + (Type == ValidationDataType.Integer ? "c <= 31 || (c >= 48 && c <= 57)" : "c <= 31 || c == 46 || (c >= 48 && c <= 57)") + ";";
-                this.Attributes["onkeypress"] = onkeypress;
+                // Appended to any existing onkeypress script, once however often the box renders.
+                // Codes up to 31 (control keys) and the digits 48–57 are allowed. Double also
+                // allows 46, the period.
+                var filter = "var c = event.which || event.keyCode; return " + (Type == ValidationDataType.Integer ? "c <= 31 || (c >= 48 && c <= 57)" : "c <= 31 || c == 46 || (c >= 48 && c <= 57)") + ";";
+                var onkeypress = this.Attributes["onkeypress"];
+                if (onkeypress == null || !onkeypress.EndsWith(filter))
+                    this.Attributes["onkeypress"] = onkeypress + filter;
             }
 
             if (!string.IsNullOrWhiteSpace(this.DefaultText))

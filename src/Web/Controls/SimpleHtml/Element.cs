@@ -109,7 +109,8 @@ namespace Privobex.Web.Controls.SimpleHtml
                 if (this.Controls.Count == 1
                     && this.Controls[0] is LiteralHtml lit)
                 {
-                    return lit.Text;
+                    // Text set through InnerText is encoded, as the mixed-children path writes it.
+                    return lit.WriteEncoded ? HttpUtility.HtmlEncode(lit.Text) : lit.Text;
                 }
                 else
                 {
@@ -148,8 +149,9 @@ namespace Privobex.Web.Controls.SimpleHtml
 
         protected virtual void AddAttributesToRender(HtmlTextWriter writer)
         {
-            // An id is written when ID is set or the nearest policy asks for client ids.
-            if (!string.IsNullOrEmpty(this.ID) || (!string.IsNullOrEmpty(this.ClientID) && this.IsClientIdRequired()))
+            // An id is written when ID is set or the nearest policy asks for client ids, unless
+            // Attributes already holds one, which is then written below.
+            if (this.Attributes["id"] == null && (!string.IsNullOrEmpty(this.ID) || (!string.IsNullOrEmpty(this.ClientID) && this.IsClientIdRequired())))
             {
                 writer.AddAttribute("id", this.ClientID);
             }
