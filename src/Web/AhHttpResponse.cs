@@ -26,7 +26,6 @@ public sealed class AhHttpResponse
     private bool bufferOutput = true;
     private bool isRedirected;
     private readonly Lazy<TextWriter> outputWriter;
-    private readonly Lazy<NameValueCollection> headers;
 
     public AhHttpResponseCookieCollection Cookies { get; } = new();
     public Encoding ContentEncoding { get; set; } = TalroVel.UTF8Encoding;
@@ -39,7 +38,6 @@ public sealed class AhHttpResponse
         // The header callback runs just before headers are sent and writes the cache, ETag,
         // Last-Modified and cookie headers.
         response.OnStarting(this.BeforeSendHeadersAsync);
-        this.headers = new(() => Convert(this.NativeResponse.Headers));
     }
 
     public HttpResponse NativeResponse { get; }
@@ -88,7 +86,10 @@ public sealed class AhHttpResponse
         }
     }
     public TextWriter Output => this.outputWriter.Value;
-    public NameValueCollection Headers => this.headers.Value;
+    /// <summary>
+    /// Read afresh from the native response on each access; changes are written through to it.
+    /// </summary>
+    public NameValueCollection Headers => new ResponseHeaderCollection(this.NativeResponse.Headers);
     public string ContentType { get => this.NativeResponse.ContentType ?? string.Empty; [param: AllowNull] set => this.NativeResponse.ContentType = value; }
     /// <summary>
     /// Minutes from now, rounded; 0 when no Expires header is set, and negative once it has passed.
@@ -267,18 +268,6 @@ public sealed class AhHttpResponse
 
         return Task.CompletedTask;
     }
-    private static NameValueCollection Convert(IEnumerable<KeyValuePair<string, StringValues>> pairs)
-    {
-        var nvc = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
-        foreach (var pair in pairs)
-        {
-            foreach (var value in pair.Value)
-                nvc.Add(pair.Key, value);
-        }
-
-        return nvc;
-    }
-
     /// <summary>
     /// Output starts in memory and uses the 81920 threshold passed to TemporaryStream.
     /// </summary>

@@ -91,8 +91,16 @@ public class WebRuntimeTests(WebHostFixture fixture)
         DynamicHttpHandling.AddHandler(a => a.Url == "/rt/shim", new Handler((AhHttpContext c) =>
         {
             System.Web.Security.FormsAuthentication.SetAuthCookie("shim-user", false);
+            System.Web.HttpContext.Current.Response.Headers["X-Shim"] = "set";
             System.Web.Hosting.HostingEnvironment.QueueBackgroundWorkItem(_ => shimBackgroundRan.TrySetResult());
             c.Response.Write((System.Web.HttpContext.Current.NativeContext == c.NativeContext) + " " + System.Web.HttpContext.Current.Request.UserHostAddress);
+        }));
+        DynamicHttpHandling.AddHandler(a => a.Url == "/rt/headers", new Handler((AhHttpContext c) =>
+        {
+            var headers = c.Response.Headers;
+            headers["X-Set"] = "1";
+            c.Response.ContentType = "text/x-test";
+            c.Response.Write(c.Response.Headers["Content-Type"]);
         }));
         DynamicHttpHandling.AddHandler(a => a.Url == "/rt/redirect", new Handler((AhHttpContext c) => c.Response.Redirect("/rt/hello")));
         DynamicHttpHandling.AddHandler(a => a.Url == "/rt/file", new Handler(async (AhHttpContext c) =>
@@ -170,6 +178,7 @@ public class WebRuntimeTests(WebHostFixture fixture)
         });
         Assert.Equal("True 127.0.0.1", await new StreamReader(response.Response.Body).ReadToEndAsync());
         Assert.Contains(response.Response.Headers.SetCookie, c => c!.StartsWith(".AHWEBAUTH="));
+        Assert.Equal("set", response.Response.Headers["X-Shim"]);
         await shimBackgroundRan.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Null(System.Web.HttpContext.Current);
     }
@@ -230,6 +239,10 @@ public class WebRuntimeTests(WebHostFixture fixture)
         var file = await this.Client.GetAsync("/rt/file");
         Assert.Equal("file body", await file.Content.ReadAsStringAsync());
         Assert.Equal("a.txt", file.Content.Headers.ContentDisposition?.FileName?.Trim('"'));
+
+        var headers = await this.Client.GetAsync("/rt/headers");
+        Assert.Equal(["1"], headers.Headers.GetValues("X-Set"));
+        Assert.Equal("text/x-test", await headers.Content.ReadAsStringAsync());
 
         var redirect = await this.Client.GetAsync("/rt/redirect");
         Assert.Equal(HttpStatusCode.Redirect, redirect.StatusCode);

@@ -19,7 +19,6 @@ namespace System.Web
         private Privobex.IO.UndisposableStream bufferWrapper;
         private bool streamAccessed;
         private readonly Lazy<IO.TextWriter> outputWriter;
-        private readonly Lazy<NameValueCollection> headers;
         private bool bufferOutput = true;
 
         public HttpResponseCookieCollection Cookies { get; } = new HttpResponseCookieCollection();
@@ -36,7 +35,6 @@ namespace System.Web
             // The cache headers and queued cookies are applied only when the native response
             // starts. Changes made after headers are sent are lost.
             response.OnStarting(this.BeforeSendHeadersAsync);
-            this.headers = new Lazy<NameValueCollection>(() => Convert(this.NativeResponse.Headers));
         }
 
         public Microsoft.AspNetCore.Http.HttpResponse NativeResponse { get; }
@@ -89,7 +87,10 @@ namespace System.Web
         }
 
         public IO.TextWriter Output => this.outputWriter.Value;
-        public NameValueCollection Headers => this.headers.Value;
+        /// <summary>
+        /// Read afresh from the native response on each access; changes are written through to it.
+        /// </summary>
+        public NameValueCollection Headers => new Privobex.Web.ResponseHeaderCollection(this.NativeResponse.Headers);
         public string ContentType { get => this.NativeResponse.ContentType; set => this.NativeResponse.ContentType = value; }
         public int Expires
         {
@@ -255,20 +256,6 @@ namespace System.Web
             }
 
             return System.Threading.Tasks.Task.CompletedTask;
-        }
-
-        private static NameValueCollection Convert(IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>> pairs)
-        {
-            var col = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
-            foreach (var pair in pairs)
-            {
-                foreach (var value in pair.Value)
-                {
-                    col.Add(pair.Key, value);
-                }
-            }
-
-            return col;
         }
     }
 }
