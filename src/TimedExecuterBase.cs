@@ -89,7 +89,7 @@ namespace Privobex
 
         public void Start()
         {
-            Logger.Debug(string.Format("Starting {0}...", (object)this.Name));
+            Logger.Debug(string.Format("Starting {0}...", this.Name));
             try
             {
                 this.OnStarting(EventArgs.Empty);
@@ -107,13 +107,13 @@ namespace Privobex
                 // raised.
                 if (this.UnhandledException == null)
                     throw;
-                this.UnhandledException((object)this, new UnhandledExceptionEventArgs((object)ex, false));
+                this.UnhandledException(this, new UnhandledExceptionEventArgs(ex, false));
             }
         }
 
         public void Stop()
         {
-            Logger.Debug(string.Format("Stopping {0}...", (object)this.Name));
+            Logger.Debug(string.Format("Stopping {0}...", this.Name));
             try
             {
                 this.OnStopping(EventArgs.Empty);
@@ -128,7 +128,7 @@ namespace Privobex
             {
                 if (this.UnhandledException == null)
                     throw;
-                this.OnUnhandledException(new UnhandledExceptionEventArgs((object)ex, false));
+                this.OnUnhandledException(new UnhandledExceptionEventArgs(ex, false));
             }
         }
 
@@ -139,7 +139,7 @@ namespace Privobex
 
         public TimedExecuterStatus GetStatus()
         {
-            return new TimedExecuterStatus(this.Name, this.LastRunTime, this.NextRunTime, (IEnumerable<TimedExecuterTask>)this.runningTasks.Values);
+            return new TimedExecuterStatus(this.Name, this.LastRunTime, this.NextRunTime, this.runningTasks.Values);
         }
 
         public void Dispose()
@@ -179,10 +179,10 @@ namespace Privobex
             lock (this.lockObject)
             {
                 this.continueRunning = true;
-                // The timer is created without a due time and then armed once. A period of -1
+                // The timer is created without a due time and then armed once. An infinite period
                 // means it never repeats by itself.
-                this.taskTimer = new Timer(new TimerCallback(this.ExecuteMethodHost));
-                this.taskTimer.Change(this.StartupDelay * 1000, -1);
+                this.taskTimer = new Timer(this.ExecuteMethodHost);
+                this.taskTimer.Change(this.StartupDelay * 1000, Timeout.Infinite);
             }
         }
 
@@ -196,7 +196,7 @@ namespace Privobex
                 if (this.taskTimer == null)
                     return;
                 this.taskTimer.Dispose();
-                this.taskTimer = (Timer)null;
+                this.taskTimer = null;
             }
         }
 
@@ -204,10 +204,7 @@ namespace Privobex
         {
             // Any non-null argument is rejected, even for executers that allow triggers.
             if (arguments != null)
-                throw new InvalidOperationException(string.Format("{0} does not support arguments; use TimedExecuter instead.", new object[1]
-                {
-          (object) "TimedExecuterBase"
-                }));
+                throw new InvalidOperationException(string.Format("{0} does not support arguments; use TimedExecuter instead.", "TimedExecuterBase"));
             lock (this.lockObject)
             {
                 // A trigger on a stopped executer is ignored silently; one during a run fires
@@ -221,48 +218,33 @@ namespace Privobex
                 }
                 // Fires the callback now. This replaces the pending due time, and the next one is
                 // set again after the run.
-                this.taskTimer.Change(0, -1);
+                this.taskTimer.Change(0, Timeout.Infinite);
             }
         }
 
         protected virtual void OnStarting(EventArgs e)
         {
-            EventHandler starting = this.Starting;
-            if (starting == null)
-                return;
-            starting((object)this, e);
+            this.Starting?.Invoke(this, e);
         }
 
         protected virtual void OnStarted(EventArgs e)
         {
-            EventHandler started = this.Started;
-            if (started == null)
-                return;
-            started((object)this, e);
+            this.Started?.Invoke(this, e);
         }
 
         protected virtual void OnStopping(EventArgs e)
         {
-            EventHandler stopping = this.Stopping;
-            if (stopping == null)
-                return;
-            stopping((object)this, e);
+            this.Stopping?.Invoke(this, e);
         }
 
         protected virtual void OnStopped(EventArgs e)
         {
-            EventHandler stopped = this.Stopped;
-            if (stopped == null)
-                return;
-            stopped((object)this, e);
+            this.Stopped?.Invoke(this, e);
         }
 
         protected virtual void OnUnhandledException(UnhandledExceptionEventArgs e)
         {
-            UnhandledExceptionEventHandler unhandledException = this.UnhandledException;
-            if (unhandledException == null)
-                return;
-            unhandledException((object)this, e);
+            this.UnhandledException?.Invoke(this, e);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -270,31 +252,25 @@ namespace Privobex
             if (!disposing)
                 return;
             this.continueRunning = false;
-            Timer timer = this.taskTimer;
-            if (timer == null)
-                return;
-            timer.Dispose();
+            this.taskTimer?.Dispose();
         }
 
         protected virtual void OnMessageLogged(LogMessageEventArgs e)
         {
             if (e == null)
                 throw new ArgumentNullException(nameof(e));
-            EventHandler<LogMessageEventArgs> messageLogged = this.MessageLogged;
-            if (messageLogged == null)
-                return;
-            messageLogged((object)this, e);
+            this.MessageLogged?.Invoke(this, e);
         }
 
         /// <summary>
         /// Updating a known id keeps its first start time and only replaces the description. Ids
         /// are boxed, so matching relies on Equals and GetHashCode.
         /// </summary>
-        protected void UpdateTaskInfo<TTaskId>(TTaskId taskId, string description) where TTaskId : IEquatable<TTaskId> => this.runningTasks.AddOrUpdate((object)taskId, (Func<object, TimedExecuterTask>)(i => new TimedExecuterTask(i, DateTime.UtcNow, description)), (Func<object, TimedExecuterTask, TimedExecuterTask>)((i, t) => new TimedExecuterTask(t.Id, t.StartTime, description)));
+        protected void UpdateTaskInfo<TTaskId>(TTaskId taskId, string description) where TTaskId : IEquatable<TTaskId> => this.runningTasks.AddOrUpdate(taskId, i => new TimedExecuterTask(i, DateTime.UtcNow, description), (i, t) => new TimedExecuterTask(t.Id, t.StartTime, description));
 
-        protected void TaskComplete<TTaskId>(TTaskId taskId) where TTaskId : IEquatable<TTaskId> => this.runningTasks.TryRemove((object)taskId, out TimedExecuterTask _);
+        protected void TaskComplete<TTaskId>(TTaskId taskId) where TTaskId : IEquatable<TTaskId> => this.runningTasks.TryRemove(taskId, out TimedExecuterTask _);
 
-        protected bool IsTaskRunning<TTaskId>(TTaskId taskId) where TTaskId : IEquatable<TTaskId> => this.runningTasks.ContainsKey((object)taskId);
+        protected bool IsTaskRunning<TTaskId>(TTaskId taskId) where TTaskId : IEquatable<TTaskId> => this.runningTasks.ContainsKey(taskId);
 
         /// <summary>
         /// The lock is held only to check and reschedule, not around Execute. Start, Stop and
@@ -303,31 +279,23 @@ namespace Privobex
         /// </summary>
         private void ExecuteMethodHost(object state)
         {
-            object lockObject = this.lockObject;
-            bool lockTaken = false;
-            try
+            lock (this.lockObject)
             {
-                Monitor.Enter(lockObject, ref lockTaken);
                 // Stop may have run between the timer firing and this point.
                 if (!this.continueRunning)
                     return;
                 if (this.Throttle == 0)
                 {
                     this.continueRunning = false;
-                    this.NextRunTime = new DateTime?();
+                    this.NextRunTime = null;
                     return;
                 }
                 this.executing = true;
             }
-            finally
-            {
-                if (lockTaken)
-                    Monitor.Exit(lockObject);
-            }
             try
             {
-                this.LastRunTime = new DateTime?(DateTime.UtcNow);
-                Logger.Information(string.Format("Executing {0}...", (object)this.GetType().Name));
+                this.LastRunTime = DateTime.UtcNow;
+                Logger.Information(string.Format("Executing {0}...", this.GetType().Name));
                 this.Execute();
                 Logger.Debug(this.GetType().Name + " executed");
             }
@@ -341,13 +309,10 @@ namespace Privobex
                 // schedule. Without one, the exception escapes on a timer thread.
                 if (this.UnhandledException == null)
                     throw;
-                this.UnhandledException((object)this, new UnhandledExceptionEventArgs((object)ex, false));
+                this.UnhandledException(this, new UnhandledExceptionEventArgs(ex, false));
             }
-            object lockObject2 = this.lockObject;
-            lockTaken = false;
-            try
+            lock (this.lockObject)
             {
-                Monitor.Enter(lockObject2, ref lockTaken);
                 this.executing = false;
                 // A Stop during Execute wins: no further run is scheduled.
                 if (!this.continueRunning)
@@ -355,22 +320,17 @@ namespace Privobex
                 if (this.Throttle < 0)
                 {
                     this.continueRunning = false;
-                    this.NextRunTime = new DateTime?();
+                    this.NextRunTime = null;
                 }
                 else
                 {
                     int throttle = this.Throttle;
                     // Multiplied as long so that large second counts cannot overflow: 30 gives
                     // 30000 ms.
-                    this.taskTimer.Change(this.runOnceRequested ? 0L : throttle * 1000L, -1L);
+                    this.taskTimer.Change(this.runOnceRequested ? 0L : throttle * 1000L, Timeout.Infinite);
                     this.runOnceRequested = false;
-                    this.NextRunTime = new DateTime?(DateTime.UtcNow.AddSeconds((double)throttle));
+                    this.NextRunTime = DateTime.UtcNow.AddSeconds(throttle);
                 }
-            }
-            finally
-            {
-                if (lockTaken)
-                    Monitor.Exit(lockObject2);
             }
         }
 

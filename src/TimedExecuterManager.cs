@@ -20,15 +20,15 @@ namespace Privobex
         {
             // A null element is reported as a null collection, with the same exception type and
             // parameter name.
-            if (executers == null || executers.Any<TimedExecuterBase>((Func<TimedExecuterBase, bool>)(e => e == null)))
+            if (executers == null || executers.Any(e => e == null))
                 throw new ArgumentNullException(nameof(executers));
             // Two executers with the same Name make ToDictionary throw an ArgumentException.
-            this.executers = executers.ToDictionary<TimedExecuterBase, string>((Func<TimedExecuterBase, string>)(e => e.Name));
+            this.executers = executers.ToDictionary(e => e.Name);
             // Subscribing here means every executer has an UnhandledException handler. Start, Stop
             // and timer failures are therefore reported with the manager as sender instead of
             // being thrown.
-            foreach (TimedExecuterBase timedExecuter in (IEnumerable<TimedExecuterBase>)this.executers.Values)
-                timedExecuter.UnhandledException += new UnhandledExceptionEventHandler((sender, e) => this.OnUnhandledException(new UnhandledExceptionEventArgs(e.ExceptionObject, e.IsTerminating)));
+            foreach (TimedExecuterBase timedExecuter in this.executers.Values)
+                timedExecuter.UnhandledException += (sender, e) => this.OnUnhandledException(new UnhandledExceptionEventArgs(e.ExceptionObject, e.IsTerminating));
         }
 
         public TimedExecuterManager(params TimedExecuterBase[] executers) : this((IEnumerable<TimedExecuterBase>)executers)
@@ -40,9 +40,9 @@ namespace Privobex
         /// <summary>
         /// True while any single executer still runs, not only while all do.
         /// </summary>
-        public bool IsRunning => this.executers.Values.Any<TimedExecuterBase>((Func<TimedExecuterBase, bool>)(e => e.IsRunning));
+        public bool IsRunning => this.executers.Values.Any(e => e.IsRunning);
 
-        public IEnumerable<TimedExecuterBase> Executers => (IEnumerable<TimedExecuterBase>)this.executers.Values;
+        public IEnumerable<TimedExecuterBase> Executers => this.executers.Values;
 
         /// <summary>
         /// Order follows dictionary enumeration. Because failures are forwarded rather than thrown,
@@ -50,9 +50,9 @@ namespace Privobex
         /// </summary>
         public void Start()
         {
-            foreach (TimedExecuterBase timedExecuter in (IEnumerable<TimedExecuterBase>)this.executers.Values)
+            foreach (TimedExecuterBase timedExecuter in this.executers.Values)
             {
-                Logger.Debug(string.Format("Starting the {0} executer...", (object)timedExecuter.Name));
+                Logger.Debug(string.Format("Starting the {0} executer...", timedExecuter.Name));
                 timedExecuter.Start();
                 Logger.Debug(timedExecuter.Name + " executer started.");
             }
@@ -60,9 +60,9 @@ namespace Privobex
 
         public void Stop()
         {
-            foreach (TimedExecuterBase timedExecuter in (IEnumerable<TimedExecuterBase>)this.executers.Values)
+            foreach (TimedExecuterBase timedExecuter in this.executers.Values)
             {
-                Logger.Debug(string.Format("Stopping the {0} executer...", (object)timedExecuter.Name));
+                Logger.Debug(string.Format("Stopping the {0} executer...", timedExecuter.Name));
                 timedExecuter.Stop();
                 Logger.Debug(timedExecuter.Name + " executer stopped.");
             }
@@ -82,16 +82,16 @@ namespace Privobex
                 if (timedExecuterBase.AllowTrigger)
                     timedExecuterBase.RunOnce(triggerArguments);
                 else
-                    Logger.Warning(string.Format("Attempted to trigger {0} executer, but it does not support triggers.", (object)executerName));
+                    Logger.Warning(string.Format("Attempted to trigger {0} executer, but it does not support triggers.", executerName));
             }
             else
-                Logger.Warning(string.Format("Attempted to trigger invalid executer {0}.", (object)executerName));
+                Logger.Warning(string.Format("Attempted to trigger invalid executer {0}.", executerName));
         }
 
         public ReadOnlyCollection<TimedExecuterStatus> GetStatus()
         {
             List<TimedExecuterStatus> timedExecuterStatusList = new List<TimedExecuterStatus>(this.executers.Count);
-            foreach (TimedExecuterBase timedExecuter in (IEnumerable<TimedExecuterBase>)this.executers.Values)
+            foreach (TimedExecuterBase timedExecuter in this.executers.Values)
                 timedExecuterStatusList.Add(timedExecuter.GetStatus());
             return timedExecuterStatusList.AsReadOnly();
         }
@@ -104,16 +104,13 @@ namespace Privobex
         {
             if (this.executers == null)
                 return;
-            foreach (TimedExecuterBase timedExecuter in (IEnumerable<TimedExecuterBase>)this.executers.Values)
+            foreach (TimedExecuterBase timedExecuter in this.executers.Values)
                 timedExecuter.Dispose();
         }
 
         private void OnUnhandledException(UnhandledExceptionEventArgs e)
         {
-            UnhandledExceptionEventHandler unhandledException = this.UnhandledException;
-            if (unhandledException == null)
-                return;
-            unhandledException((object)this, e);
+            this.UnhandledException?.Invoke(this, e);
         }
     }
 }

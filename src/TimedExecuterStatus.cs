@@ -25,7 +25,7 @@ namespace Privobex
             this.NextRunTime = nextRunTime;
             // Copied so later task additions or removals in the live dictionary don't change this
             // snapshot.
-            this.RunningTasks = new List<TimedExecuterTask>((IEnumerable<TimedExecuterTask>)runningTasks).AsReadOnly();
+            this.RunningTasks = new List<TimedExecuterTask>(runningTasks).AsReadOnly();
         }
 
         public string ExecuterName { get; }

@@ -49,7 +49,7 @@ public class ConsoleMessenger : IMessenger
             MessageLevel.Information => ConsoleColor.White,
             MessageLevel.Warning => ConsoleColor.Yellow,
             MessageLevel.Error => ConsoleColor.Red,
-            _ => new ConsoleColor?()
+            _ => null
         };
     }
 }
