@@ -212,7 +212,7 @@ public ref struct Utf8JsonStreamReader
         while (char.IsWhiteSpace((char)(c = this.NextByte()))) { }
         throwIfNot('"', c);
 
-        var bufferSpan1 = writer.GetSpan();
+        var chunkSpan = writer.GetSpan();
         int written = 0;
         // One escape, or two for a surrogate pair, encodes to at most 6 UTF-8 bytes.
         Span<byte> utf8TempBuffer = stackalloc byte[6];
@@ -220,10 +220,10 @@ public ref struct Utf8JsonStreamReader
         {
             // Flush a full span and ask for a new one before every write, so a long string streams
             // out in pieces.
-            if (written >= bufferSpan1.Length)
+            if (written >= chunkSpan.Length)
             {
                 writer.Advance(written);
-                bufferSpan1 = writer.GetSpan();
+                chunkSpan = writer.GetSpan();
                 written = 0;
             }
 
@@ -268,14 +268,14 @@ public ref struct Utf8JsonStreamReader
                         Utf8.FromUtf16(utf16[..utf16Length], utf8TempBuffer, out _, out int tempWritten);
                         for (int i = 0; i < tempWritten; i++)
                         {
-                            if (written >= bufferSpan1.Length)
+                            if (written >= chunkSpan.Length)
                             {
                                 writer.Advance(written);
-                                bufferSpan1 = writer.GetSpan();
+                                chunkSpan = writer.GetSpan();
                                 written = 0;
                             }
 
-                            bufferSpan1[written++] = utf8TempBuffer[i];
+                            chunkSpan[written++] = utf8TempBuffer[i];
                         }
 
                         continue;
@@ -283,7 +283,7 @@ public ref struct Utf8JsonStreamReader
                 }
             }
 
-            bufferSpan1[written++] = c;
+            chunkSpan[written++] = c;
         }
 
         writer.Advance(written);
@@ -358,10 +358,10 @@ public ref struct Utf8JsonStreamReader
         if (bytesConsumed > 0)
         {
             // shift unconsumed data to the start of the buffer; we're about to append new data
-            var leftover = (int)bytesConsumed;
-            var unconsumed = this.bufferLength - leftover;
+            var consumed = (int)bytesConsumed;
+            var unconsumed = this.bufferLength - consumed;
             if (unconsumed > 0)
-                this.buffer.AsSpan(leftover, unconsumed).CopyTo(this.buffer);
+                this.buffer.AsSpan(consumed, unconsumed).CopyTo(this.buffer);
 
             this.bufferOffset = 0;
             this.bufferLength = unconsumed;

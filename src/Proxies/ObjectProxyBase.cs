@@ -57,9 +57,9 @@ namespace Privobex.Proxies
             // Uses the base definition, so an override is judged by the attributes of the type
             // that first declared it.
             var baseType = minf.GetBaseDefinition().DeclaringType;
-            var sype = baseType.GetCustomAttribute<ShouldProxyExecuteAttribute>();
+            var typeAttribute = baseType.GetCustomAttribute<ShouldProxyExecuteAttribute>();
             bool forceProxyExecution = true;
-            if (sype != null) forceProxyExecution = sype.ForceProxyExecution;
+            if (typeAttribute != null) forceProxyExecution = typeAttribute.ForceProxyExecution;
 
             var attrs = minf.GetCustomAttributes(typeof(ShouldProxyExecuteAttribute), false);
             if (attrs != null && attrs.Length > 0) return ((ShouldProxyExecuteAttribute)attrs.First()).ForceProxyExecution;

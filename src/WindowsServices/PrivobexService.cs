@@ -40,8 +40,8 @@ public abstract class PrivobexService
         // Falls back to FriendlyName when the assembly has no description attribute.
         get
         {
-            var titleAttr = this.GetType().Assembly.GetCustomAttribute<AssemblyDescriptionAttribute>();
-            return titleAttr?.Description ?? this.FriendlyName;
+            var descriptionAttr = this.GetType().Assembly.GetCustomAttribute<AssemblyDescriptionAttribute>();
+            return descriptionAttr?.Description ?? this.FriendlyName;
         }
     }
     /// <summary>
