@@ -95,8 +95,7 @@ namespace Privobex.Data
         /// any of the members in the specified enumeration.</returns>
         public static string TryParseName(string name)
         {
-            Exception ex;
-            return TryParseName(name, out ex);
+            return TryParseName(name, out _);
         }
         private static string TryParseName(string name, out Exception error)
         {

@@ -22,7 +22,7 @@ namespace Privobex.Data
         /// <param name="row">The row to reference in the initialization process.</param>
         /// <param name="strings">The memory optimizer to make string instances less redundant.</param>
         /// <returns>I instance of type T containing data from the provided row.</returns>
-        private delegate T InstanceFactory<T>(DataRow row, StringIncluser strings);
+        private delegate T InstanceFactory<T>(DataRow row, StringInterner strings);
 
         /// <summary>
         /// Represents a DataTable instance that is usable as a IList(Of TResult) or IEnumerable(Of TResult) instance.
@@ -104,14 +104,14 @@ namespace Privobex.Data
         /// Shares one instance per distinct string value across the rows of one table, so repeated
         /// column values do not each hold a copy; interned strings are reused as is.
         /// </summary>
-        private sealed class StringIncluser : ConcurrentDictionary<string, string>
+        private sealed class StringInterner : ConcurrentDictionary<string, string>
         {
-            public StringIncluser()
+            public StringInterner()
                 : base(1, 50)
             {
             }
 
-            public string Incluse(string s)
+            public string Intern(string s)
             {
                 if (s == null)
                     return null;
@@ -122,7 +122,7 @@ namespace Privobex.Data
             }
         }
 
-        private static readonly MethodInfo _IncluseString = typeof(StringIncluser).GetMethod("Incluse", BindingFlags.Instance | BindingFlags.Public);
+        private static readonly MethodInfo _InternString = typeof(StringInterner).GetMethod("Intern", BindingFlags.Instance | BindingFlags.Public);
 
         private static class AdapterFactory<T>
             where T : class, new()
@@ -150,7 +150,7 @@ namespace Privobex.Data
             {
                 // Associating the method with DataTableExtensions lets the emitted code call the
                 // private unbox helpers.
-                var method = new DynamicMethod(string.Empty, typeof(T), new[] { typeof(DataRow), typeof(StringIncluser) }, typeof(DataTableExtensions));
+                var method = new DynamicMethod(string.Empty, typeof(T), new[] { typeof(DataRow), typeof(StringInterner) }, typeof(DataTableExtensions));
                 var il = method.GetILGenerator();
                 il.Emit(OpCodes.Newobj, typeof(T).GetConstructor(Type.EmptyTypes));
 
@@ -164,8 +164,8 @@ namespace Privobex.Data
                     // stays on the stack for the next property and the return.
                     il.Emit(OpCodes.Dup);
 
-                    // For strings the StringIncluser is pushed before the row so it becomes the
-                    // target of the later Incluse call.
+                    // For strings the StringInterner is pushed before the row so it becomes the
+                    // target of the later Intern call.
                     if (property.PropertyType == typeof(string))
                         il.Emit(OpCodes.Ldarg_1);
 
@@ -192,7 +192,7 @@ namespace Privobex.Data
                         il.Emit(OpCodes.Call, _DBNullUnbox.MakeGenericMethod(property.PropertyType.GetGenericArguments()[0]));
 
                     if (property.PropertyType == typeof(string))
-                        il.Emit(OpCodes.Call, _IncluseString);
+                        il.Emit(OpCodes.Call, _InternString);
 
                     // call the property setter
                     il.Emit(OpCodes.Callvirt, property.GetSetMethod());
@@ -212,7 +212,7 @@ namespace Privobex.Data
             {
                 private DataTable table;
 
-                private StringIncluser strings = new StringIncluser();
+                private StringInterner strings = new StringInterner();
 
                 /// <summary>
                 /// Initalizes a new instance of type DataTableList(Of TResult).

@@ -492,8 +492,7 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     internal static void CommandExecuted(DbQueryStatistic queryStatistic) => queryExecuted?.Invoke(queryStatistic);
     private static string? ReadConnectionString()
     {
-        var connectionString = System.Configuration.ConfigurationManager.AppSettings.Get("TalroVel.DbConnectionString");
-        return connectionString;
+        return System.Configuration.ConfigurationManager.AppSettings.Get("TalroVel.DbConnectionString");
     }
     private void RollbackOrCommit(bool commit)
     {

@@ -85,8 +85,7 @@ public abstract class GenericDbReader<TReader> : IGenericDbReader
             return UppercaseLetters[buffer[0] - 'A'];
 
         // The string is copied out because the buffer is reused by the next call.
-        var result = new string(buffer, 0, offset);
-        return result;
+        return new string(buffer, 0, offset);
     }
 
     public bool IsNull(int ordinal) => this.Reader.IsDBNull(ordinal);

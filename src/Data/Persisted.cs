@@ -15,20 +15,20 @@ namespace Privobex.Data;
 public readonly struct Persisted<TObj>
 {
     /// <summary>
-    /// When pl is false, value holds the default and must not be exposed; Value and WriteToXml
+    /// When isValid is false, value holds the default and must not be exposed; Value and WriteToXml
     /// throw instead.
     /// </summary>
     private readonly TObj value;
-    private readonly bool pl;
+    private readonly bool isValid;
 
     public Persisted(TObj obj)
     {
         this.ErrorMessage = null;
         this.value = obj;
-        this.pl = true;
+        this.isValid = true;
     }
     /// <summary>
-    /// Leaves value at its default and pl false, making the instance invalid.
+    /// Leaves value at its default and isValid false, making the instance invalid.
     /// </summary>
     private Persisted(string errorMessage)
     {
@@ -53,7 +53,7 @@ public readonly struct Persisted<TObj>
         }
     }
     [MemberNotNullWhen(true, nameof(value))]
-    public bool IsValid => this.pl;
+    public bool IsValid => this.isValid;
     public string? ErrorMessage { get; }
 
     /// <summary>
@@ -68,7 +68,7 @@ public readonly struct Persisted<TObj>
         {
             // Stored version is ignored, so older serialized data is read with the current type
             // shape.
-            return (TObj)Persistence.DeserializeFromPersistedObjectXml<TObj>(reader, ignoreVersion: true);
+            return Persistence.DeserializeFromPersistedObjectXml<TObj>(reader, ignoreVersion: true);
         }
         catch (Exception ex)
         {

@@ -114,7 +114,7 @@ namespace Privobex.Data
 
         protected sealed override IDatabaseExecuter GetDataFactory()
         {
-            return (IDatabaseExecuter)getFactory.Value.Invoke();
+            return getFactory.Value.Invoke();
         }
 
         private static Func<TDataFactory> BuildFactory()

@@ -171,15 +171,15 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
             }
         }
     }
-    private static void WriteMethodInfo(SlimHtmlTextWriter writer, NativeApiMethodInfo storedProcRow)
+    private static void WriteMethodInfo(SlimHtmlTextWriter writer, NativeApiMethodInfo apiMethod)
     {
-        WriteElementString(writer, "h2", storedProcRow.Name);
-        WriteElementString(writer, "p", storedProcRow.Description);
+        WriteElementString(writer, "h2", apiMethod.Name);
+        WriteElementString(writer, "p", apiMethod.Description);
         writer.WriteStartTag("p");
         WriteElementString(writer, "em", "Arguments:");
         writer.WriteEndTag();
         writer.WriteStartTag("ul");
-        var parameters = storedProcRow.Parameters;
+        var parameters = apiMethod.Parameters;
         if (parameters.Count == 0)
         {
             WriteElementString(writer, "li", "None");
@@ -214,37 +214,37 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
         writer.WriteEndTag();
         writer.WriteStartTag("pre");
         writer.WriteAttribute("class", "code");
-        switch (storedProcRow.ReturnType)
+        switch (apiMethod.ReturnType)
         {
             case NativeApiMethodReturnType.Void:
                 writer.Write(FormatDataType(typeof(void)));
                 break;
 
             case NativeApiMethodReturnType.Row:
-                WriteType(writer, storedProcRow.Method!.ReturnType, 0);
+                WriteType(writer, apiMethod.Method!.ReturnType, 0);
                 break;
 
             // For a table, the element type is the first generic argument of the return type, so
             // the method's return type is assumed to be a one-argument generic collection.
             case NativeApiMethodReturnType.Table:
                 writer.WriteLine('[');
-                WriteType(writer, storedProcRow.Method!.ReturnType.GetGenericArguments()[0], 1);
+                WriteType(writer, apiMethod.Method!.ReturnType.GetGenericArguments()[0], 1);
                 writer.WriteLine(']');
                 break;
 
             case NativeApiMethodReturnType.Set:
-                WriteMultiType(writer, storedProcRow.Method!.ReturnType, 0);
+                WriteMultiType(writer, apiMethod.Method!.ReturnType, 0);
                 break;
 
             case NativeApiMethodReturnType.OutParameter:
                 // An out-parameter method returns the value of its first out parameter. The page
                 // shows void if no parameter is an out parameter.
-                var p = storedProcRow.Parameters.FirstOrDefault(p => p.IsOut);
+                var p = apiMethod.Parameters.FirstOrDefault(p => p.IsOut);
                 writer.Write(FormatDataType(p?.Type ?? typeof(void)));
                 break;
         }
         writer.WriteEndTag();
-        if (!string.IsNullOrWhiteSpace(storedProcRow.Remarks))
+        if (!string.IsNullOrWhiteSpace(apiMethod.Remarks))
         {
             writer.WriteStartTag("p");
             WriteElementString(writer, "em", "Remarks:");
@@ -255,7 +255,7 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
             // A remark line that starts with a tab is shown as code. Consecutive tab lines share
             // one pre block, with the tab removed and line breaks kept. Other lines are joined
             // with <br/>.
-            foreach (var line in AH.SplitNewLines(storedProcRow.Remarks))
+            foreach (var line in AH.SplitNewLines(apiMethod.Remarks))
             {
                 if (line.StartsWith('\t'))
                 {
@@ -304,9 +304,9 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
     /// </summary>
     private static object CoerceString(Type targetType, string value)
     {
-        Type targetTypeLocalized = Nullable.GetUnderlyingType(targetType) ?? targetType;
+        Type underlyingType = Nullable.GetUnderlyingType(targetType) ?? targetType;
 
-        if (targetTypeLocalized == typeof(YNIndicator))
+        if (underlyingType == typeof(YNIndicator))
         {
             // Y/N forms are tried first, then "true" or "false", so both "Y" and "True" are
             // accepted.
@@ -317,38 +317,38 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
             else
                 throw new ArgumentException("Value must be Y, N, true, or false.");
         }
-        else if (targetTypeLocalized == typeof(byte[]))
+        else if (underlyingType == typeof(byte[]))
         {
             return Convert.FromBase64String(value);
         }
-        else if (targetTypeLocalized == typeof(VarBinaryInput))
+        else if (underlyingType == typeof(VarBinaryInput))
         {
             return new VarBinaryInput(Convert.FromBase64String(value));
         }
-        else if (targetTypeLocalized == typeof(DateTimeOffset))
+        else if (underlyingType == typeof(DateTimeOffset))
         {
             return DateTimeOffset.Parse(value);
         }
 
         // Convert.ChangeType uses the current culture, so the accepted number formats can vary
         // with the server culture.
-        return Convert.ChangeType(value!, targetTypeLocalized);
+        return Convert.ChangeType(value!, underlyingType);
     }
     private static object? CoerceProperty(Type targetType, JsonElement value)
     {
-        Type targetTypeLocalized = Nullable.GetUnderlyingType(targetType) ?? targetType;
+        Type underlyingType = Nullable.GetUnderlyingType(targetType) ?? targetType;
 
         if (value.ValueKind == JsonValueKind.Null)
         {
             // A JSON null is accepted only for reference types and Nullable targets. Any other
             // value type rejects it.
-            if (targetTypeLocalized.IsClass || targetTypeLocalized != targetType)
+            if (underlyingType.IsClass || underlyingType != targetType)
                 return null;
             else
                 throw new ArgumentException("Value cannot be null.");
         }
 
-        if (targetTypeLocalized == typeof(YNIndicator))
+        if (underlyingType == typeof(YNIndicator))
         {
             if (value.ValueKind == JsonValueKind.True)
                 return new YNIndicator(true);
@@ -359,22 +359,22 @@ public abstract partial class JsonApiHandlerBase : ApiKeySecuredHandler
             else
                 throw new ArgumentException("Value must be Y, N, true, or false.");
         }
-        else if (targetTypeLocalized == typeof(byte[]))
+        else if (underlyingType == typeof(byte[]))
         {
             return value.GetBytesFromBase64();
         }
-        else if (targetTypeLocalized == typeof(VarBinaryInput))
+        else if (underlyingType == typeof(VarBinaryInput))
         {
             return new VarBinaryInput(value.GetBytesFromBase64());
         }
-        else if (targetTypeLocalized == typeof(DateTimeOffset))
+        else if (underlyingType == typeof(DateTimeOffset))
         {
             return value.GetDateTimeOffset();
         }
 
         // Other kinds are converted from their JSON text. For example, the number 12 gives "12",
         // which then converts to an int.
-        return Convert.ChangeType(value.ToString()!, targetTypeLocalized);
+        return Convert.ChangeType(value.ToString()!, underlyingType);
     }
 
     private static void WriteType(TextWriter writer, Type type, int tabs)

@@ -14,7 +14,7 @@ namespace Privobex.Web.Handlers.Api
 {
   /// <summary>
   /// Builds one ASMX service type at runtime whose web methods forward to the registered
-  /// ApiMethodInfo methods, checking the API key first.
+  /// NativeApiMethodInfo methods, checking the API key first.
   /// </summary>
   public static class SoapServiceGenerator
   {
@@ -31,7 +31,7 @@ namespace Privobex.Web.Handlers.Api
     /// </summary>
     public static object InvokeMethod(string methodName, IReadOnlyDictionary<string, object> args)
     {
-      return (object) ApiMethodInfo.Methods[methodName].Invoke(args);
+      return NativeApiMethodInfo.Methods[methodName].Invoke(args);
     }
 
     /// <summary>
@@ -65,14 +65,14 @@ namespace Privobex.Web.Handlers.Api
       {
         // Takes the row type from the first IEnumerable<T> interface; a non-generic IEnumerable
         // has none, so First throws.
-        Type type1 = ((IEnumerable<Type>) data.GetType().GetInterfaces()).First<Type>((Func<Type, bool>) (i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof (IEnumerable<>))).GetGenericArguments()[0];
+        Type type1 = data.GetType().GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof (IEnumerable<>)).GetGenericArguments()[0];
         PropertyInfo[] properties = type1.GetProperties();
         DataTable dataTable = SoapServiceGenerator.CreateDataTable(type1);
         foreach (object obj in items)
         {
           DataRow row = dataTable.NewRow();
           foreach (PropertyInfo propertyInfo in properties)
-            row[propertyInfo.Name] = propertyInfo.GetValue(obj) ?? (object) DBNull.Value;
+            row[propertyInfo.Name] = propertyInfo.GetValue(obj) ?? DBNull.Value;
           dataTable.Rows.Add(row);
         }
         return dataTable;
@@ -81,7 +81,7 @@ namespace Privobex.Web.Handlers.Api
       DataTable dataTable1 = SoapServiceGenerator.CreateDataTable(data.GetType());
       DataRow row1 = dataTable1.NewRow();
       foreach (PropertyInfo property in data.GetType().GetProperties())
-        row1[property.Name] = property.GetValue(data) ?? (object) DBNull.Value;
+        row1[property.Name] = property.GetValue(data) ?? DBNull.Value;
       dataTable1.Rows.Add(row1);
       return dataTable1;
     }
@@ -108,7 +108,7 @@ namespace Privobex.Web.Handlers.Api
       lock (SoapServiceGenerator.lockObject)
       {
         // Built inside the lock so concurrent first requests do not define two dynamic assemblies.
-        if ((object) SoapServiceGenerator.soapServiceType == null)
+        if (SoapServiceGenerator.soapServiceType == null)
           SoapServiceGenerator.soapServiceType = SoapServiceGenerator.BuildServiceAssembly(rootNamespace);
         return SoapServiceGenerator.soapServiceType;
       }
@@ -121,32 +121,26 @@ namespace Privobex.Web.Handlers.Api
       svc.SetCustomAttribute(new CustomAttributeBuilder(typeof (WebServiceAttribute).GetConstructor(Type.EmptyTypes), new object[0], new PropertyInfo[1]
       {
         typeof (WebServiceAttribute).GetProperty("Namespace")
-      }, new object[1]{ (object) "http://services.example/" }));
+      }, new object[] { "http://services.example/" }));
       svc.SetCustomAttribute(new CustomAttributeBuilder(typeof (WebServiceBindingAttribute).GetConstructor(Type.EmptyTypes), new object[0], new PropertyInfo[1]
       {
         typeof (WebServiceBindingAttribute).GetProperty("ConformsTo")
-      }, new object[1]
-      {
-        (object) WsiProfiles.BasicProfile1_1
-      }));
-      foreach (ApiMethodInfo proc in ApiMethodInfo.Methods.Values)
+      }, new object[] { WsiProfiles.BasicProfile1_1 }));
+      foreach (NativeApiMethodInfo proc in NativeApiMethodInfo.Methods.Values)
         SoapServiceGenerator.BuildServiceMethod(proc, svc);
       // CreateType must come after every method is defined; the TypeBuilder cannot be extended
       // afterwards.
       return svc.CreateType();
     }
 
-    private static void BuildServiceMethod(ApiMethodInfo proc, TypeBuilder svc)
+    private static void BuildServiceMethod(NativeApiMethodInfo proc, TypeBuilder svc)
     {
       // Row and Table both surface as DataTable; OutParameter keeps the CLR return type of the
       // underlying method.
-      Type type = AH.Switch<ApiMethodReturnType, Type>(proc.ReturnType).Case<Type>(ApiMethodReturnType.Void, typeof (void)).Case<Type>(ApiMethodReturnType.Row, typeof (DataTable)).Case<Type>(ApiMethodReturnType.Table, typeof (DataTable)).Case<Type>(ApiMethodReturnType.Set, typeof (DataSet)).Case<Type>(ApiMethodReturnType.OutParameter, proc.Method.ReturnType).End<Type>();
+      Type type = AH.Switch<NativeApiMethodReturnType, Type>(proc.ReturnType).Case(NativeApiMethodReturnType.Void, typeof (void)).Case(NativeApiMethodReturnType.Row, typeof (DataTable)).Case(NativeApiMethodReturnType.Table, typeof (DataTable)).Case(NativeApiMethodReturnType.Set, typeof (DataSet)).Case(NativeApiMethodReturnType.OutParameter, proc.Method.ReturnType).End();
       // Every web method takes the API key as its first string argument, followed by the API
       // parameters in order.
-      MethodBuilder method = svc.DefineMethod(proc.Name, MethodAttributes.Public, type, ((IEnumerable<Type>) new Type[1]
-      {
-        typeof (string)
-      }).Concat<Type>(proc.Parameters.Select<ApiMethodParameterInfo, Type>((Func<ApiMethodParameterInfo, Type>) (p => p.SoapType))).ToArray<Type>());
+      MethodBuilder method = svc.DefineMethod(proc.Name, MethodAttributes.Public, type, new Type[] { typeof (string) }.Concat(proc.Parameters.Select(p => p.SoapType)).ToArray());
       method.SetCustomAttribute(new CustomAttributeBuilder(typeof (WebMethodAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
       ILGenerator il = method.GetILGenerator();
       // Argument 0 is the service instance, so argument 1 is the API key.
@@ -212,7 +206,7 @@ namespace Privobex.Web.Handlers.Api
           il.Emit(OpCodes.Ldarg_3);
           break;
         default:
-          if (index <= (int) byte.MaxValue)
+          if (index <= byte.MaxValue)
             il.Emit(OpCodes.Ldarg_S, (byte) index);
           else
             il.Emit(OpCodes.Ldarg, (int) (ushort) index);
@@ -245,7 +239,7 @@ namespace Privobex.Web.Handlers.Api
           il.Emit(OpCodes.Ldloc_3);
           break;
         default:
-          if (local.LocalIndex <= (int) byte.MaxValue)
+          if (local.LocalIndex <= byte.MaxValue)
             il.Emit(OpCodes.Ldloc_S, (byte) local.LocalIndex);
           else
             il.Emit(OpCodes.Ldloc, (int) (ushort) local.LocalIndex);
@@ -270,7 +264,7 @@ namespace Privobex.Web.Handlers.Api
           il.Emit(OpCodes.Stloc_3);
           break;
         default:
-          if (local.LocalIndex <= (int) byte.MaxValue)
+          if (local.LocalIndex <= byte.MaxValue)
             il.Emit(OpCodes.Stloc_S, (byte) local.LocalIndex);
           else
             il.Emit(OpCodes.Stloc, (int) (ushort) local.LocalIndex);

@@ -28,9 +28,8 @@ namespace Privobex.Web.Handlers.Api
 
     void IHttpHandler.ProcessRequest(HttpContext context)
     {
-      IHttpHandler httpHandler = SoapServiceHandlerBase.CoreGetHandler(this.serviceType, context, context.Request, context.Response);
       // An exception raised while handling the request goes on to ASP.NET error handling.
-      httpHandler.ProcessRequest(context);
+      SoapServiceHandlerBase.CoreGetHandler(this.serviceType, context, context.Request, context.Response).ProcessRequest(context);
     }
 
     private static IHttpHandler CoreGetHandler(
@@ -41,13 +40,7 @@ namespace Privobex.Web.Handlers.Api
     {
       // Calls the framework's non-public CoreGetHandler through reflection so a type built at
       // runtime can be served without an .asmx file.
-      return (IHttpHandler) typeof (WebServiceHandlerFactory).GetMethod("CoreGetHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke((object) new WebServiceHandlerFactory(), new object[4]
-      {
-        (object) type,
-        (object) context,
-        (object) request,
-        (object) response
-      });
+      return (IHttpHandler) typeof (WebServiceHandlerFactory).GetMethod("CoreGetHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new WebServiceHandlerFactory(), new object[] { type, context, request, response });
     }
   }
 }
