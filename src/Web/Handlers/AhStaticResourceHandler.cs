@@ -65,13 +65,7 @@ public sealed class AhStaticResourceHandler : Handler
         {
             if (args.Url.StartsWith(info.Path, StringComparison.OrdinalIgnoreCase))
             {
-                string relativePath;
-
-                {
-                    var url = args.Context.Request.Url.AbsolutePath;
-                    var length = info.Path.Length;
-                    relativePath = url.Substring(length, url.Length - length).TrimStart('/');
-                }
+                var relativePath = args.Context.Request.Url.AbsolutePath.Substring(info.Path.Length).TrimStart('/');
 
                 if (info.Library.TryGetResource(relativePath, out var resource))
                     return new ResourceItemHandler(resource);

@@ -11,7 +11,7 @@ namespace Privobex.Web.Handlers;
 [Obsolete("Use AhStaticResourceHandler instead.", true)]
 public sealed class ClientResourceHandler : Privobex.Web.Handlers.Handler
 {
-    private readonly Assembly ass;
+    private readonly Assembly assembly;
     private readonly string baseResourceUrl;
     /// <summary>
     /// Length of "/base/AssemblyName/"; with base "/resources/" and assembly "App" that is
@@ -44,12 +44,12 @@ public sealed class ClientResourceHandler : Privobex.Web.Handlers.Handler
     {
         ArgumentNullException.ThrowIfNull(embeddedIn);
 
-        this.ass = embeddedIn;
+        this.assembly = embeddedIn;
 
         if (baseResourceUrl != null)
         {
             this.baseResourceUrl = baseResourceUrl;
-            this.trimLength = $"/{this.baseResourceUrl.Trim('/')}/{this.ass.GetName().Name}/".Length;
+            this.trimLength = $"/{this.baseResourceUrl.Trim('/')}/{this.assembly.GetName().Name}/".Length;
         }
         else
         {
@@ -74,7 +74,7 @@ public sealed class ClientResourceHandler : Privobex.Web.Handlers.Handler
         // throws.
         var name = httpContext.Request.Url.AbsolutePath.Substring(this.trimLength);
 
-        var resource = new ClientResource(this.ass, name);
+        var resource = new ClientResource(this.assembly, name);
 
         var resourceManager = new ClientResourceManager(this.baseResourceUrl, httpContext.Server.MapPath);
         var entry = resource.GetResourceInfo(resourceManager);
@@ -85,8 +85,7 @@ public sealed class ClientResourceHandler : Privobex.Web.Handlers.Handler
             if (this.doNotThrow404 || name.EndsWith(".js.map", StringComparison.OrdinalIgnoreCase))
                 return null;
 
-            string message = "Resource " + name + " does not exist.";
-            throw new HttpException(404, message);
+            throw new HttpException(404, "Resource " + name + " does not exist.");
         }
 
         return new DelegatingHttpHandler(c => ProcessRequest(c, entry, resource, resourceManager), false, false);

@@ -56,7 +56,7 @@ namespace Privobex.Web.Handlers
                 Handler.Wrap(SystemHandlerTypes.HttpForbiddenHandlerType)
             );
 
-            var upper = new List<string> { "GET", "HEAD", "POST" };
+            var allowedVerbs = new List<string> { "GET", "HEAD", "POST" };
 
             this.map.MapHandler(
                 new DelegatingMappingRule(args => String.Equals(args.Url, "/WebResource.axd", StringComparison.OrdinalIgnoreCase)),
@@ -88,7 +88,7 @@ namespace Privobex.Web.Handlers
             // The verb is upper-cased with the invariant culture, so "get" and "Get" count as GET.
             // Any verb outside GET, HEAD and POST is refused.
             this.map.MapHandler(
-                new DelegatingMappingRule(args => !upper.Contains(args.RequestType.ToUpperInvariant())),
+                new DelegatingMappingRule(args => !allowedVerbs.Contains(args.RequestType.ToUpperInvariant())),
                 Handler.Wrap(SystemHandlerTypes.HttpMethodNotAllowedHandler)
             );
 

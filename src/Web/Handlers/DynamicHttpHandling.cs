@@ -1,7 +1,6 @@
 using System.Collections.Frozen;
 using System.Collections.Immutable;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Privobex.Licensing;
 using Privobex.Web.PageFree;
 
@@ -67,19 +66,8 @@ public sealed class DynamicHttpHandling : IHttpHandlerFactory
         // not lost.
         using (syncLock.EnterScope())
         {
-            var a = delegateHandlerAssemblies;
-            var b = assemblyNames;
-
             // Duplicate names are collapsed when the frozen set is created.
-            var names = new string[a.Count + b.Length];
-            int i = 0;
-            foreach (var span in a)
-                names[i++] = span;
-
-            var span2 = new Span<string>(names);
-            b.CopyTo(span2.Slice(i, b.Length));
-            i += b.Length;
-            delegateHandlerAssemblies = FrozenSet.Create(new ReadOnlySpan<string>(names));
+            delegateHandlerAssemblies = FrozenSet.Create<string>([.. delegateHandlerAssemblies, .. assemblyNames]);
         }
     }
     /// <summary>
@@ -144,18 +132,9 @@ public sealed class DynamicHttpHandling : IHttpHandlerFactory
             if (handlerWithPredicates.Any(h => h.Handler == handler))
                 throw new ArgumentException("Cannot add the same handler.");
 
-            var arr = handlerWithPredicates;
-            int i = 0;
             // Copy-on-write: the new array is one longer with the new entry last, keeping order of
             // registration.
-            var temp = new HandlerWithPredicate[1 + arr.Length];
-            var span2 = arr.AsSpan();
-            span2.CopyTo(new Span<HandlerWithPredicate>(temp).Slice(i, span2.Length));
-            i += span2.Length;
-            temp[i] = new HandlerWithPredicate(predicate, handler);
-
-            // Wraps temp without copying; temp must not be touched after this.
-            handlerWithPredicates = ImmutableCollectionsMarshal.AsImmutableArray(temp);
+            handlerWithPredicates = [.. handlerWithPredicates, new HandlerWithPredicate(predicate, handler)];
         }
     }
 

@@ -66,7 +66,7 @@ internal static class JsonDataHttpHandler
             if (!this.method.IsStatic)
                 instance = Activator.CreateInstance(this.method.DeclaringType);
 
-            var methodInfo = this.method.GetParameters();
+            var parameters = this.method.GetParameters();
             if (context.Request.ContentType == "application/json")
             {
                 throw new NotSupportedException();
@@ -75,7 +75,7 @@ internal static class JsonDataHttpHandler
             {
                 // Arguments are matched to parameters by name, ignoring case, and the array keeps
                 // the parameter order that Invoke expects.
-                var arguments = (from p in methodInfo
+                var arguments = (from p in parameters
                                  select new
                                  {
                                      p.Name,
@@ -159,14 +159,14 @@ internal static class JsonDataHttpHandler
             if (!this.method.IsStatic)
                 instance = Activator.CreateInstance(this.method.DeclaringType);
 
-            var methodInfo = this.method.GetParameters();
+            var parameters = this.method.GetParameters();
             if (context.Request.ContentType == "application/json")
             {
                 throw new NotSupportedException();
             }
             else
             {
-                var arguments = (from p in methodInfo
+                var arguments = (from p in parameters
                                  select new
                                  {
                                      p.Name,

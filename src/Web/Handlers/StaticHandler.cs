@@ -78,8 +78,8 @@ public class StaticHandler : Handler
         if (decompress)
         {
             using var input = new System.IO.FileStream(actualDiskPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-            using var unziper = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress);
-            unziper.CopyTo(target);
+            using var decompressor = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress);
+            decompressor.CopyTo(target);
         }
         else
         {

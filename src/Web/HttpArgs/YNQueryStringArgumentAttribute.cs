@@ -23,9 +23,9 @@ public sealed class YNQueryStringArgumentAttribute : QueryStringArgumentAttribut
             throw new ArgumentException("Can only convert to System.Boolean.");
 
         if (string.Equals(value, "y", StringComparison.OrdinalIgnoreCase))
-            return targetType == typeof(bool) ? true : true;
+            return true;
         else if (string.Equals(value, "n", StringComparison.OrdinalIgnoreCase))
-            return targetType == typeof(bool) ? false : false;
+            return false;
 
         throw new ArgumentException("Must be either y or n.");
     }

@@ -106,8 +106,8 @@ public static class AhAuthentication
 
         // The renewed ticket keeps the original lifetime length rather than using the current
         // Timeout.
-        var tss = tOld.Expiration - tOld.IssueDate;
-        DateTime utcExpire = utcNow + tss;
+        var ticketLife = tOld.Expiration - tOld.IssueDate;
+        DateTime utcExpire = utcNow + ticketLife;
 
         return new AhAuthenticationTicket(
             version: tOld.Version,

@@ -17,14 +17,12 @@ public static class AhMachineKey
 
     public static byte[] Protect(byte[] userData, params string[] purposes)
     {
-        var prot = provider.Value.CreateProtector(GetPurposes(purposes));
-        return prot.Protect(userData);
+        return provider.Value.CreateProtector(GetPurposes(purposes)).Protect(userData);
     }
 
     public static byte[] Unprotect(byte[] protectedData, params string[] purposes)
     {
-        var prot = provider.Value.CreateProtector(GetPurposes(purposes));
-        return prot.Unprotect(protectedData);
+        return provider.Value.CreateProtector(GetPurposes(purposes)).Unprotect(protectedData);
     }
 
     private static IDataProtectionProvider CreateProvider() => DataProtectionProvider.Create(TalroVel.ApplicationName ?? throw new InvalidOperationException("TalroVel.ApplicationName has not been initialized."));

@@ -76,9 +76,9 @@ namespace System.Web.Security
                 return null;
             }
             DateTime utcNow = DateTime.UtcNow;
-            TimeSpan issueDate = utcNow - tOld.IssueDate;
-            TimeSpan expirationDate = tOld.Expiration - utcNow;
-            if (expirationDate > issueDate)
+            TimeSpan curTimeSpan = utcNow - tOld.IssueDate;
+            TimeSpan expTimeSpan = tOld.Expiration - utcNow;
+            if (expTimeSpan > curTimeSpan)
             {
                 return tOld;
             }
