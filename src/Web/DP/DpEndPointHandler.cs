@@ -28,9 +28,8 @@ namespace Privobex.Web.DP
                 from t in this.assembly.DefinedTypes
                 where t.IsSealed && t.IsAbstract && t.IsDefined(typeof(DpEndPointAttribute))
                 from a in t.GetCustomAttributes<ApiNamespaceAttribute>()
-                select new { t, a } into a
-                where a.a.RelativeTo == null
-                select "/" + a.a.Url.Trim('/') + "/"
+                where a.RelativeTo == null
+                select "/" + a.Url.Trim('/') + "/"
             ).ToArray();
         }
 
@@ -145,7 +144,7 @@ namespace Privobex.Web.DP
                 if (handler != null)
                     return handler;
 
-                bool found2 = false;
+                bool foundNested = false;
                 foreach (var a in deepestMatch.NestedEndpoints)
                 {
                     var remainingUrl = a.IsMatch(parsedUrl);
@@ -153,12 +152,12 @@ namespace Privobex.Web.DP
                     {
                         deepestMatch = a;
                         parsedUrl = remainingUrl;
-                        found2 = true;
+                        foundNested = true;
                         break;
                     }
                 }
 
-                if (!found2)
+                if (!foundNested)
                     break;
             }
 
@@ -190,9 +189,8 @@ namespace Privobex.Web.DP
                 from t in this.assembly.DefinedTypes
                 where t.IsSealed && t.IsAbstract && t.IsDefined(typeof(DpEndPointAttribute))
                 from a in t.GetCustomAttributes<ApiNamespaceAttribute>()
-                select new { t, a } into a
-                where a.a.RelativeTo == null
-                select new PublicEndpointInfo(a.t.AsType(), a.a.Url)
+                where a.RelativeTo == null
+                select new PublicEndpointInfo(t.AsType(), a.Url)
             ).ToArray();
         }
 
@@ -263,9 +261,8 @@ namespace Privobex.Web.DP
                     from t in this.EndpointType.Assembly.DefinedTypes
                     where t.IsSealed && t.IsAbstract && t.IsDefined(typeof(DpEndPointAttribute))
                     from a in t.GetCustomAttributes<ApiNamespaceAttribute>()
-                    select new { t, a } into a
-                    where a.a?.RelativeTo == this.EndpointType
-                    select new PublicEndpointInfo(a.t.AsType(), a.a.Url)
+                    where a?.RelativeTo == this.EndpointType
+                    select new PublicEndpointInfo(t.AsType(), a.Url)
                 ).ToArray();
 
                 var list = new List<PublicEndpointInfo>();

@@ -82,8 +82,7 @@ namespace Privobex.Web.DP
             else
             {
                 // Reference types other than string are serialized as JSON.
-                var toJson = TalroVel.Util.JavaScript.ToJson(val);
-                return toJson;
+                return TalroVel.Util.JavaScript.ToJson(val);
             }
         }
     }

@@ -307,8 +307,8 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
 
         // Stack order makes the walk go depth-first, last child first. Generated names still hold
         // steady because they come from indexes, not visit order.
-        var queue = new Stack<TraversalState>();
-        queue.Push(new TraversalState(this.MainContent, 0, null));
+        var stack = new Stack<TraversalState>();
+        stack.Push(new TraversalState(this.MainContent, 0, null));
 
         var postCallbacks = new Queue<Action>();
         var singlePostCallbacks = new Queue<Action>();
@@ -329,12 +329,12 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
             return string.Join(separator, parts);
         }
 
-        while (queue.Count > 0)
+        while (stack.Count > 0)
         {
             var i = 0;
 
             // explicitly define arg before capturing in lambdas
-            var arg = queue.Pop();
+            var arg = stack.Pop();
 
             foreach (var control in arg.Container)
             {
@@ -399,7 +399,7 @@ public abstract class SimplePageBase : IHttpAsyncHandler, ILogSink, IClientResou
                     this.dpControl ??= dp;
 
                 if (control is SimplePageControl childComposite)
-                    queue.Push(new TraversalState(childComposite.Controls, i, arg));
+                    stack.Push(new TraversalState(childComposite.Controls, i, arg));
 
                 i++;
             }
