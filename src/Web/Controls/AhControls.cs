@@ -155,15 +155,15 @@ namespace Privobex.Web.Controls
                 var options = new JsonObject();
                 if (refreshOnClose)
                 {
-                    options.Add("refreshOnClose", (JsonNode)true);
+                    options.Add("refreshOnClose", true);
                 }
                 else if (!string.IsNullOrEmpty(redirectToOnClose))
                 {
-                    options.Add("redirectToOnClose", (JsonNode)redirectToOnClose);
+                    options.Add("redirectToOnClose", redirectToOnClose);
                 }
                 else if (updateOnClose.HasTargets)
                 {
-                    options.Add("updateOnClose", (JsonNode)new JsonArray([.. updateOnClose.GetTargetIds().Select(i => JsonValue.Create(i))]));
+                    options.Add("updateOnClose", new JsonArray([.. updateOnClose.GetTargetIds().Select(i => JsonValue.Create(i))]));
                 }
 
                 var attributes = e.Attributes;

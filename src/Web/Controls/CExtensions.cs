@@ -31,7 +31,7 @@ namespace Privobex.Web.Controls
     {
       if (toControl == null)
         throw new ArgumentNullException(nameof (toControl));
-      toControl.Add((Control) new LiteralControl(literal));
+      toControl.Add(new LiteralControl(literal));
     }
 
     public static void AddLiteral(this ControlCollection toControl, string literalFormatString, params object[] formatArgs)
@@ -39,7 +39,7 @@ namespace Privobex.Web.Controls
       if (toControl == null)
         throw new ArgumentNullException(nameof (toControl));
       // A null literalFormatString makes string.Format throw ArgumentNullException.
-      toControl.Add((Control) new LiteralControl(string.Format(literalFormatString, formatArgs)));
+      toControl.Add(new LiteralControl(string.Format(literalFormatString, formatArgs)));
     }
 
     public static void AddHtml(this ControlCollection toControl, string tagName, string innerHtml)
@@ -47,7 +47,7 @@ namespace Privobex.Web.Controls
       if (toControl == null)
         throw new ArgumentNullException(nameof (toControl));
       // InnerHtml is written without encoding; use AddHtmlEncoded for text.
-      toControl.Add((Control) new System.Web.UI.HtmlControls.HtmlGenericControl(tagName)
+      toControl.Add(new System.Web.UI.HtmlControls.HtmlGenericControl(tagName)
       {
         InnerHtml = innerHtml
       });
@@ -57,7 +57,7 @@ namespace Privobex.Web.Controls
     {
       if (toControl == null)
         throw new ArgumentNullException(nameof (toControl));
-      toControl.Add((Control) new System.Web.UI.HtmlControls.HtmlGenericControl(tagName)
+      toControl.Add(new System.Web.UI.HtmlControls.HtmlGenericControl(tagName)
       {
         InnerText = innerText
       });
@@ -135,8 +135,8 @@ namespace Privobex.Web.Controls
       {
         if (control.Controls.Count > 0)
         {
-          foreach (TControl control1 in control.Controls.Find<TControl>())
-            yield return control1;
+          foreach (TControl descendant in control.Controls.Find<TControl>())
+            yield return descendant;
         }
       }
     }
@@ -154,7 +154,7 @@ namespace Privobex.Web.Controls
         throw new ArgumentNullException(nameof (boundControl));
       // The script control goes into toControl, so the checkbox and the bound control must already
       // have their final ClientIDs when it renders.
-      toControl.Add((Control) new CExtensions.VisibilityControl(checkBox, boundControl));
+      toControl.Add(new CExtensions.VisibilityControl(checkBox, boundControl));
     }
 
     public static void IncludeClientResourceInPage(this Control control, ClientResource clientResource)
@@ -195,7 +195,7 @@ namespace Privobex.Web.Controls
         writer.Write("$('#" + this.checkBox.ClientID + "').change(function(){");
         // The jQuery attr('checked') check reads the checked attribute rather than the live
         // property, depending on the jQuery version.
-        writer.Write("if($(this).attr('checked')) $('#{0}').show(); else $('#{0}').hide();", (object) this.boundControl.ClientID);
+        writer.Write("if($(this).attr('checked')) $('#{0}').show(); else $('#{0}').hide();", this.boundControl.ClientID);
         writer.Write("});");
         writer.Write("$('#" + this.checkBox.ClientID + "').change();");
         writer.Write("});");

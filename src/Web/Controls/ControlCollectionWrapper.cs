@@ -20,7 +20,7 @@ namespace Privobex.Web.Controls
 
     public ControlCollectionWrapper(Control parent) => this.parent = parent;
 
-    public int Count => Enumerable.Count<TControl>(Enumerable.OfType<TControl>((IEnumerable) this.ParentControls));
+    public int Count => this.ParentControls.OfType<TControl>().Count();
 
     public bool IsReadOnly => this.ParentControls.IsReadOnly;
 
@@ -30,25 +30,25 @@ namespace Privobex.Web.Controls
     /// </summary>
     public TControl this[int index] => this.ParentControls[index] as TControl;
 
-    public void Add(TControl item) => this.ParentControls.Add((Control) item);
+    public void Add(TControl item) => this.ParentControls.Add(item);
 
     public void AddRange(IEnumerable<TControl> items)
     {
-      this.ParentControls.AddRange((IEnumerable<Control>) items);
+      this.ParentControls.AddRange(items);
     }
 
     public void Clear() => this.ParentControls.Clear();
 
-    public bool Contains(TControl item) => this.ParentControls.Contains((Control) item);
+    public bool Contains(TControl item) => this.ParentControls.Contains(item);
 
     /// <summary>
     /// Copies only the TControl children, as many as Count gives.
     /// </summary>
-    public void CopyTo(TControl[] array, int arrayIndex) => Enumerable.ToArray<TControl>(Enumerable.OfType<TControl>((IEnumerable) this.ParentControls)).CopyTo(array, arrayIndex);
+    public void CopyTo(TControl[] array, int arrayIndex) => this.ParentControls.OfType<TControl>().ToArray().CopyTo(array, arrayIndex);
 
     public IEnumerator<TControl> GetEnumerator()
     {
-      return Enumerable.OfType<TControl>((IEnumerable) this.ParentControls).GetEnumerator();
+      return this.ParentControls.OfType<TControl>().GetEnumerator();
     }
 
     /// <summary>
@@ -56,20 +56,20 @@ namespace Privobex.Web.Controls
     /// </summary>
     public bool Remove(TControl item)
     {
-      bool flag = this.Contains(item);
-      if (flag)
-        this.ParentControls.Remove((Control) item);
-      return flag;
+      bool contained = this.Contains(item);
+      if (contained)
+        this.ParentControls.Remove(item);
+      return contained;
     }
 
     IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 
-    public int IndexOf(TControl item) => this.ParentControls.IndexOf((Control) item);
+    public int IndexOf(TControl item) => this.ParentControls.IndexOf(item);
 
     /// <summary>
     /// Positions refer to the underlying collection, which includes children of other types.
     /// </summary>
-    public void Insert(int index, TControl item) => this.ParentControls.AddAt(index, (Control) item);
+    public void Insert(int index, TControl item) => this.ParentControls.AddAt(index, item);
 
     public void RemoveAt(int index) => this.ParentControls.RemoveAt(index);
   }

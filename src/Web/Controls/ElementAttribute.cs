@@ -32,7 +32,7 @@ namespace Privobex.Web.Controls
     public override string ToString()
     {
       // The value is HTML-attribute-encoded so quotes inside it cannot end the attribute early.
-      return string.Format("{0}=\"{1}\"", (object) this.Name, (object) HttpUtility.HtmlAttributeEncode((this.Value ?? (object) string.Empty).ToString()));
+      return string.Format("{0}=\"{1}\"", this.Name, HttpUtility.HtmlAttributeEncode((this.Value ?? string.Empty).ToString()));
     }
   }
 }

@@ -10,7 +10,7 @@ public readonly struct HtmlColor : IEquatable<HtmlColor>
     {
         // Packed as ARGB: alpha in the top byte, then red, green, blue; e.g. (255, 0, 128) with
         // default alpha gives 0xFFFF0080.
-        this.rawColor = (uint)(blue | (uint)green << 8 | (uint)red << 16 | (uint)alpha << 24);
+        this.rawColor = blue | (uint)green << 8 | (uint)red << 16 | (uint)alpha << 24;
     }
     public HtmlColor(byte red, byte green, byte blue) : this(red, green, blue, 255)
     {

@@ -11,18 +11,18 @@ namespace Privobex.Web.Controls
   {
     public SimpleControlHost(ISimpleControl control)
     {
-      this.Control = control != null ? control : throw new ArgumentNullException(nameof (control));
+      this.Control = control ?? throw new ArgumentNullException(nameof (control));
     }
 
     public ISimpleControl Control { get; }
 
     protected override void Render(HtmlTextWriter writer)
     {
-      SlimHtmlTextWriter writer1 = new SlimHtmlTextWriter((System.IO.TextWriter) writer, writer.Indent);
-      this.Control.WriteHtml(writer1);
+      SlimHtmlTextWriter slimWriter = new SlimHtmlTextWriter(writer, writer.Indent);
+      this.Control.WriteHtml(slimWriter);
       // Flush pushes output buffered by the slim writer into the page writer before Render
       // returns.
-      writer1.Flush();
+      slimWriter.Flush();
     }
 
     void ISimpleControl.WriteHtml(SlimHtmlTextWriter writer) => this.Control.WriteHtml(writer);

@@ -39,7 +39,7 @@ namespace Privobex.Web.Controls
         /// </summary>
         public static ValidationResults operator !(ValidationResults value)
         {
-            return (ValidationResults)(!value.IsValid);
+            return !value.IsValid;
         }
         /// <summary>
         /// With operator false, this lets &amp;&amp; and || short-circuit on results, so they can
