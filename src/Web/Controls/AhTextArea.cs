@@ -74,10 +74,10 @@ public class AhTextArea : Element, ISimpleValidatorEx, ISimplePostControl
 
         // Formatting is switched off so no whitespace is added inside the element, where it would
         // become part of the value, and the previous setting is restored afterwards.
-        var lineBreaks = writer.DisableFormatting;
+        var originalDisableFormatting = writer.DisableFormatting;
         writer.DisableFormatting = true;
         base.WriteHtml(writer);
-        writer.DisableFormatting = lineBreaks;
+        writer.DisableFormatting = originalDisableFormatting;
     }
     protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
     {

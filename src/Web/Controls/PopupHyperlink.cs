@@ -30,52 +30,52 @@ public sealed class PopupHyperlink : A
     /// </summary>
     protected override void WriteHtml(SlimHtmlTextWriter writer)
     {
-        var onClickEventAppendum = new StringBuilder();
-        onClickEventAppendum.Append("window.open(");
-        onClickEventAppendum.Append("this.href");
-        onClickEventAppendum.Append(",this.target || '_blank'");
-        onClickEventAppendum.Append(",'");
+        var onClickScript = new StringBuilder();
+        onClickScript.Append("window.open(");
+        onClickScript.Append("this.href");
+        onClickScript.Append(",this.target || '_blank'");
+        onClickScript.Append(",'");
         if (this.WindowWidth != null)
         {
-            onClickEventAppendum.Append($"width={this.WindowWidth}");
+            onClickScript.Append($"width={this.WindowWidth}");
         }
         else
         {
             // With no width set, the popup is 90% of the available screen width, capped at 1280;
             // e.g. 1920 gives 1280 and 1200 gives 1080.
-            onClickEventAppendum.Append("width=' + Math.min(1280, window.screen.availWidth * .9) +'");
+            onClickScript.Append("width=' + Math.min(1280, window.screen.availWidth * .9) +'");
         }
         if (this.WindowHeight != null)
         {
-            onClickEventAppendum.Append($",height={this.WindowHeight}");
+            onClickScript.Append($",height={this.WindowHeight}");
         }
         else
         {
             // Same rule for height, capped at 800; e.g. 1080 gives 800.
-            onClickEventAppendum.Append(",height=' + Math.min(800, window.screen.availHeight * .9) + '");
+            onClickScript.Append(",height=' + Math.min(800, window.screen.availHeight * .9) + '");
         }
-        onClickEventAppendum.Append(",toolbar=no,menubar=no");
-        onClickEventAppendum.Append($",scrollbars={(this.ScrollBars ? "yes" : "no")}");
-        onClickEventAppendum.Append(",location=no,status=no,");
-        onClickEventAppendum.Append($",resizable={(this.Resizable ? "yes" : "no")}");
-        onClickEventAppendum.Append("'");
+        onClickScript.Append(",toolbar=no,menubar=no");
+        onClickScript.Append($",scrollbars={(this.ScrollBars ? "yes" : "no")}");
+        onClickScript.Append(",location=no,status=no,");
+        onClickScript.Append($",resizable={(this.Resizable ? "yes" : "no")}");
+        onClickScript.Append("'");
 
-        onClickEventAppendum.Append(")");
-        onClickEventAppendum.Append(";");
+        onClickScript.Append(")");
+        onClickScript.Append(";");
 
         // With no existing handler, returning false stops the link from navigating in the current
         // window as well.
         if (string.IsNullOrEmpty(this.Attributes["onclick"]))
         {
-            onClickEventAppendum.Append("return false;"); //prevent the link from actually going
+            onClickScript.Append("return false;"); //prevent the link from actually going
         }
         else
         {
-            onClickEventAppendum.Append(this.Attributes["onclick"]); //make this function a last call in the onclick (to prevent undesired redirection if an earlier function returns false).
+            onClickScript.Append(this.Attributes["onclick"]); //make this function a last call in the onclick (to prevent undesired redirection if an earlier function returns false).
         }
 
         // The built code already ends with any existing handler, so it replaces the attribute.
-        this.Attributes["onclick"] = onClickEventAppendum.ToString();
+        this.Attributes["onclick"] = onClickScript.ToString();
         base.WriteHtml(writer);
     }
 }

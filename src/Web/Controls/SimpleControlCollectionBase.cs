@@ -64,12 +64,12 @@ namespace Privobex.Web.Controls
         /// The public Add overloads take loose content and go through AhControls; typed adds
         /// through the interface arrive here.
         /// </summary>
-        void ICollection<TControl>.Add(TControl control) => this.AddInteral(control);
+        void ICollection<TControl>.Add(TControl control) => this.AddInternal(control);
         public void Add(object content) => AhControls.Add(this, content);
         public void Add(object content, params object[] additionalContent) => AhControls.Add(this, content, additionalContent);
         public void AddLiteral(string literalText, bool writeEncoded) => AhControls.AddLiteral(this, literalText, writeEncoded);
         public void AddRange(IEnumerable<TControl> items) => AhControls.AddRange(this, items);
-        private void AddInteral(TControl control)
+        private void AddInternal(TControl control)
         {
             if (control == null)
                 throw new ArgumentNullException(nameof(control));
@@ -123,7 +123,7 @@ namespace Privobex.Web.Controls
 
             this.ValidateNotReadOnly();
 
-            // Same single-parent rule as AddInteral; an out-of-range index throws only after
+            // Same single-parent rule as AddInternal; an out-of-range index throws only after
             // Parent has already been set.
             if (control is SimplePageControl spc)
             {

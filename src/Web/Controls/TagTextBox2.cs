@@ -67,11 +67,11 @@ public sealed class TagTextBox2 : Element, ISimplePostControl, IMandatoryClientI
     {
         // With tag creation on, selected tags missing from Tags are appended so posted free-text
         // values survive a re-render; without it they are dropped.
-        IEnumerable<string> tagger = this.Tags;
+        IEnumerable<string> renderedTags = this.Tags;
         if (this.AllowTagCreation)
-            tagger = tagger.Concat(this.SelectedTags.Where(st => !Tags.Contains(st)));
+            renderedTags = renderedTags.Concat(this.SelectedTags.Where(st => !Tags.Contains(st)));
 
-        foreach (var tag in tagger)
+        foreach (var tag in renderedTags)
         {
             writer.WriteStartTag("option");
             writer.WriteAttribute("value", tag);
